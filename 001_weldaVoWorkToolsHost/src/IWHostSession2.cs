@@ -1,10 +1,8 @@
 using System;
 using System.Runtime.Serialization.Json;
 using weldaVo.IWInterfaces;
-using weldaVo.IWObjects;
-using weldaVo.RestServices;
+using weldaVo.iwObjects;
 using weldaVo.Utilities;
-using weldaVo.Utilities.Security;
 
 namespace weldaVo.Work.Tools.Host
 {

@@ -10,7 +10,7 @@ namespace weldaVo.iwObjects
     /// </summary>
     public class WRestAppExtension : WRestApiBase
     {
-        private const String OPERATION = "extensions/{1}";
+        private const String OPERATION = "libraries/{0}/extensions/{1}";
 
         public WRestAppExtension(String library, String appId)
         {
