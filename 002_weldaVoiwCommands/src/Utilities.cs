@@ -12,11 +12,7 @@ using System.Windows.Forms;
 using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
 using weldaVo.Utilities;
-using Com.weldaVo.iwCommandsUtilities;
 using Com.weldaVo.iwCommandUtilities;
-using Com.weldaVo.iwCommandsRes;
-using Com.weldaVo.Portable;
-using Com.weldaVo.Common.Manager;
 using weldaVo.Common.Properties;
 
 namespace weldaVo.iwCommands

@@ -1,4 +1,5 @@
 using System.Collections;
+using weldaVo.iwRestServices;
 
 namespace weldaVo.IWInterfaces
 {
@@ -7,6 +8,13 @@ namespace weldaVo.IWInterfaces
     /// </summary>
     public interface IWWeldaVoServer
     {
+        /// <summary>
+        /// The address the user knows the server by.
+        /// </summary>
+        string Url { get; set; }
+
+        string Display_name { get; }
+
         /// <summary>
         /// The root URL of the server's REST API.
         /// </summary>
@@ -17,10 +25,34 @@ namespace weldaVo.IWInterfaces
         /// </summary>
         object Token { get; }
 
+        bool TokenExists { get; }
+
+        bool IsTokenExpired { get; }
+
         /// <summary>
         /// The customer whose libraries the REST calls address.
         /// </summary>
         string CustomerID { get; }
+
+        string LoginUserID { get; }
+
+        IWEnumLoginType LoginType { get; }
+
+        IWEnumConnectionMode IsConnected { get; }
+
+        bool IsReachable { get; }
+
+        WRestService RestService { get; }
+
+        /// <summary>
+        /// Logs in; 0 on success. status is 0 when the user cancelled, below 200 for an
+        /// authentication failure, else the HTTP status.
+        /// </summary>
+        int AutoLogin(out int status, out string statusText);
+
+        void RefreshTokenIfExpired();
+
+        void Logout();
     }
 
     /// <summary>
@@ -28,5 +60,14 @@ namespace weldaVo.IWInterfaces
     /// </summary>
     public interface IWWeldaVoServers : IEnumerable
     {
+        int Count { get; }
+    }
+
+    /// <summary>
+    /// A command that works on a server it is given.
+    /// </summary>
+    public interface IWRequestServer
+    {
+        IWWeldaVoServer weldaVoServer { get; set; }
     }
 }

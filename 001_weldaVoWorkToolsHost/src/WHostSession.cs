@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using weldaVo.IWInterfaces;
+using weldaVo.iwObjects;
+using weldaVo.Utilities;
+
+namespace weldaVo.Work.Tools.Host
+{
+    /// <summary>
+    /// The host's session with one document server, through the project's own server objects:
+    /// the server becomes the server manager's preferred server.
+    /// </summary>
+    public class WHostSession : IWHostSession2, IWWebAppVersionRequester, IWUserRequester, IWLogoffRequester,
+        IWPickerServerList, IWSessionCache, IWWeldaVoWorkConnector
+    {
+        private bool _running;
+
+        public WHostSession(string serverUrl, string user, string password)
+        {
+            var server = WWeldaVoServer.Create(null);
+            server.Url = serverUrl;
+            server.RestService.LoginUser = user;
+            server.RestService.Password = password;
+            WServerMgr.Instance.PreferredServer = server;
+            Server = server;
+            CurrentSession = this;
+        }
+
+        public IWWeldaVoServer Server { get; }
+
+        /// <summary>
+        /// Logs on when the password is known; false with LastError when the server refuses.
+        /// </summary>
+        public bool Logon()
+        {
+            if (string.IsNullOrEmpty(Server.RestService.Password))
+                return false;
+            if (Server.AutoLogin(out int status, out string text) == 0)
+                return true;
+            LastError = $"logon failed ({status}): {text}";
+            return false;
+        }
+
+        public string UserEmail { get; private set; }
+
+        public bool IsServerReachable => Server.IsReachable;
+
+        public IWWeldaVoWorkConnector WorkConnector => this;
+
+        public string WebUrlPrefix => Server.Url + "/work";
+
+        public string LastError { get; private set; }
+
+        /// <summary>
+        /// The REST API version the server offers, such as 2.0 for "v2".
+        /// </summary>
+        public Version GetVersionInfo()
+        {
+            var answer = new WHttpRequest("GET").Send(Server.RestHostUrl);
+            var name = (string)Newtonsoft.Json.Linq.JObject.Parse(answer).SelectToken("data.versions[0].name");
+            return new Version(int.Parse(name.TrimStart('v')), 0);
+        }
+
+        public string GetLoginUserId() => Server.LoginUserID;
+
+        /// <summary>
+        /// Logs off; 0 on success.
+        /// </summary>
+        int IWLogoffRequester.Execute()
+        {
+            try
+            {
+                Server.Logout();
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                LastError = ex.Message;
+                return -1;
+            }
+        }
+
+        public IWHostSession[] Sessions => new IWHostSession[] { this };
+
+        public IWHostSession CurrentSession { get; set; }
+
+        public int Start()
+        {
+            _running = true;
+            return 0;
+        }
+
+        public int Terminate()
+        {
+            _running = false;
+            return ((IWLogoffRequester)this).Execute();
+        }
+
+        public int IsRunning() => _running ? 1 : 0;
+
+        public void OpenDocumentFromLink(string link) => NotInBuild("open", link);
+
+        public void OpenDocumentProtectedFromLink(string link) => NotInBuild("open protected", link);
+
+        public void OpenDocumentReadonlyFromLink(string link) => NotInBuild("open read-only", link);
+
+        public void SavenSyncFromFile(string filePath) => NotInBuild("save and sync", filePath);
+
+        private void NotInBuild(string job, string what)
+        {
+            LastError = $"{job} of {what}: the open and save-and-sync commands are not in the build yet";
+            Log.Warn(LastError);
+            Console.WriteLine(LastError);
+        }
+
+        public void Dispose()
+        {
+            if (_running)
+                Terminate();
+        }
+    }
+}

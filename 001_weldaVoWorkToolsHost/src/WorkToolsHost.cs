@@ -1,0 +1,105 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Runtime.InteropServices;
+using weldaVo.IWInterfaces;
+using weldaVo.iwObjects;
+
+namespace weldaVo.Work.Tools.Host
+{
+    /// <summary>
+    /// The start: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]
+    /// connects to the server, creates the command by its ProgId (or full class name), gives it
+    /// the name=value pairs as context items (names under weldaVo.Command.CustomProperties. go
+    /// into that item's own context items), runs Execute and prints its status and the context
+    /// items that came back.
+    /// </summary>
+    public static class WorkToolsHost
+    {
+        private const string CustomProperties = "weldaVo.Command.CustomProperties";
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            string server = null, user = null, password = null, progId = null;
+            var items = new WContextItems();
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
+                else if (args[i] == "--user" && i + 1 < args.Length) user = args[++i];
+                else if (args[i] == "--password" && i + 1 < args.Length) password = args[++i];
+                else if (progId == null) progId = args[i];
+                else if (args[i].Contains("="))
+                {
+                    var name = args[i].Substring(0, args[i].IndexOf('='));
+                    var value = args[i].Substring(name.Length + 1);
+                    if (name.StartsWith(CustomProperties + "."))
+                    {
+                        var custom = items.ObjectByName(CustomProperties) as IWContextItems ?? new WContextItems();
+                        custom.Add(name.Substring(CustomProperties.Length + 1), value);
+                        items.Add(CustomProperties, custom);
+                    }
+                    else
+                        items.Add(name, value);
+                }
+            }
+            if (server == null || progId == null)
+            {
+                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]");
+                return 2;
+            }
+
+            using (var session = new WHostSession(server, user, password))
+            {
+                session.Start();
+                if (password != null && !session.Logon())
+                    Console.WriteLine(session.LastError);
+                var command = CreateCommand(progId);
+                if (command == null)
+                {
+                    Console.Error.WriteLine($"no command has the ProgId {progId}");
+                    return 2;
+                }
+                command.ContextItems = items;
+                long result;
+                try
+                {
+                    result = command.Execute();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"Execute failed: {ex.GetType().Name}: {ex.Message}");
+                    result = -1;
+                }
+                Console.WriteLine($"Execute returned {result}");
+                Console.WriteLine($"CommandExecuteStatus: {command.CommandExecuteStatus}");
+                foreach (IWContextItem item in command.ContextItems ?? new WContextItems())
+                    Console.WriteLine($"{item.Name} = {Describe(item.Object)}");
+                return result == 0 ? 0 : 1;
+            }
+        }
+
+        /// <summary>
+        /// The command class of this program whose ProgId attribute or full name is progId.
+        /// </summary>
+        public static IWCommand CreateCommand(string progId)
+        {
+            var type = typeof(WorkToolsHost).Assembly.GetTypes().FirstOrDefault(t =>
+                typeof(IWCommand).IsAssignableFrom(t) && !t.IsAbstract &&
+                (t.FullName == progId || t.GetCustomAttributes(typeof(ProgIdAttribute), false)
+                    .Cast<ProgIdAttribute>().Any(p => p.Value == progId)));
+            return type == null ? null : (IWCommand)Activator.CreateInstance(type);
+        }
+
+        private static string Describe(object value)
+        {
+            if (value == null || value is string)
+                return value as string ?? "(null)";
+            if (value is IWContextItems custom)
+                return "{ " + string.Join(", ", custom.Cast<IWContextItem>().Select(i => $"{i.Name} = {Describe(i.Object)}")) + " }";
+            if (value is IEnumerable list)
+                return "[" + string.Join(", ", list.Cast<object>().Select(Describe)) + "]";
+            return value.ToString();
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections;
+
+namespace weldaVo.IWInterfaces
+{
+    /// <summary>
+    /// A named object passed between a host and a command.
+    /// </summary>
+    public interface IWContextItem
+    {
+        string Name { get; }
+
+        object Object { get; set; }
+    }
+
+    /// <summary>
+    /// The context items a host hands to a command and reads back after Execute.
+    /// </summary>
+    public interface IWContextItems : IEnumerable
+    {
+        int Count { get; }
+
+        /// <summary>
+        /// Adds the object under the name, replacing an item of the same name.
+        /// </summary>
+        void Add(string name, object obj);
+
+        /// <summary>
+        /// The object of the named item, or null.
+        /// </summary>
+        object ObjectByName(string name);
+
+        IWContextItem ItemByName(string name);
+
+        void RemoveByName(string name);
+    }
+
+    /// <summary>
+    /// A command that a host creates by its ProgId, gives context items and executes.
+    /// </summary>
+    public interface IWCommand
+    {
+        string Name { get; set; }
+
+        IWCommandType CommandType { get; set; }
+
+        IWContextItems ContextItems { get; set; }
+
+        IWCommandExecuteStatus CommandExecuteStatus { get; set; }
+
+        bool IsUIVisible { get; set; }
+
+        ArrayList AcceptedContextItems { get; }
+
+        ArrayList ReturnedContextItems { get; }
+
+        long Execute();
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections;
+using weldaVo.IWInterfaces;
+using weldaVo.Utilities;
+
+namespace weldaVo.iwObjects
+{
+    /// <summary>
+    /// Handler of a command's success or cancel notification; it may change the status it is given.
+    /// </summary>
+    public delegate void WCommandEventHandler(IWCommand command, ref object context, ref IWEnumCallbackStatusType status);
+
+    /// <summary>
+    /// Handler of a command's failure notification.
+    /// </summary>
+    public delegate void WCommandFailedEventHandler(IWCommand command, Exception error, ref object context, ref IWEnumCallbackStatusType status);
+
+    /// <summary>
+    /// Base of the commands: their presentation, their context items and status, and the events
+    /// that tell the host how Execute ended.
+    /// </summary>
+    public abstract class WBaseCommand : IWCommand
+    {
+        protected const string _WELDAVO_COMMAND_CUSTOM_PROPERTIES_ = "weldaVo.Command.CustomProperties";
+
+        private IWOptions _options;
+
+        public event WCommandEventHandler ExecuteSucceeded;
+        public event WCommandFailedEventHandler ExecuteFailed;
+        public event WCommandEventHandler OnCancel;
+        public event WCommandEventHandler OnRefresh;
+
+        public string Name { get; set; }
+        public IWCommandType CommandType { get; set; }
+        public string Description { get; set; }
+        public string MenuText { get; set; }
+        public string Label { get; set; }
+        public string Screentip { get; set; }
+        public string Supertip { get; set; }
+        public IWEnumImageSize iMageSize { get; set; }
+        public object Picture { get; set; }
+
+        public IWContextItems ContextItems { get; set; }
+
+        public IWCommandExecuteStatus CommandExecuteStatus { get; set; }
+
+        public bool IsUIVisible { get; set; } = true;
+
+        /// <summary>
+        /// The client options; those of the server manager unless set.
+        /// </summary>
+        public IWOptions Options
+        {
+            get => _options ?? WServerMgr.Instance.Options;
+            set => _options = value;
+        }
+
+        public virtual ArrayList AcceptedContextItems { get; } = new ArrayList();
+
+        public virtual ArrayList ReturnedContextItems { get; } = new ArrayList();
+
+        /// <summary>
+        /// Marks the command as running and logs the context items it was given; derived
+        /// commands call it first.
+        /// </summary>
+        public virtual long Execute()
+        {
+            CommandExecuteStatus = IWCommandExecuteStatus.IW_COMMAND_RUNNING;
+            if (ContextItems != null && Log.IsDebugEnabled)
+            {
+                foreach (IWContextItem item in ContextItems)
+                    Log.Debug($"{Name}: context item {item.Name} = {item.Object}");
+            }
+            return 0;
+        }
+
+        public virtual ulong Update()
+        {
+            return 0;
+        }
+
+        protected void Fire_ExecuteSucceeded(ref IWEnumCallbackStatusType status)
+        {
+            object context = ContextItems;
+            Fire_ExecuteSucceeded(ref context, ref status);
+        }
+
+        protected void Fire_ExecuteSucceeded(ref object context, ref IWEnumCallbackStatusType status)
+        {
+            ExecuteSucceeded?.Invoke(this, ref context, ref status);
+        }
+
+        protected void Fire_ExecuteFailed(Exception error, ref object context, ref IWEnumCallbackStatusType status)
+        {
+            Log.Error($"{Name} failed", error);
+            ExecuteFailed?.Invoke(this, error, ref context, ref status);
+        }
+
+        protected void Fire_OnCancel()
+        {
+            object context = ContextItems;
+            var status = IWEnumCallbackStatusType.iwCancel;
+            OnCancel?.Invoke(this, ref context, ref status);
+        }
+
+        protected void Fire_OnRefresh()
+        {
+            object context = ContextItems;
+            var status = IWEnumCallbackStatusType.iCS_NoAction;
+            OnRefresh?.Invoke(this, ref context, ref status);
+        }
+    }
+}

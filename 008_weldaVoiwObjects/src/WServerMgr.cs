@@ -1,0 +1,114 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using weldaVo.iwCommands;
+using weldaVo.IWInterfaces;
+using weldaVo.Utilities;
+
+namespace weldaVo.iwObjects
+{
+    /// <summary>
+    /// The servers the client knows, in the order they were added.
+    /// </summary>
+    public class WWeldaVoServers : IWWeldaVoServers
+    {
+        private readonly List<IWWeldaVoServer> _servers = new List<IWWeldaVoServer>();
+
+        public int Count => _servers.Count;
+
+        public void Add(IWWeldaVoServer server) => _servers.Add(server);
+
+        public void Remove(IWWeldaVoServer server) => _servers.Remove(server);
+
+        public IEnumerator GetEnumerator() => _servers.GetEnumerator();
+    }
+
+    /// <summary>
+    /// The process's server manager: the known servers, the preferred one, the client options,
+    /// and the user configuration file they are saved in.
+    /// </summary>
+    public class WServerMgr
+    {
+        private static readonly Lazy<WServerMgr> _instance = new Lazy<WServerMgr>(() => new WServerMgr());
+        private IWWeldaVoServer _preferredServer;
+
+        public static WServerMgr Instance => _instance.Value;
+
+        public static WServerMgr InstanceEx => _instance.Value;
+
+        /// <summary>
+        /// The folder of the user's configuration files.
+        /// </summary>
+        public static string ConfigFolder => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "weldaVo", "Work", "Configs");
+
+        private WServerMgr()
+        {
+            UserConfigureFile = Path.Combine(ConfigFolder, "user_config.xml");
+            Options = WOptionsManager.Load(Path.Combine(ConfigFolder, "imWorkOptions.xml"));
+            IWWeldaVoServer preferred = null;
+            AllServers = WUserConfigureFile.CreateInstance(UserConfigureFile).Load(ref preferred) as WWeldaVoServers ?? new WWeldaVoServers();
+            _preferredServer = preferred;
+        }
+
+        public string UserConfigureFile { get; }
+
+        public IWOptions Options { get; }
+
+        public WWeldaVoServers AllServers { get; }
+
+        /// <summary>
+        /// The server commands use when none is named; setting it adds it to the known servers.
+        /// </summary>
+        public IWWeldaVoServer PreferredServer
+        {
+            get => _preferredServer;
+            set
+            {
+                if (value != null)
+                    AddUpdateServer(value);
+                _preferredServer = value;
+            }
+        }
+
+        /// <summary>
+        /// Adds the server, or replaces the known server with the same address.
+        /// </summary>
+        public void AddUpdateServer(IWWeldaVoServer server)
+        {
+            var known = GetServerByUrl(server?.Url);
+            if (known == server || server == null)
+                return;
+            if (known != null)
+            {
+                AllServers.Remove(known);
+                if (_preferredServer == known)
+                    _preferredServer = server;
+            }
+            AllServers.Add(server);
+        }
+
+        /// <summary>
+        /// The known server with this display name or address.
+        /// </summary>
+        public IWWeldaVoServer GetServerByServerName(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            return AllServers.Cast<IWWeldaVoServer>().FirstOrDefault(s =>
+                string.Equals(s.Display_name, name, StringComparison.OrdinalIgnoreCase)) ?? GetServerByUrl(name);
+        }
+
+        public IWWeldaVoServer GetServerByUrl(string url)
+        {
+            if (string.IsNullOrEmpty(url))
+                return null;
+            url = url.Trim().TrimEnd('/');
+            return AllServers.Cast<IWWeldaVoServer>().FirstOrDefault(s =>
+                string.Equals(s.Url, url, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(s.RestHostUrl, url, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

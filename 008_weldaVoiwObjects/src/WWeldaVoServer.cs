@@ -1,0 +1,143 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using weldaVo.Common.Properties;
+using weldaVo.iwCommands;
+using weldaVo.IWInterfaces;
+using weldaVo.iwRestServices;
+using weldaVo.Utilities;
+
+namespace weldaVo.iwObjects
+{
+    /// <summary>
+    /// A document server: its address, its REST session and its connection state.
+    /// </summary>
+    public class WWeldaVoServer : IWWeldaVoServer
+    {
+        private string _url;
+        private bool _tokenExpired;
+
+        public static WWeldaVoServer Create(string extensionId) => new WWeldaVoServer { ExtensionID = extensionId };
+
+        /// <summary>
+        /// The extension the server was created for, if any.
+        /// </summary>
+        public string ExtensionID { get; private set; }
+
+        /// <summary>
+        /// The server address; setting it starts a new REST session for that address.
+        /// </summary>
+        public string Url
+        {
+            get => _url;
+            set
+            {
+                _url = value?.Trim().TrimEnd('/');
+                var user = RestService?.LoginUser;
+                var password = RestService?.Password;
+                RestService = string.IsNullOrEmpty(_url) ? null
+                    : new WRestService(RestHostUrl) { LoginUser = user, Password = password };
+            }
+        }
+
+        public string Display_name => Uri.TryCreate(Url, UriKind.Absolute, out var uri) ? uri.Authority : Url;
+
+        public string RestHostUrl => string.IsNullOrEmpty(Url) ? null : Url + "/api";
+
+        public object Token => RestService?.Token;
+
+        public bool TokenExists => RestService?.Token != null;
+
+        public bool IsTokenExpired => _tokenExpired;
+
+        public string CustomerID => RestService?.CustomerID;
+
+        public string LoginUserID => RestService?.UserID;
+
+        public IWEnumLoginType LoginType => IWEnumLoginType.none;
+
+        public IWEnumConnectionMode IsConnected =>
+            TokenExists && !_tokenExpired ? IWEnumConnectionMode.iwConnectionModeActive : IWEnumConnectionMode.IW_MODE_NULL;
+
+        public bool IsReachable => RestService != null && RestService.Ping();
+
+        public WRestService RestService { get; private set; }
+
+        public WWeldaVoServer Clone()
+        {
+            var clone = Create(ExtensionID);
+            clone.Url = Url;
+            clone.RestService.LoginUser = RestService?.LoginUser;
+            clone.RestService.Password = RestService?.Password;
+            return clone;
+        }
+
+        /// <summary>
+        /// Logs in with the user and password the session holds. Without a password the login
+        /// form asks for the server address first; closing it cancels.
+        /// </summary>
+        public int AutoLogin(out int status, out string statusText)
+        {
+            Log.TraceEnter(Url);
+            if (string.IsNullOrEmpty(RestService?.Password) && !AskServerAddress())
+            {
+                status = 0;
+                statusText = "cancelled";
+                Log.TraceExit(statusText);
+                return 1;
+            }
+            int rc = RestService.Login();
+            _tokenExpired = false;
+            // 401 is an authentication failure, reported below 200 as the callers expect.
+            status = rc == 0 ? 0 : rc == 401 ? 1 : rc;
+            statusText = RestService.LastError;
+            Log.TraceExit($"{rc} {statusText}");
+            return rc == 0 ? 0 : 1;
+        }
+
+        private bool AskServerAddress()
+        {
+            var form = iwLoginForm.CreateInstance();
+            form.BaseWebAddress = Url;
+            form.Serverlist = WServerMgr.Instance.AllServers.Cast<IWWeldaVoServer>().Select(s => s.Url).ToList();
+            try
+            {
+                while (true)
+                {
+                    if (form.ShowForm() != DialogResult.OK)
+                        return false;
+                    if (!string.IsNullOrWhiteSpace(form.BaseWebAddress))
+                        break;
+                    form.SetLoginErrorInfo = LocalizableResources.E_LOGIN_FAILED;
+                }
+                if (form.BaseWebAddress.Trim().TrimEnd('/') != Url)
+                    Url = form.BaseWebAddress;
+                return true;
+            }
+            finally
+            {
+                form.DisposeForm();
+            }
+        }
+
+        /// <summary>
+        /// Marks the token expired when the server no longer accepts it, and logs in again when
+        /// the password is known.
+        /// </summary>
+        public void RefreshTokenIfExpired()
+        {
+            if (!TokenExists || RestService.IsSessionValid())
+                return;
+            _tokenExpired = true;
+            if (!string.IsNullOrEmpty(RestService.Password))
+                _tokenExpired = RestService.Login() != 0;
+        }
+
+        public void Logout()
+        {
+            RestService?.Logout();
+        }
+
+        public override string ToString() => Url;
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using weldaVo.Work.Tools.Host;
+
+namespace Work.Tests
+{
+    /// <summary>
+    /// The document server stand-in on a free loopback port, with two users, the library ACTIVE
+    /// holding three documents, and a second library.
+    /// </summary>
+    public sealed class StandIn : IDisposable
+    {
+        public readonly string Data = Path.Combine(Path.GetTempPath(), "work-standin-" + Guid.NewGuid().ToString("N"));
+        public readonly string Url;
+        private readonly WorkServer.Server _server;
+
+        public StandIn()
+        {
+            var docs = Directory.CreateDirectory(Path.Combine(Data, "libraries", "ACTIVE", "documents")).FullName;
+            Directory.CreateDirectory(Path.Combine(Data, "libraries", "ARCHIVE"));
+            File.WriteAllText(Path.Combine(Data, "users.txt"), "ann secret Ann Smith\nbob hunter2 Bob Jones\n");
+            File.WriteAllText(Path.Combine(docs, "12.1.json"), "{\"name\":\"Memo to staff\",\"comments\":\"first\",\"custom3\":\"C1\"}");
+            File.WriteAllText(Path.Combine(docs, "12.2.json"), "{\"name\":\"Memo to staff\",\"comments\":\"revised\",\"custom3\":\"C1\"}");
+            File.WriteAllText(Path.Combine(docs, "3.1.json"), "{\"name\":\"Lease\",\"custom3\":\"C2\"}");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://127.0.0.1:" + port;
+            _server = new WorkServer.Server(port, Data);
+            _server.Start();
+        }
+
+        /// <summary>
+        /// A host session logged on as ann, as the start makes one.
+        /// </summary>
+        public WHostSession Session(string password = "secret")
+        {
+            var session = new WHostSession(Url, "ann", password);
+            session.Logon();
+            return session;
+        }
+
+        public void Stop() => _server.Stop();
+
+        public void Dispose()
+        {
+            _server.Stop();
+            Directory.Delete(Data, true);
+        }
+    }
+}
