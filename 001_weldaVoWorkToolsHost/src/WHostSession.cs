@@ -64,13 +64,13 @@ namespace weldaVo.Work.Tools.Host
         public string GetLoginUserId() => Server.LoginUserID;
 
         /// <summary>
-        /// Logs off; 0 on success.
+        /// Logs off every known server through the logout command; 0 on success.
         /// </summary>
         int IWLogoffRequester.Execute()
         {
             try
             {
-                Server.Logout();
+                new iwCommands.WLogoutCmd().Execute();
                 return 0;
             }
             catch (Exception ex)

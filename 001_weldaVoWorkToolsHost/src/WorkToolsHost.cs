@@ -43,7 +43,7 @@ namespace weldaVo.Work.Tools.Host
                         items.Add(name, value);
                 }
             }
-            if (server == null || progId == null)
+            if (string.IsNullOrEmpty(server) || progId == null)
             {
                 Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]");
                 return 2;
@@ -71,8 +71,8 @@ namespace weldaVo.Work.Tools.Host
                     Console.WriteLine($"Execute failed: {ex.GetType().Name}: {ex.Message}");
                     result = -1;
                 }
-                Console.WriteLine($"Execute returned {result}");
-                Console.WriteLine($"CommandExecuteStatus: {command.CommandExecuteStatus}");
+                Console.WriteLine($"Execute returned: {result}");
+                Console.WriteLine($"CommandExecuteStatus: {StatusName(command.CommandExecuteStatus)}");
                 foreach (IWContextItem item in command.ContextItems ?? new WContextItems())
                     Console.WriteLine($"{item.Name} = {Describe(item.Object)}");
                 return result == 0 ? 0 : 1;
@@ -90,6 +90,13 @@ namespace weldaVo.Work.Tools.Host
                     .Cast<ProgIdAttribute>().Any(p => p.Value == progId)));
             return type == null ? null : (IWCommand)Activator.CreateInstance(type);
         }
+
+        /// <summary>
+        /// The first declared name of the status; the other names of a status share its value.
+        /// </summary>
+        private static string StatusName(IWCommandExecuteStatus status) =>
+            typeof(IWCommandExecuteStatus).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                .First(f => (IWCommandExecuteStatus)f.GetValue(null) == status).Name;
 
         private static string Describe(object value)
         {

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
 using Com.weldaVo;
+using weldaVo.Utilities;
 
 namespace weldaVo.iwCommands
 {

@@ -10,7 +10,6 @@ using System.Net;
 using Microsoft.Win32;
 using weldaVo.Common.Properties;
 using System.Web;
-using weldaVo.Common.Utilities;
 using ARSoft.Tools.Net.Dns;
 
 namespace weldaVo.iwCommands

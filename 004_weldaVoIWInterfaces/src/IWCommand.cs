@@ -49,6 +49,16 @@ namespace weldaVo.IWInterfaces
 
         bool IsUIVisible { get; set; }
 
+        /// <summary>
+        /// How many objects the command lets the user select.
+        /// </summary>
+        IWEnumSelectionType SelectionType { get; set; }
+
+        /// <summary>
+        /// The client options the command runs with.
+        /// </summary>
+        IWOptions Options { get; set; }
+
         ArrayList AcceptedContextItems { get; }
 
         ArrayList ReturnedContextItems { get; }

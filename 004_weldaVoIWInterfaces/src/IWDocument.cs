@@ -1,24 +1,413 @@
 using System;
+using System.Collections;
 
 namespace weldaVo.IWInterfaces
 {
     /// <summary>
-    /// A document on the server.
+    /// An object on a document server: a document, folder, workspace or shortcut. Its profile is a
+    /// set of attributes read and written by WSProfileAttributeID.
     /// </summary>
-    public interface IWDocument
+    public interface IWObject
     {
+        /// <summary>
+        /// The server's id of the object, as "DATABASE!number" or, for a document version,
+        /// "DATABASE!number.version".
+        /// </summary>
+        string ID { get; set; }
+
+        /// <summary>
+        /// The library (database) the object lives in.
+        /// </summary>
+        string Database { get; set; }
+
+        /// <summary>
+        /// The display name of the server the object came from.
+        /// </summary>
+        string ServerName { get; set; }
+
+        /// <summary>
+        /// The known server whose display name is ServerName, or null.
+        /// </summary>
+        IWWeldaVoServer Server { get; }
+
+        /// <summary>
+        /// The id made unique across servers ("server:id"), or null.
+        /// </summary>
+        string InternalID { get; }
+
+        /// <summary>
+        /// The object's weldaVo link ("iwl:dms=...&amp;&amp;lib=...&amp;&amp;num=...").
+        /// </summary>
+        string IWL { get; set; }
+
+        WSTypes WSType { get; set; }
+
+        /// <summary>
+        /// The attribute's value, or null when the profile does not hold it.
+        /// </summary>
+        object GetAttributeValueByID(WSProfileAttributeID attributeId);
+
+        /// <summary>
+        /// Sets the attribute; null, or a JSON null, removes it.
+        /// </summary>
+        void SetAttributeByID(WSProfileAttributeID attributeId, object value);
+    }
+
+    /// <summary>
+    /// A list of server objects.
+    /// </summary>
+    public interface IWObjects : IEnumerable
+    {
+        int Count { get; }
+
+        IWObject Item(int index);
+
+        void AddItem(IWObject wObject);
+    }
+
+    /// <summary>
+    /// A version of a document on the server, or a virtual one not uploaded yet, with the local
+    /// file it is kept in.
+    /// </summary>
+    public interface IWDocument : IWObject
+    {
+        /// <summary>
+        /// The document's name (the profile's "name").
+        /// </summary>
+        string Description { get; set; }
+
+        string DocExtension { get; set; }
+
+        /// <summary>
+        /// The server's document type, such as WORDX.
+        /// </summary>
+        string Type { get; set; }
+
+        string Author { get; set; }
+
+        string Class { get; }
+
+        long DocNum { get; }
+
+        long VersionNumber { get; }
+
+        /// <summary>
+        /// The local file of the document.
+        /// </summary>
+        string FilePath { get; set; }
+
+        /// <summary>
+        /// True for a document reserved on the server (or offline) and not uploaded yet.
+        /// </summary>
+        bool IsVirtual { get; set; }
+
+        string VirtualID { get; set; }
+
+        IWEnumVirtualDocumentType VirtualDocumentType { get; }
+
+        string workspace_id { get; set; }
+
+        string workspace_name { get; set; }
+
+        /// <summary>
+        /// The workspace the document is filed in, or null.
+        /// </summary>
+        IWWorkspace Workspace { get; }
+
+        string Parent_ID { get; set; }
+
+        /// <summary>
+        /// 1 when this is the latest version, else -1 (0 when not known).
+        /// </summary>
+        int IsLatest { get; set; }
+
+        /// <summary>
+        /// The id of the latest version.
+        /// </summary>
+        string Latest { get; set; }
+
         bool IsCheckedOut { get; }
 
         DateTime checkout_date { get; }
 
+        string checkout_path { get; set; }
+
+        string checkout_location { get; set; }
+
         DateTime EditDate { get; }
+
+        /// <summary>
+        /// The time the document's file was last changed, as the profile records it.
+        /// </summary>
+        DateTime FileModifyDate { get; }
+
+        bool HasAttachment { get; }
+
+        bool IsHiPaa { get; }
+
+        string content_type { get; set; }
+
+        /// <summary>
+        /// The checksum of the local file when its profile was written.
+        /// </summary>
+        string Hash { get; set; }
+
+        /// <summary>
+        /// True when the document carries its own weldaVo link.
+        /// </summary>
+        bool HasweldaVoLink { get; }
+
+        /// <summary>
+        /// Takes over the other document's weldaVo link (and its server) when it has one.
+        /// </summary>
+        void InheritiMangeLink(IWDocument other);
+
+        WSAccessRights EffectiveRights { get; }
+
+        /// <summary>
+        /// The users and groups with access to the document, or null when not known.
+        /// </summary>
+        IWACLs documentSecurity { get; set; }
+
+        /// <summary>
+        /// Named values the server sent beside the profile.
+        /// </summary>
+        IWAdditionalProperties AdditionalProperties { get; }
+
+        /// <summary>
+        /// The attributes the server reported as required but missing.
+        /// </summary>
+        WSProfileAttributeID[] RequiredFields { get; set; }
+
+        bool IsMostRecentActivity { get; set; }
+
+        int NativeTypeIndex { get; set; }
+
+        string NativeType { get; set; }
+
+        /// <summary>
+        /// The operations the server allows on the document, by lower-case name.
+        /// </summary>
+        IWOptionKeys Operations { get; set; }
+
+        /// <summary>
+        /// True when the attribute was set while changes were tracked.
+        /// </summary>
+        bool IsAttributeValueChanged(WSProfileAttributeID attributeId);
+    }
+
+    /// <summary>
+    /// An email filed as a document.
+    /// </summary>
+    public interface IWEmail : IWDocument
+    {
     }
 
     /// <summary>
     /// A workspace on the server.
     /// </summary>
-    public interface IWWorkspace
+    public interface IWWorkspace : IWObject
     {
+        string Name { get; set; }
+
+        string Owner { get; set; }
+
+        string Owner_Description { get; set; }
+
+        string Operator { get; set; }
+
+        bool Has_SubFolders { get; set; }
+
+        bool Is_Container_Saved_Search { get; set; }
+
+        bool Is_Content_Saved_Search { get; set; }
+
+        bool Is_External_as_normal { get; set; }
+
+        bool Is_Hidden { get; set; }
+
+        /// <summary>
+        /// The time of the last activity in the workspace.
+        /// </summary>
         DateTime ActivityDate { get; }
+    }
+
+    /// <summary>
+    /// A folder on the server.
+    /// </summary>
+    public interface IWFolder : IWObject
+    {
+        /// <summary>
+        /// The workspace the folder belongs to, or null.
+        /// </summary>
+        IWWorkspace Workspace { get; }
+    }
+
+    /// <summary>
+    /// A shortcut to a folder, workspace or saved search.
+    /// </summary>
+    public interface IWFolderShortcut : IWObject
+    {
+        string Folder_Type { get; set; }
+
+        string Parent_ID { get; set; }
+
+        bool Has_SubFolders { get; set; }
+
+        bool Is_Container_Saved_Search { get; set; }
+
+        bool Is_Content_Saved_Search { get; set; }
+
+        bool Is_External_as_normal { get; set; }
+
+        bool Is_Hidden { get; set; }
+
+        string TargetDatabase { get; set; }
+
+        string TargetFolder_Type { get; set; }
+
+        string TargetID { get; set; }
+
+        string TargetSubType { get; set; }
+
+        WSTypes TargetWStype { get; set; }
+    }
+
+    /// <summary>
+    /// A shortcut to a workspace.
+    /// </summary>
+    public interface IWWorkspaceShortcut : IWObject
+    {
+        string Owner { get; set; }
+
+        string Parent_ID { get; set; }
+
+        bool Has_SubFolders { get; set; }
+
+        bool Is_Container_Saved_Search { get; set; }
+
+        bool Is_Content_Saved_Search { get; set; }
+
+        bool Is_External_as_normal { get; set; }
+
+        bool Is_Hidden { get; set; }
+    }
+
+    /// <summary>
+    /// A shortcut to a document.
+    /// </summary>
+    public interface IWDocumentShortcut : IWObject
+    {
+    }
+
+    /// <summary>
+    /// One user's or group's access to an object; the names are those of the server's JSON.
+    /// </summary>
+    public interface IWACL
+    {
+        string id { get; set; }
+
+        string name { get; set; }
+
+        /// <summary>
+        /// "user" or "group".
+        /// </summary>
+        string type { get; set; }
+
+        string sid { get; set; }
+
+        WSAccessRights access { get; set; }
+
+        /// <summary>
+        /// The access as the server names it: read, read_write, full_access or remove.
+        /// </summary>
+        string access_level { get; set; }
+    }
+
+    /// <summary>
+    /// An object's access list, at most one entry an id.
+    /// </summary>
+    public interface IWACLs : IEnumerable
+    {
+        int Count { get; }
+
+        void Add(IWACL acl);
+
+        IWACL ItemById(string id);
+
+        void RemoveById(string id);
+
+        void Clear();
+    }
+
+    /// <summary>
+    /// A named value the server sent beside a profile.
+    /// </summary>
+    public interface IWAdditionalProperty
+    {
+        string Name { get; }
+
+        string Value { get; set; }
+    }
+
+    /// <summary>
+    /// The named values the server sent beside a profile, in their order.
+    /// </summary>
+    public interface IWAdditionalProperties : IEnumerable
+    {
+        int Count { get; }
+
+        /// <summary>
+        /// Adds the value, or replaces the value of the same name.
+        /// </summary>
+        void AddItem(string name, string value);
+    }
+
+    /// <summary>
+    /// Option values by name.
+    /// </summary>
+    public interface IWOptionKeys : IEnumerable
+    {
+        int Count { get; }
+
+        /// <summary>
+        /// Adds the value, or replaces the value of the same name.
+        /// </summary>
+        void Add(string name, string value);
+    }
+
+    /// <summary>
+    /// A document type of the server and the application extension it stands for.
+    /// </summary>
+    public interface IWAppType
+    {
+        string ID { get; }
+
+        string App_Extension { get; }
+    }
+
+    /// <summary>
+    /// The server's document types.
+    /// </summary>
+    public interface IWAppTypes : IEnumerable
+    {
+        int Count { get; }
+
+        /// <summary>
+        /// The type for the file extension (with or without its dot, in any case), or null.
+        /// </summary>
+        IWAppType ItemByApp_Extension(string extension);
+    }
+
+    /// <summary>
+    /// What the command that put a document on disk wants the next one to know about it; it is
+    /// kept beside the document's file.
+    /// </summary>
+    public interface IWDocumentInteropContext
+    {
+        /// <summary>
+        /// True when the profile was requested for the document.
+        /// </summary>
+        bool RequestedProfile { get; set; }
     }
 }

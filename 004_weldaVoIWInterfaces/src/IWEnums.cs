@@ -1,7 +1,8 @@
 namespace weldaVo.IWInterfaces
 {
     /// <summary>
-    /// The state a command's Execute leaves it in; a command starts out ready.
+    /// The state a command's Execute leaves it in; a command starts out ready. The names of one
+    /// state share its value; the first name of each state is the one reports show.
     /// </summary>
     public enum IWCommandExecuteStatus
     {
@@ -10,8 +11,8 @@ namespace weldaVo.IWInterfaces
         iwCmdExecutable = 0,
         iwCmdExecuteStatusReady = 0,
         // running or waiting
-        iCES_INPROGRESS = 1,
         IW_COMMAND_RUNNING = 1,
+        iCES_INPROGRESS = 1,
         IW_COMMAND_STATUS_INPROGRESS = 1,
         iwCESPending = 1,
         iwCmdExecuting = 1,
@@ -28,6 +29,7 @@ namespace weldaVo.IWInterfaces
         iwXStatusRunning = 1,
         kAttempted = 1,
         // ended well
+        iwCommandExecuteSucceeded = 2,
         CMDEXESTAT_OK = 2,
         ExecutionSuccess = 2,
         iCES_SUCCEEDED = 2,
@@ -45,7 +47,6 @@ namespace weldaVo.IWInterfaces
         IWCommandExecuteCompleted = 2,
         iwCommandExecuteCompleted = 2,
         iwCommandExecuteStatus_ExecSucceeded = 2,
-        iwCommandExecuteSucceeded = 2,
         iwCommandSucceeded = 2,
         iwExecuteComplete = 2,
         iwNoError = 2,
@@ -56,6 +57,7 @@ namespace weldaVo.IWInterfaces
         Saved = 2,
         Success = 2,
         // cancelled or aborted by the user
+        iwCommandExecuteCancelled = 3,
         Cancelled = 3,
         CMDEXESTAT_CANCELLED = 3,
         imCommandUserCancel = 3,
@@ -70,7 +72,6 @@ namespace weldaVo.IWInterfaces
         iwCOMMAND_EXECUTE_CANCELED = 3,
         iwCommandExecuteAborted = 3,
         iwCommandExecuteCancel = 3,
-        iwCommandExecuteCancelled = 3,
         IWCommandExecuteCancelled = 3,
         iwCommandUserCanceled = 3,
         iwExec_canceled = 3,
@@ -81,6 +82,7 @@ namespace weldaVo.IWInterfaces
         iwXStatusCanceled = 3,
         UserCanceled = 3,
         // no connection to the server
+        NotConnected = 4,
         iwCESNoConnection = 4,
         iwCmdStatusNotConnected = 4,
         iwCOMMAND_EXECUTE_LOGIN_FAILED = 4,
@@ -89,7 +91,6 @@ namespace weldaVo.IWInterfaces
         iwServerOffline = 4,
         kResolveOffline = 4,
         NoConnectionFailure = 4,
-        NotConnected = 4,
         // missing or invalid context items
         InvalidContextItem = 5,
         iwCmdStatusInvalid = 5,
@@ -104,6 +105,7 @@ namespace weldaVo.IWInterfaces
         iwCommandNotAllowed = 6,
         kNotExecuted = 6,
         // failed
+        iwCommandExecuteFailed = 7,
         CMDEXESTAT_FAILED = 7,
         CMDEXESTAT_FAILEDINIT = 7,
         Error = 7,
@@ -124,7 +126,6 @@ namespace weldaVo.IWInterfaces
         iwCmdStatusFailed = 7,
         iwCOMMAND_EXECUTE_FAILED = 7,
         iwCommandExecuteFail = 7,
-        iwCommandExecuteFailed = 7,
         IWCommandExecuteFailed = 7,
         iwCommandExecuteStatus_ExecFailed = 7,
         iwCommandFailed = 7,

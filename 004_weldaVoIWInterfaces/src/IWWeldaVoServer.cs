@@ -45,6 +45,26 @@ namespace weldaVo.IWInterfaces
         WRestService RestService { get; }
 
         /// <summary>
+        /// True while the server is connected (IsConnected is online).
+        /// </summary>
+        bool Connected { get; }
+
+        /// <summary>
+        /// The logged-in user, or null.
+        /// </summary>
+        IWUser LoginUser { get; }
+
+        /// <summary>
+        /// The REST calls on the server's objects.
+        /// </summary>
+        IWRestAgency RestAgency { get; }
+
+        /// <summary>
+        /// The server's document types by file extension.
+        /// </summary>
+        IWAppTypes TypesMapping { get; }
+
+        /// <summary>
         /// Logs in; 0 on success. status is 0 when the user cancelled, below 200 for an
         /// authentication failure, else the HTTP status.
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Net;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
 
@@ -19,7 +20,7 @@ namespace weldaVo.iwObjects
     /// Base of the commands: their presentation, their context items and status, and the events
     /// that tell the host how Execute ended.
     /// </summary>
-    public abstract class WBaseCommand : IWCommand
+    public abstract class WBaseCommand : IWCommand, IWCmdException
     {
         protected const string _WELDAVO_COMMAND_CUSTOM_PROPERTIES_ = "weldaVo.Command.CustomProperties";
 
@@ -45,6 +46,8 @@ namespace weldaVo.iwObjects
         public IWCommandExecuteStatus CommandExecuteStatus { get; set; }
 
         public bool IsUIVisible { get; set; } = true;
+
+        public IWEnumSelectionType SelectionType { get; set; }
 
         /// <summary>
         /// The client options; those of the server manager unless set.
@@ -90,10 +93,42 @@ namespace weldaVo.iwObjects
             ExecuteSucceeded?.Invoke(this, ref context, ref status);
         }
 
-        protected void Fire_ExecuteFailed(Exception error, ref object context, ref IWEnumCallbackStatusType status)
+        protected internal void Fire_ExecuteFailed(Exception error, ref object context, ref IWEnumCallbackStatusType status)
         {
             Log.Error($"{Name} failed", error);
             ExecuteFailed?.Invoke(this, error, ref context, ref status);
+        }
+
+        /// <summary>
+        /// Records a failed server call: the status becomes NoConnectionFailure when the server
+        /// did not answer, else Failed; ExecuteFailed is fired and the error shown when the UI is
+        /// visible.
+        /// </summary>
+        public virtual void CheckWebException(WebException exception)
+        {
+            var response = exception?.Response as HttpWebResponse;
+            CommandExecuteStatus = response == null ? IWCommandExecuteStatus.NoConnectionFailure : IWCommandExecuteStatus.Failed;
+            Fail(exception, $"{Name}: server call failed ({(response != null ? (int)response.StatusCode : -1)})", false);
+        }
+
+        /// <summary>
+        /// Records any other failure: the status becomes Failed, ExecuteFailed is fired and the
+        /// error shown when the UI is visible or showErrorBox is set.
+        /// </summary>
+        public virtual void CheckCommonException(Exception exception, string source = null, bool showErrorBox = false)
+        {
+            CommandExecuteStatus = IWCommandExecuteStatus.Failed;
+            Fail(exception, source ?? Name, showErrorBox);
+        }
+
+        private void Fail(Exception exception, string source, bool showErrorBox)
+        {
+            object context = ContextItems;
+            var status = IWEnumCallbackStatusType.iwFailed;
+            Fire_ExecuteFailed(exception, ref context, ref status);
+            bool noDialogs = ContextItems?.ObjectByName("weldaVo.UnitTest") != null;
+            using (new EnableThemingInScope(true))
+                iwErrorBox.Show(exception, source, null, (IsUIVisible || showErrorBox) && !noDialogs);
         }
 
         protected void Fire_OnCancel()

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using weldaVo.IWInterfaces;
@@ -26,6 +27,29 @@ namespace weldaVo.iwObjects
         public static string GetOptionValue(IWOptions options, string section, string name, string defaultValue)
         {
             return (string)(options as WOptions)?.Root.Element(section)?.Element(name) ?? defaultValue;
+        }
+
+        /// <summary>
+        /// The option as a flag: true/false, or a number (0 is false); the default when it is
+        /// missing or neither.
+        /// </summary>
+        public static bool GetOptionValueAsBoolean(IWOptions options, string section, string name, bool defaultValue)
+        {
+            string value = GetOptionValue(options, section, name, null)?.Trim();
+            if (bool.TryParse(value, out bool flag))
+                return flag;
+            if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number))
+                return number != 0;
+            return defaultValue;
+        }
+
+        /// <summary>
+        /// The option as a whole number; the default when it is missing or not a number.
+        /// </summary>
+        public static int GetOptionValueAsInt(IWOptions options, string section, string name, int defaultValue)
+        {
+            string value = GetOptionValue(options, section, name, null)?.Trim();
+            return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number) ? number : defaultValue;
         }
     }
 }

@@ -101,6 +101,38 @@ namespace weldaVo.iwObjects
                 string.Equals(s.Display_name, name, StringComparison.OrdinalIgnoreCase)) ?? GetServerByUrl(name);
         }
 
+        /// <summary>
+        /// The server of the object (by its server name), else the preferred server, logged in
+        /// when it is not connected yet. The login is skipped when it would have to ask for a
+        /// password while the context items carry weldaVo.UnitTest. Null when no server is known.
+        /// </summary>
+        public IWWeldaVoServer Connect2DocServerByWObject(IWObject wObject, IWContextItems contextItems)
+        {
+            IWWeldaVoServer server = wObject?.Server ?? PreferredServer;
+            if (server == null)
+            {
+                Log.Warn($"no server for {wObject?.ID} ({wObject?.ServerName})");
+                return null;
+            }
+            if (!server.Connected)
+            {
+                bool noDialogs = contextItems?.ObjectByName("weldaVo.UnitTest") != null;
+                if (noDialogs && string.IsNullOrEmpty(server.RestService?.Password))
+                    Log.Warn($"{server.Display_name} is not connected and may not ask for a login");
+                else if (server.AutoLogin(out int status, out string statusText) != 0)
+                    Log.Warn($"login to {server.Display_name} failed: {status} {statusText}");
+            }
+            return server;
+        }
+
+        /// <summary>
+        /// The document's server, connected as Connect2DocServerByWObject does it.
+        /// </summary>
+        public IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems)
+        {
+            return Connect2DocServerByWObject(wDoc, contextItems);
+        }
+
         public IWWeldaVoServer GetServerByUrl(string url)
         {
             if (string.IsNullOrEmpty(url))
@@ -109,6 +141,20 @@ namespace weldaVo.iwObjects
             return AllServers.Cast<IWWeldaVoServer>().FirstOrDefault(s =>
                 string.Equals(s.Url, url, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(s.RestHostUrl, url, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Connects to the named server (the preferred one when no name is given) through
+        /// WSnapConnectCmd; 1 when connected, with the server in server.
+        /// </summary>
+        public long SnapConnect(string serverName, ref IWWeldaVoServer server, IWContextItems contextItems)
+        {
+            var cmd = new WSnapConnectCmd { ContextItems = contextItems ?? new WContextItems(), weldaVoServer = server };
+            if (!string.IsNullOrEmpty(serverName))
+                cmd.ContextItems.Add("weldaVo.Selected.ServerName", serverName);
+            cmd.Execute();
+            server = cmd.weldaVoServer;
+            return server != null && server.IsConnected == IWEnumConnectionMode.iwConnectionModeActive ? 1 : 0;
         }
     }
 }

@@ -16,6 +16,7 @@ namespace weldaVo.iwObjects
     {
         private string _url;
         private bool _tokenExpired;
+        private IWRestAgency _restAgency;
 
         public static WWeldaVoServer Create(string extensionId) => new WWeldaVoServer { ExtensionID = extensionId };
 
@@ -63,6 +64,23 @@ namespace weldaVo.iwObjects
 
         public WRestService RestService { get; private set; }
 
+        public bool Connected => IsConnected == IWEnumConnectionMode.ONLINE;
+
+        /// <summary>
+        /// The logged-in user as the login answered, or null before a login.
+        /// </summary>
+        public IWUser LoginUser => TokenExists ? new WUser(RestService.UserID, RestService.FullName) : null;
+
+        /// <summary>
+        /// The REST calls on the server's objects.
+        /// </summary>
+        public IWRestAgency RestAgency => _restAgency ?? (_restAgency = new WRestAgency(this));
+
+        /// <summary>
+        /// The server's document types; empty until they are added.
+        /// </summary>
+        public IWAppTypes TypesMapping { get; } = new WAppTypes();
+
         public WWeldaVoServer Clone()
         {
             var clone = Create(ExtensionID);
@@ -95,6 +113,10 @@ namespace weldaVo.iwObjects
             return rc == 0 ? 0 : 1;
         }
 
+        /// <summary>
+        /// Shows the login form until it gives the address of a server that answers; false when
+        /// the user closes it.
+        /// </summary>
         private bool AskServerAddress()
         {
             var form = iwLoginForm.CreateInstance();
@@ -102,17 +124,19 @@ namespace weldaVo.iwObjects
             form.Serverlist = WServerMgr.Instance.AllServers.Cast<IWWeldaVoServer>().Select(s => s.Url).ToList();
             try
             {
-                while (true)
+                while (form.ShowForm() == DialogResult.OK)
                 {
-                    if (form.ShowForm() != DialogResult.OK)
-                        return false;
-                    if (!string.IsNullOrWhiteSpace(form.BaseWebAddress))
-                        break;
-                    form.SetLoginErrorInfo = LocalizableResources.E_LOGIN_FAILED;
+                    var address = form.BaseWebAddress?.Trim().TrimEnd('/');
+                    if (!string.IsNullOrEmpty(address))
+                    {
+                        if (address != Url)
+                            Url = address;
+                        if (IsReachable)
+                            return true;
+                    }
+                    form.SetLoginErrorInfo = LocalizableResources.IDS_ACTIVITY_ERROR_SERVEROFFLINE;
                 }
-                if (form.BaseWebAddress.Trim().TrimEnd('/') != Url)
-                    Url = form.BaseWebAddress;
-                return true;
+                return false;
             }
             finally
             {

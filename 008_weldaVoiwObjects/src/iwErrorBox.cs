@@ -15,5 +15,15 @@ namespace weldaVo.iwObjects
             Log.PublishException(ExceptionType.Error, ex, source);
             MessageBox.Show(ex.Message, LocalizableResources._WELDAVO_NORMAL, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
+
+        /// <summary>
+        /// Logs the error and, with showDialog, shows it over the owner window (null for none).
+        /// </summary>
+        public static void Show(Exception ex, string source, IWin32Window owner, bool showDialog)
+        {
+            Log.PublishException(ExceptionType.Error, ex, source);
+            if (showDialog)
+                MessageBox.Show(owner, ex.Message, LocalizableResources._WELDAVO_NORMAL, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
     }
 }

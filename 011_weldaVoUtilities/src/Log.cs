@@ -84,6 +84,15 @@ namespace weldaVo.Utilities
         public static void TraceEnter(LogTraceFlags flags, [CallerMemberName] string member = "")
             => Write(Level.Debug, member, "enter [" + flags + "]");
 
+        /// <summary>
+        /// A trace entry at one of the TracerItem levels.
+        /// </summary>
+        public static void TraceEnter(int traceLevel, [CallerMemberName] string member = "")
+            => Write(Level.Debug, member, "enter");
+
+        public static void TraceExit(int traceLevel, [CallerMemberName] string member = "")
+            => Write(Level.Debug, member, "exit");
+
         public static void TraceExit(string message = null, [CallerMemberName] string member = "")
             => Write(Level.Debug, member, "exit" + (message == null ? "" : ": " + message));
 

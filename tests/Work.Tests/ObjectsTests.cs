@@ -12,39 +12,26 @@ namespace Work.Tests
 {
     public class ObjectsTests
     {
-        private class Doc : IWDocument
-        {
-            public string Name;
-            public bool IsCheckedOut { get; set; }
-            public DateTime checkout_date { get; set; }
-            public DateTime EditDate { get; set; }
-        }
-
-        private class Workspace : IWWorkspace
-        {
-            public DateTime ActivityDate { get; set; }
-        }
-
         [Fact]
         public void DatetimeComparerPutsNewestFirst()
         {
             var docs = new[]
             {
-                new Doc { Name = "old", EditDate = new DateTime(2026, 1, 1) },
-                new Doc { Name = "new", EditDate = new DateTime(2026, 6, 1) },
-                new Doc { Name = "mid", EditDate = new DateTime(2026, 3, 1) },
+                new WDocument { Description = "old", EditDate = new DateTime(2026, 1, 1) },
+                new WDocument { Description = "new", EditDate = new DateTime(2026, 6, 1) },
+                new WDocument { Description = "mid", EditDate = new DateTime(2026, 3, 1) },
             };
             var comparer = new WDatetimeComparer();
             Array.Sort(docs, comparer);
-            Assert.Equal(new[] { "new", "mid", "old" }, docs.Select(d => d.Name));
+            Assert.Equal(new[] { "new", "mid", "old" }, docs.Select(d => d.Description));
 
             // Two checked-out documents go by their checkout dates, not their edit dates.
-            var a = new Doc { IsCheckedOut = true, EditDate = new DateTime(2026, 6, 1), checkout_date = new DateTime(2026, 1, 1) };
-            var b = new Doc { IsCheckedOut = true, EditDate = new DateTime(2026, 1, 1), checkout_date = new DateTime(2026, 6, 1) };
+            var a = new WDocument { IsCheckedOut = true, EditDate = new DateTime(2026, 6, 1), checkout_date = new DateTime(2026, 1, 1) };
+            var b = new WDocument { IsCheckedOut = true, EditDate = new DateTime(2026, 1, 1), checkout_date = new DateTime(2026, 6, 1) };
             Assert.True(comparer.Compare(b, a) < 0);
 
-            var older = new Workspace { ActivityDate = new DateTime(2025, 1, 1) };
-            var newer = new Workspace { ActivityDate = new DateTime(2026, 1, 1) };
+            var older = new WWorkspace { ActivityDate = new DateTime(2025, 1, 1) };
+            var newer = new WWorkspace { ActivityDate = new DateTime(2026, 1, 1) };
             Assert.True(comparer.Compare(newer, older) < 0);
             Assert.True(comparer.Compare(older, a) < 0);
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
-using IMA = IManExtNet;
 using IMAU = weldaVo.Utilities;
 using System.Runtime.InteropServices;
 

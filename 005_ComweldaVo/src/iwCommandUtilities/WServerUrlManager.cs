@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
-using IMA = IManExtNet;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

@@ -1,0 +1,70 @@
+using weldaVo.iwObjects;
+
+namespace weldaVo.IWInterfaces
+{
+    /// <summary>
+    /// The REST calls a server offers, grouped by the objects they work on.
+    /// </summary>
+    public interface IWRestAgency
+    {
+        /// <summary>
+        /// The calls on documents.
+        /// </summary>
+        IWDocumentAgent DocumentAgent { get; }
+    }
+
+    /// <summary>
+    /// The REST calls on documents. A call that fails returns null (or an empty id) and leaves
+    /// the reason in the agent's IWRestAgentStatus.
+    /// </summary>
+    public interface IWDocumentAgent
+    {
+        /// <summary>
+        /// The profile of the document version with the object's id, or null.
+        /// </summary>
+        IWDocument GetDocument(IWObject wObject);
+
+        /// <summary>
+        /// The documents of the library that match the query (field names and values), sorted by
+        /// number and version; null when the search failed, with noAccess true when the server
+        /// refused it.
+        /// </summary>
+        IWDocument[] GetDocuments(string database, WRestQuery query, out bool noAccess);
+
+        /// <summary>
+        /// Reserves a new document number in the library and returns its id.
+        /// </summary>
+        string GetVirtualDocument(string database);
+
+        /// <summary>
+        /// Reserves a new version of the document and returns its id.
+        /// </summary>
+        string GetVirtualVersion(IWDocument wDoc);
+    }
+
+    /// <summary>
+    /// How an agent's last REST call ended.
+    /// </summary>
+    public interface IWRestAgentStatus
+    {
+        /// <summary>
+        /// The error message of the last call, empty when it succeeded.
+        /// </summary>
+        string LastRequestError { get; }
+
+        /// <summary>
+        /// The HTTP status of the last call; -1 when the server did not answer.
+        /// </summary>
+        int LastReturnCode { get; }
+    }
+
+    /// <summary>
+    /// The user logged in to a server.
+    /// </summary>
+    public interface IWUser
+    {
+        string id { get; }
+
+        string full_name { get; }
+    }
+}

@@ -1,0 +1,201 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using weldaVo.IWInterfaces;
+using weldaVo.iwObjects;
+using weldaVo.Utilities;
+
+namespace Com.weldaVo.iwCommandUtilities
+{
+    /// <summary>
+    /// Where documents are kept on disk and how they are named. A document's file is
+    /// SysWorkFolder.DocumentRoot\&lt;workspace&gt;\&lt;name&gt; (&lt;number&gt;.&lt;version&gt;).&lt;extension&gt;,
+    /// the workspace folder being the workspace's name, else the library's; a virtual document
+    /// takes its number and version from its virtual id ("offline!42.0" gives "(42.0)").
+    /// </summary>
+    public static class WDocumentManager
+    {
+        private static readonly char[] InvalidNameChars =
+            Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).Distinct().ToArray();
+
+        /// <summary>
+        /// A document known only by its id ("DATABASE!number.version"), or null for no id.
+        /// </summary>
+        public static IWDocument GetPartialDocumentInfoFromID(string id)
+        {
+            return string.IsNullOrEmpty(id) ? null : new WPartialDocument(id);
+        }
+
+        /// <summary>
+        /// A copy of the document made the virtual document with the reserved id: VirtualID is
+        /// docId, ID and the library are taken from docId when the document has none, and
+        /// FilePath is the file the document will be saved to (its folder is created).
+        /// </summary>
+        public static WDocument GetVirtualWDocumentFromID(string docId, IWDocument wDoc, IWOptions wOptions)
+        {
+            if (string.IsNullOrEmpty(docId))
+                throw new ArgumentNullException(nameof(docId));
+            WDocument virtualDoc = CopyOf(wDoc);
+            virtualDoc.VirtualID = docId;
+            virtualDoc.IsVirtual = true;
+            virtualDoc.VirtualDocumentType = IWEnumVirtualDocumentType.iwVirtualDocument;
+            if (string.IsNullOrEmpty(virtualDoc.ID))
+                virtualDoc.ID = docId;
+            if (string.IsNullOrEmpty(virtualDoc.Database))
+                virtualDoc.Database = WDocProfileManager.GetDBNumVerFromID(docId, out _, out _);
+            virtualDoc.FilePath = GetDocumentFullPath(virtualDoc, wOptions, false, true);
+            Log.Debug($"virtual document {docId}: {virtualDoc.FilePath}");
+            return virtualDoc;
+        }
+
+        /// <summary>
+        /// A copy of the document made the virtual new version with the reserved id: it keeps
+        /// the document's id, VirtualID is docId, and FilePath is newFileName, or else the file
+        /// the version will be saved to.
+        /// </summary>
+        public static IWDocument GetVirtualWDocumentFromID(IWDocument wDoc, string docId, string newFileName, IWOptions wOptions)
+        {
+            if (wDoc == null)
+                throw new ArgumentNullException(nameof(wDoc));
+            if (string.IsNullOrEmpty(docId))
+                throw new ArgumentNullException(nameof(docId));
+            WDocument virtualDoc = CopyOf(wDoc);
+            virtualDoc.VirtualID = docId;
+            virtualDoc.IsVirtual = true;
+            virtualDoc.VirtualDocumentType = IWEnumVirtualDocumentType.kVirtualDocSaveAsNewVersion;
+            virtualDoc.FilePath = !string.IsNullOrEmpty(newFileName) ? newFileName : GetDocumentFullPath(virtualDoc, wOptions, false, true);
+            return virtualDoc;
+        }
+
+        /// <summary>
+        /// The document's name for messages: numPLUSname gives "12.1 - Memo", FormatTypeID the
+        /// id, every other format "Memo (12.1)".
+        /// </summary>
+        public static string GetFormattedFileName(IWDocument wDoc, IWOptions wOptions, IWEnumCaptionFormatType formatType)
+        {
+            if (wDoc == null)
+                return string.Empty;
+            GetNumbers(wDoc, out long number, out long version);
+            string numbers = string.Format(CultureInfo.InvariantCulture, "{0}.{1}", number, version);
+            switch (formatType)
+            {
+                case IWEnumCaptionFormatType.numPLUSname:
+                    return string.IsNullOrEmpty(wDoc.Description) ? numbers : $"{numbers} - {wDoc.Description}";
+                case IWEnumCaptionFormatType.FormatTypeID:
+                    return wDoc.ID ?? string.Empty;
+                default:
+                    return string.IsNullOrEmpty(wDoc.Description) ? numbers : $"{wDoc.Description} ({numbers})";
+            }
+        }
+
+        /// <summary>
+        /// True when the document's local file changed since its profile was written: its
+        /// checksum differs from the profile's hash, or, without a hash (or with timeOnly), its
+        /// last write time differs from the profile's file edit date. False when the file is
+        /// missing or nothing is known to compare with.
+        /// </summary>
+        public static bool IsWorkSiteFileModified(IWDocument wDoc, IWOptions wOptions = null, bool timeOnly = false)
+        {
+            if (wDoc == null || FileUtil.FileExists(wDoc.FilePath) != 1)
+                return false;
+            if (!timeOnly && !string.IsNullOrEmpty(wDoc.Hash))
+                return !string.Equals(FileUtil.GetFileChecksum(wDoc.FilePath), wDoc.Hash, StringComparison.OrdinalIgnoreCase);
+            if (wDoc.FileModifyDate == DateTime.MinValue)
+                return false;
+            return MiscUtility.IsSameTime(File.GetLastWriteTimeUtc(wDoc.FilePath), wDoc.FileModifyDate) != 0;
+        }
+
+        /// <summary>
+        /// True when the path lies under the document root, where the client keeps the documents
+        /// it works with.
+        /// </summary>
+        public static bool IsDocumentInRecent(IWCommand wCmd, string filePath)
+        {
+            if (string.IsNullOrEmpty(filePath))
+                return false;
+            try
+            {
+                string root = Path.GetFullPath(SysWorkFolder.DocumentRoot).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                return Path.GetFullPath(filePath).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception ex)
+            {
+                Log.PublishException(ExceptionType.EX_EXPECTED, ex, filePath);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The file the document is kept in (see the class). With serverCopy the name ends in
+        /// " server copy", a place for the server's copy beside a locally changed file; with
+        /// createFolder the folder is created.
+        /// </summary>
+        public static string GetDocumentFullPath(IWDocument wDoc, IWOptions wOptions, bool serverCopy, bool createFolder = false)
+        {
+            if (wDoc == null)
+                throw new ArgumentNullException(nameof(wDoc));
+            string workspace = !string.IsNullOrEmpty(wDoc.workspace_name) ? wDoc.workspace_name
+                : wDoc.Workspace?.Name ?? wDoc.Database;
+            string folder = string.IsNullOrEmpty(workspace) ? SysWorkFolder.DocumentRoot
+                : Path.Combine(SysWorkFolder.DocumentRoot, ToFileName(workspace));
+            if (createFolder)
+                Directory.CreateDirectory(folder);
+
+            string name = GetFormattedFileName(wDoc, wOptions, IWEnumCaptionFormatType.iwCaptionFormatTypeDisplay);
+            if (serverCopy)
+                name += " server copy";
+            string extension = wDoc.DocExtension?.TrimStart('.');
+            return Path.Combine(folder, ToFileName(name) + (string.IsNullOrEmpty(extension) ? "" : "." + extension));
+        }
+
+        /// <summary>
+        /// The text made a file or folder name: characters that names may not hold become "_".
+        /// </summary>
+        internal static string ToFileName(string text)
+        {
+            var name = new string((text ?? string.Empty).Select(c => InvalidNameChars.Contains(c) ? '_' : c).ToArray()).Trim().TrimEnd('.');
+            return name.Length == 0 ? "_" : name;
+        }
+
+        /// <summary>
+        /// The number and version the document goes by: a virtual document's from its virtual id,
+        /// else its own (or its id's when it has none).
+        /// </summary>
+        private static void GetNumbers(IWDocument wDoc, out long number, out long version)
+        {
+            if (wDoc.IsVirtual && !string.IsNullOrEmpty(wDoc.VirtualID))
+            {
+                WDocProfileManager.GetDBNumVerFromID(wDoc.VirtualID, out number, out version);
+                return;
+            }
+            number = wDoc.DocNum;
+            version = wDoc.VersionNumber;
+            if (number == 0 && !string.IsNullOrEmpty(wDoc.ID))
+                WDocProfileManager.GetDBNumVerFromID(wDoc.ID, out number, out version);
+        }
+
+        private static WDocument CopyOf(IWDocument wDoc)
+        {
+            if (wDoc is WDocument document)
+                return document.Clone();
+            var copy = new WDocument();
+            if (wDoc == null)
+                return copy;
+            copy.ID = wDoc.ID;
+            copy.Database = wDoc.Database;
+            copy.ServerName = wDoc.ServerName;
+            copy.Description = wDoc.Description;
+            copy.DocExtension = wDoc.DocExtension;
+            copy.Type = wDoc.Type;
+            copy.Author = wDoc.Author;
+            copy.DocNum = wDoc.DocNum;
+            copy.VersionNumber = wDoc.VersionNumber;
+            copy.workspace_id = wDoc.workspace_id;
+            copy.workspace_name = wDoc.workspace_name;
+            copy.FilePath = wDoc.FilePath;
+            copy.IWL = wDoc.IWL;
+            return copy;
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Com.weldaVo.iwCommandUtilities;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using weldaVo.IWInterfaces;
+using weldaVo.Utilities;
+
+namespace weldaVo.iwObjects
+{
+    /// <summary>
+    /// The REST calls of one server, grouped by the objects they work on.
+    /// </summary>
+    public class WRestAgency : IWRestAgency
+    {
+        private readonly IWWeldaVoServer _server;
+        private WRestDocumentAgent _documentAgent;
+
+        public WRestAgency(IWWeldaVoServer server)
+        {
+            _server = server;
+        }
+
+        public IWDocumentAgent DocumentAgent => _documentAgent ?? (_documentAgent = new WRestDocumentAgent { Server = _server });
+    }
+
+    /// <summary>
+    /// Base of the agents: runs a call and keeps how it ended. A server that answers with an
+    /// error status, or does not answer, makes the call return the fallback value with the
+    /// status, the server's error message and the exception kept.
+    /// </summary>
+    public abstract class WRestAgentBase : WRestApiBase, IWRestAgentStatus
+    {
+        public string LastRequestError { get; private set; } = string.Empty;
+
+        public int LastReturnCode { get; private set; }
+
+        public Exception LastRequestException { get; private set; }
+
+        protected T Call<T>(string what, Func<T> call, T fallback)
+        {
+            LastRequestError = string.Empty;
+            LastRequestException = null;
+            try
+            {
+                T result = call();
+                LastReturnCode = (int)HttpStatusCode.OK;
+                return result;
+            }
+            catch (WebException ex)
+            {
+                var response = ex.Response as HttpWebResponse;
+                LastReturnCode = response != null ? (int)response.StatusCode : -1;
+                LastRequestError = ReadError(response) ?? ex.Message;
+                LastRequestException = ex;
+                Log.Warn($"{what}: {LastReturnCode} {LastRequestError}");
+                return fallback;
+            }
+            catch (JsonException ex)
+            {
+                LastReturnCode = (int)HttpStatusCode.OK;
+                LastRequestError = "the server's answer could not be read: " + ex.Message;
+                LastRequestException = ex;
+                Log.Warn($"{what}: {LastRequestError}");
+                return fallback;
+            }
+        }
+
+        /// <summary>
+        /// The message of the server's {"error":{"message":...}} answer, or null.
+        /// </summary>
+        private static string ReadError(HttpWebResponse response)
+        {
+            if (response == null)
+                return null;
+            try
+            {
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return (string)JObject.Parse(reader.ReadToEnd())["error"]?["message"];
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The REST calls on documents, under {RestHostUrl}/v2/customers/{customer}/libraries/{library}/documents.
+    /// Documents come back with the server's display name and their profile as
+    /// WDocProfileManager reads it.
+    /// </summary>
+    public class WRestDocumentAgent : WRestAgentBase, IWDocumentAgent
+    {
+        private const string DOCUMENTS = "libraries/{0}/documents";
+
+        /// <summary>
+        /// GET .../documents/{id}: the version with the object's id; the library is the object's
+        /// database, else the id's "DATABASE!" part.
+        /// </summary>
+        public IWDocument GetDocument(IWObject wObject)
+        {
+            Log.TraceEnter(wObject?.ID);
+            if (wObject == null || string.IsNullOrEmpty(wObject.ID))
+                throw new ArgumentException("the object has no id", nameof(wObject));
+            string database = !string.IsNullOrEmpty(wObject.Database) ? wObject.Database : DatabaseOf(wObject.ID);
+            if (string.IsNullOrEmpty(database))
+                throw new ArgumentException($"the library of {wObject.ID} is not known", nameof(wObject));
+
+            string operation = string.Format(DOCUMENTS, Uri.EscapeDataString(database)) + "/" + Uri.EscapeDataString(wObject.ID);
+            IWDocument doc = Call("GetDocument " + wObject.ID, () => ToDocument(Get<JObject>(operation, null)?["data"]), null);
+            Log.TraceExit(doc?.ID);
+            return doc;
+        }
+
+        /// <summary>
+        /// GET .../documents/search with the query's fields and values.
+        /// </summary>
+        public IWDocument[] GetDocuments(string database, WRestQuery query, out bool noAccess)
+        {
+            Log.TraceEnter(database);
+            if (string.IsNullOrEmpty(database))
+                throw new ArgumentNullException(nameof(database));
+
+            string operation = string.Format(DOCUMENTS, Uri.EscapeDataString(database)) + "/search";
+            IWDocument[] docs = Call("GetDocuments " + database, () =>
+            {
+                var data = Get<JObject>(operation, query ?? Query)?["data"] as JArray;
+                return data?.Select(ToDocument).Where(d => d != null).ToArray() ?? new IWDocument[0];
+            }, null);
+            noAccess = docs == null && (LastReturnCode == (int)HttpStatusCode.Forbidden || LastReturnCode == (int)HttpStatusCode.Unauthorized);
+            Log.TraceExit($"count: {docs?.Length}");
+            return docs;
+        }
+
+        public string GetVirtualDocument(string database)
+        {
+            throw new NotSupportedException("reserving a new document (GetVirtualDocument) is not served yet");
+        }
+
+        public string GetVirtualVersion(IWDocument wDoc)
+        {
+            throw new NotSupportedException("reserving a new version (GetVirtualVersion) is not served yet");
+        }
+
+        private IWDocument ToDocument(JToken profile)
+        {
+            if (profile == null || profile.Type != JTokenType.Object)
+                return null;
+            IWDocument doc = WDocProfileManager.CreateDocumentObjectFromJToken(profile.ToString(Formatting.None), Server.Url);
+            if (doc != null)
+                doc.ServerName = Server.Display_name;
+            return doc;
+        }
+
+        private static string DatabaseOf(string id)
+        {
+            int bang = id.IndexOf('!');
+            return bang > 0 ? id.Substring(0, bang) : null;
+        }
+    }
+}
