@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
+using Com.weldaVo.iwCommandUtilities;
 
 namespace weldaVo.Work.Tools.Host
 {
@@ -11,12 +13,17 @@ namespace weldaVo.Work.Tools.Host
     /// The start: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]
     /// connects to the server, creates the command by its ProgId (or full class name), gives it
     /// the name=value pairs as context items (names under weldaVo.Command.CustomProperties. go
-    /// into that item's own context items), runs Execute and prints its status and the context
-    /// items that came back.
+    /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
+    /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
+    /// becomes that document as the server has it; name:int=N and name:long=N give numbers), runs
+    /// Execute and prints its status, the context items that came back and the objects a listing
+    /// command returned.
     /// </summary>
     public static class WorkToolsHost
     {
         private const string CustomProperties = "weldaVo.Command.CustomProperties";
+        private const string ProfileSearch = "weldaVo.DocumentProfileSearch";
+        private const string SelectedWObject = "weldaVo.SelectedWObject";
 
         [STAThread]
         public static int Main(string[] args)
@@ -39,6 +46,30 @@ namespace weldaVo.Work.Tools.Host
                         custom.Add(name.Substring(CustomProperties.Length + 1), value);
                         items.Add(CustomProperties, custom);
                     }
+                    else if (name.StartsWith(ProfileSearch + "."))
+                    {
+                        if (!Enum.TryParse(name.Substring(ProfileSearch.Length + 1), true, out WSProfileAttributeID attribute))
+                        {
+                            Console.Error.WriteLine($"{name}: not a profile attribute");
+                            return 2;
+                        }
+                        var search = items.ObjectByName(ProfileSearch) as Dictionary<WSProfileAttributeID, string>
+                            ?? new Dictionary<WSProfileAttributeID, string>();
+                        search[attribute] = value;
+                        items.Add(ProfileSearch, search);
+                    }
+                    else if (name.EndsWith(":int") || name.EndsWith(":long"))
+                    {
+                        // A number, for an item the command reads as one (name:int=3, name:long=120).
+                        bool isInt = name.EndsWith(":int");
+                        if (!long.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out long number)
+                            || (isInt && (number < int.MinValue || number > int.MaxValue)))
+                        {
+                            Console.Error.WriteLine($"{args[i]}: not a number of that kind");
+                            return 2;
+                        }
+                        items.Add(name.Substring(0, name.LastIndexOf(':')), isInt ? (object)(int)number : number);
+                    }
                     else
                         items.Add(name, value);
                 }
@@ -54,6 +85,7 @@ namespace weldaVo.Work.Tools.Host
                 session.Start();
                 if (password != null && !session.Logon())
                     Console.WriteLine(session.LastError);
+                SelectDocument(items, session.Server);
                 var command = CreateCommand(progId);
                 if (command == null)
                 {
@@ -75,8 +107,26 @@ namespace weldaVo.Work.Tools.Host
                 Console.WriteLine($"CommandExecuteStatus: {StatusName(command.CommandExecuteStatus)}");
                 foreach (IWContextItem item in command.ContextItems ?? new WContextItems())
                     Console.WriteLine($"{item.Name} = {Describe(item.Object)}");
+                if (command is IWRequestObjects request)
+                    Console.WriteLine($"ReturnedObjects = {Describe(request.ReturnedObjects)}");
                 return result == 0 ? 0 : 1;
             }
+        }
+
+        /// <summary>
+        /// The document id given as the selected object becomes the document the server has under
+        /// it, as when the user picks it; an id the server does not know stays as it was given.
+        /// </summary>
+        private static void SelectDocument(IWContextItems items, IWWeldaVoServer server)
+        {
+            if (!(items.ObjectByName(SelectedWObject) is string id) || !server.Connected
+                || string.IsNullOrEmpty(WDocProfileManager.GetDBNumVerFromID(id, out long number, out _)) || number == 0)
+                return;
+            var document = server.RestAgency.DocumentAgent.GetDocument(WDocumentManager.GetPartialDocumentInfoFromID(id));
+            if (document != null)
+                items.Add(SelectedWObject, document);
+            else
+                Console.WriteLine($"{SelectedWObject} {id}: {(server.RestAgency.DocumentAgent as IWRestAgentStatus)?.LastRequestError}");
         }
 
         /// <summary>

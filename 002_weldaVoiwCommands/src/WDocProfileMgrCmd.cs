@@ -53,7 +53,7 @@ namespace weldaVo.iwCommands
                     break;
 
                 case ADS_Operation.Restore:
-                    WDocProfileManager.RestoreDocumentProfile(m_filePath);
+                    WDocProfileManager.RestoreDocumentProfile(m_filePath, true);
                     break;
 
                 case ADS_Operation.Read:

@@ -53,7 +53,7 @@ namespace weldaVo.iwCommands
             Log.TraceEnter();
            
             //key: DateTime, value: Document path based on file last writeTime. Within a given foldemr, SortedList sorts each document from latest to oldest
-            SortedList<DateTime, string> folderList = new SortedList<DateTime, string>(new DuplicatedKeyComparer<DateTime>());
+            SortedList<DateTime, string> folderList = new SortedList<DateTime, string>(new WPortableManager.DuplicatedKeyComparer<DateTime>());
             string folder = SysWorkFolder.DocumentRoot;
 
             RecursiveGetRecentFiles(new DirectoryInfo(folder), folderList, NumberOfDays, _listBrowseFilterTypes);

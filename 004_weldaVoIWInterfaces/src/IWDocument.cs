@@ -63,6 +63,19 @@ namespace weldaVo.IWInterfaces
         IWObject Item(int index);
 
         void AddItem(IWObject wObject);
+
+        void Clear();
+
+        /// <summary>
+        /// Sorts the list newest first: documents by edit date (checked-out ones by checkout
+        /// date), workspaces by activity date.
+        /// </summary>
+        void DescendingSort();
+
+        /// <summary>
+        /// A new list of count objects from start on (fewer at the end of the list).
+        /// </summary>
+        IWObjects GetSubList(int start, int count);
     }
 
     /// <summary>
@@ -104,6 +117,12 @@ namespace weldaVo.IWInterfaces
         string VirtualID { get; set; }
 
         IWEnumVirtualDocumentType VirtualDocumentType { get; }
+
+        /// <summary>
+        /// Makes the virtual document one that is kept offline until it is saved to the server;
+        /// false when the document is not virtual.
+        /// </summary>
+        bool MakeOffline();
 
         string workspace_id { get; set; }
 

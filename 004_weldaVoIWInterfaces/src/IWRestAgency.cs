@@ -25,6 +25,21 @@ namespace weldaVo.IWInterfaces
         IWDocument GetDocument(IWObject wObject);
 
         /// <summary>
+        /// The profile alone of the document version with the object's id, or null.
+        /// </summary>
+        IWDocument GetDocumentProfile(IWObject wObject);
+
+        /// <summary>
+        /// Adds the entry to the history of the document version; true when the server kept it.
+        /// </summary>
+        bool UpdateDocumentHistory(IWDocument wDoc, WDocumentHistory history);
+
+        /// <summary>
+        /// The history of the document version, oldest entry first, or null.
+        /// </summary>
+        WDocumentHistory[] GetDocumentHistory(IWDocument wDoc);
+
+        /// <summary>
         /// The documents of the library that match the query (field names and values), sorted by
         /// number and version; null when the search failed, with noAccess true when the server
         /// refused it.

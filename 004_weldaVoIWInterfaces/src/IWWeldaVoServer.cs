@@ -16,6 +16,16 @@ namespace weldaVo.IWInterfaces
         string Display_name { get; }
 
         /// <summary>
+        /// The host name of the server's address.
+        /// </summary>
+        string Domain { get; }
+
+        /// <summary>
+        /// The libraries the logged-in user can work in; empty while not logged in.
+        /// </summary>
+        string[] Databases { get; }
+
+        /// <summary>
         /// The root URL of the server's REST API.
         /// </summary>
         string RestHostUrl { get; }

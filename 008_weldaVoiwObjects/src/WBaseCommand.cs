@@ -23,6 +23,12 @@ namespace weldaVo.iwObjects
     public abstract class WBaseCommand : IWCommand, IWCmdException
     {
         protected const string _WELDAVO_COMMAND_CUSTOM_PROPERTIES_ = "weldaVo.Command.CustomProperties";
+        protected const string _WELDAVO_SELECTED_WOBJECT_ = "weldaVo.SelectedWObject";
+        // The name of an ADS_Operation: what to do with the profile kept with a local file.
+        protected const string _WELDAVO_ADS_OPERATION = "weldaVo.ADS.Operation";
+        protected const string _WELDAVO_NRL_FILE_NAME_ = "weldaVo.Nrl.FileName";
+        protected const string _WELDAVO_RETURN_FILE_NAME_ = "weldaVo.Return.FileName";
+        protected const string _WELDAVO_SERVER_TOKEN_ = "weldaVo.Server.Token";
 
         private IWOptions _options;
 
@@ -58,9 +64,9 @@ namespace weldaVo.iwObjects
             set => _options = value;
         }
 
-        public virtual ArrayList AcceptedContextItems { get; } = new ArrayList();
+        public virtual ArrayList AcceptedContextItems { get; protected set; } = new ArrayList();
 
-        public virtual ArrayList ReturnedContextItems { get; } = new ArrayList();
+        public virtual ArrayList ReturnedContextItems { get; protected set; } = new ArrayList();
 
         /// <summary>
         /// Marks the command as running and logs the context items it was given; derived
@@ -77,9 +83,38 @@ namespace weldaVo.iwObjects
             return 0;
         }
 
+        /// <summary>
+        /// Takes the context items the command is to run with; 0 on success.
+        /// </summary>
+        public virtual long Initialize(IWContextItems context)
+        {
+            ContextItems = context;
+            return 0;
+        }
+
         public virtual ulong Update()
         {
             return 0;
+        }
+
+        /// <summary>
+        /// Connects to the server (the preferred server when none is given) unless it is connected
+        /// already: 0 when connected, with the server in server, else IW_EXECUTE_STATUS_FAILURE.
+        /// </summary>
+        protected long SnapConnect(ref IWWeldaVoServer server)
+        {
+            if (server == null || !server.Connected)
+                WServerMgr.Instance.SnapConnect(null, ref server, ContextItems);
+            return server != null && server.Connected ? 0 : (long)IWExecuteStatus.IW_EXECUTE_STATUS_FAILURE;
+        }
+
+        /// <summary>
+        /// Lets go of what the last run left: the context items, and the status back to ready.
+        /// </summary>
+        public virtual void Clear()
+        {
+            ContextItems = null;
+            CommandExecuteStatus = IWCommandExecuteStatus.IW_COMMAND_READY;
         }
 
         protected void Fire_ExecuteSucceeded(ref IWEnumCallbackStatusType status)

@@ -67,6 +67,26 @@ namespace weldaVo.iwObjects
 
         public IWEnumVirtualDocumentType VirtualDocumentType { get; set; }
 
+        /// <summary>
+        /// A new version (its id names another version than its virtual id) gets the offline
+        /// version id "offline!&lt;number&gt;.0" and keeps its id; a new document gets the offline
+        /// id "offline!0.0" as both. A document offline already stays as it is.
+        /// </summary>
+        public bool MakeOffline()
+        {
+            if (!IsVirtual)
+                return false;
+            if (VirtualID != null && VirtualID.StartsWith("offline!", StringComparison.OrdinalIgnoreCase))
+                return true;
+            bool newVersion = VirtualDocumentType == IWEnumVirtualDocumentType.kVirtualDocSaveAsNewVersion
+                || (DocNum > 0 && !string.IsNullOrEmpty(ID) && !string.Equals(ID, VirtualID, StringComparison.OrdinalIgnoreCase));
+            if (newVersion)
+                VirtualID = "offline!" + DocNum.ToString(CultureInfo.InvariantCulture) + ".0";
+            else
+                ID = VirtualID = "offline!0.0";
+            return true;
+        }
+
         public string workspace_id { get; set; }
 
         public string workspace_name { get; set; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using weldaVo.IWInterfaces;
@@ -62,6 +63,21 @@ namespace weldaVo.iwObjects
         {
             Database = database;
             ID = id;
+        }
+
+        /// <summary>
+        /// The object the id names, on the named server: a document for "DATABASE!number.version",
+        /// else an object of the id's library.
+        /// </summary>
+        public static IWObject FromID(string id, string serverName)
+        {
+            if (string.IsNullOrEmpty(id))
+                return null;
+            int bang = id.IndexOf('!');
+            IWObject wObject = id.IndexOf('.', bang + 1) > 0 ? new WPartialDocument(id)
+                : new WObject(bang > 0 ? id.Substring(0, bang) : null, id);
+            wObject.ServerName = serverName;
+            return wObject;
         }
 
         public string ID { get; set; }
@@ -235,6 +251,27 @@ namespace weldaVo.iwObjects
         public IWObject Item(int index) => _items[index];
 
         public void AddItem(IWObject wObject) => _items.Add(wObject);
+
+        public void Clear() => _items.Clear();
+
+        /// <summary>
+        /// Newest first by WDatetimeComparer; objects it finds equal keep their order.
+        /// </summary>
+        public void DescendingSort()
+        {
+            var comparer = new WDatetimeComparer();
+            var sorted = _items.OrderBy(o => o, Comparer<IWObject>.Create(comparer.Compare)).ToList();
+            _items.Clear();
+            _items.AddRange(sorted);
+        }
+
+        public IWObjects GetSubList(int start, int count)
+        {
+            var sub = new WObjects();
+            foreach (IWObject wObject in _items.Skip(Math.Max(start, 0)).Take(Math.Max(count, 0)))
+                sub.AddItem(wObject);
+            return sub;
+        }
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using Com.weldaVo.iwCommandUtilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -104,16 +105,47 @@ namespace weldaVo.iwObjects
         public IWDocument GetDocument(IWObject wObject)
         {
             Log.TraceEnter(wObject?.ID);
-            if (wObject == null || string.IsNullOrEmpty(wObject.ID))
-                throw new ArgumentException("the object has no id", nameof(wObject));
-            string database = !string.IsNullOrEmpty(wObject.Database) ? wObject.Database : DatabaseOf(wObject.ID);
-            if (string.IsNullOrEmpty(database))
-                throw new ArgumentException($"the library of {wObject.ID} is not known", nameof(wObject));
-
-            string operation = string.Format(DOCUMENTS, Uri.EscapeDataString(database)) + "/" + Uri.EscapeDataString(wObject.ID);
+            string operation = DocumentOperation(wObject);
             IWDocument doc = Call("GetDocument " + wObject.ID, () => ToDocument(Get<JObject>(operation, null)?["data"]), null);
             Log.TraceExit(doc?.ID);
             return doc;
+        }
+
+        /// <summary>
+        /// The profile as GetDocument reads it: the server answers a document with its profile.
+        /// </summary>
+        public IWDocument GetDocumentProfile(IWObject wObject) => GetDocument(wObject);
+
+        /// <summary>
+        /// POST .../documents/{id}/history with the entry; the server adds who and when.
+        /// </summary>
+        public bool UpdateDocumentHistory(IWDocument wDoc, WDocumentHistory history)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            if (history == null)
+                throw new ArgumentNullException(nameof(history));
+            string operation = DocumentOperation(wDoc) + "/history";
+            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(history));
+            bool kept = Call("UpdateDocumentHistory " + wDoc.ID, () =>
+            {
+                CreateRequest<WHttpPostRequest>().Send(OperationUrl(operation), "application/json", body);
+                return true;
+            }, false);
+            Log.TraceExit(kept.ToString());
+            return kept;
+        }
+
+        /// <summary>
+        /// GET .../documents/{id}/history.
+        /// </summary>
+        public WDocumentHistory[] GetDocumentHistory(IWDocument wDoc)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/history";
+            WDocumentHistory[] entries = Call("GetDocumentHistory " + wDoc.ID,
+                () => Get<JObject>(operation, null)?["data"]?.ToObject<WDocumentHistory[]>() ?? new WDocumentHistory[0], null);
+            Log.TraceExit($"count: {entries?.Length}");
+            return entries;
         }
 
         /// <summary>
@@ -154,6 +186,19 @@ namespace weldaVo.iwObjects
             if (doc != null)
                 doc.ServerName = Server.Display_name;
             return doc;
+        }
+
+        /// <summary>
+        /// libraries/{database}/documents/{id} for the object.
+        /// </summary>
+        private static string DocumentOperation(IWObject wObject)
+        {
+            if (wObject == null || string.IsNullOrEmpty(wObject.ID))
+                throw new ArgumentException("the object has no id", nameof(wObject));
+            string database = !string.IsNullOrEmpty(wObject.Database) ? wObject.Database : DatabaseOf(wObject.ID);
+            if (string.IsNullOrEmpty(database))
+                throw new ArgumentException($"the library of {wObject.ID} is not known", nameof(wObject));
+            return string.Format(DOCUMENTS, Uri.EscapeDataString(database)) + "/" + Uri.EscapeDataString(wObject.ID);
         }
 
         private static string DatabaseOf(string id)

@@ -29,7 +29,7 @@ namespace weldaVo.iwObjects
     /// The process's server manager: the known servers, the preferred one, the client options,
     /// and the user configuration file they are saved in.
     /// </summary>
-    public class WServerMgr
+    public class WServerMgr : IWServerMgr
     {
         private static readonly Lazy<WServerMgr> _instance = new Lazy<WServerMgr>(() => new WServerMgr());
         private IWWeldaVoServer _preferredServer;
@@ -102,6 +102,24 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// The known server the object came from: by its server name, else by the server part of
+        /// its internal id ("server:id"); null when neither names a known server.
+        /// </summary>
+        public IWWeldaVoServer GetServer(IWObject wObject)
+        {
+            if (wObject == null)
+                return null;
+            IWWeldaVoServer server = GetServerByServerName(wObject.ServerName);
+            string internalId = wObject.InternalID;
+            if (server == null && !string.IsNullOrEmpty(internalId) && !string.IsNullOrEmpty(wObject.ID)
+                && internalId.EndsWith(":" + wObject.ID, StringComparison.OrdinalIgnoreCase))
+            {
+                server = GetServerByServerName(internalId.Substring(0, internalId.Length - wObject.ID.Length - 1));
+            }
+            return server;
+        }
+
+        /// <summary>
         /// The server of the object (by its server name), else the preferred server, logged in
         /// when it is not connected yet. The login is skipped when it would have to ask for a
         /// password while the context items carry weldaVo.UnitTest. Null when no server is known.
@@ -131,6 +149,25 @@ namespace weldaVo.iwObjects
         public IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems)
         {
             return Connect2DocServerByWObject(wDoc, contextItems);
+        }
+
+        /// <summary>
+        /// The known server named serverName (by display name, domain or address) that holds the
+        /// library, else any logged-in server that holds it. Only a logged-in server can list its
+        /// libraries, so a named server that is not logged in comes last, taken on its name alone.
+        /// </summary>
+        public IWWeldaVoServer GetBestMatchedServer(string database, string serverName, out bool isAlreadySignedIn)
+        {
+            bool Named(IWWeldaVoServer s) => !string.IsNullOrEmpty(serverName) &&
+                new[] { s.Display_name, s.Domain, s.Url }.Contains(serverName.Trim(), StringComparer.OrdinalIgnoreCase);
+            bool Holds(IWWeldaVoServer s) => s.Connected && s.Databases.Contains(database, StringComparer.OrdinalIgnoreCase);
+
+            var servers = string.IsNullOrEmpty(database) ? new List<IWWeldaVoServer>() : AllServers.Cast<IWWeldaVoServer>().ToList();
+            var server = servers.FirstOrDefault(s => Named(s) && Holds(s)) ?? servers.FirstOrDefault(Holds)
+                ?? servers.FirstOrDefault(s => Named(s) && !s.Connected);
+            isAlreadySignedIn = server != null && server.Connected;
+            Log.Debug($"best match for {database} on {serverName}: {server?.Display_name}");
+            return server;
         }
 
         public IWWeldaVoServer GetServerByUrl(string url)

@@ -43,6 +43,30 @@ namespace weldaVo.iwObjects
 
         public string Display_name => Uri.TryCreate(Url, UriKind.Absolute, out var uri) ? uri.Authority : Url;
 
+        public string Domain => Uri.TryCreate(Url, UriKind.Absolute, out var uri) ? uri.Host : Url;
+
+        /// <summary>
+        /// The libraries the server lists for the logged-in user; empty while not logged in or
+        /// when the server does not answer.
+        /// </summary>
+        public string[] Databases
+        {
+            get
+            {
+                if (!TokenExists)
+                    return new string[0];
+                try
+                {
+                    return new WRestLibraries { Server = this }.Get()?.Items?.Select(l => l.Id).ToArray() ?? new string[0];
+                }
+                catch (System.Net.WebException ex)
+                {
+                    Log.Warn($"libraries of {Display_name}: {ex.Message}");
+                    return new string[0];
+                }
+            }
+        }
+
         public string RestHostUrl => string.IsNullOrEmpty(Url) ? null : Url + "/api";
 
         public object Token => RestService?.Token;

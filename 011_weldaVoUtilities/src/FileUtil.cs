@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -90,6 +92,28 @@ namespace weldaVo.Utilities
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// True for a local file that counts as a document: not hidden, not a system file, not
+        /// read-only unless includeReadOnly, not an editor's temporary file or desktop.ini, not a
+        /// profile sidecar (.prf, .mhc, .ctx); with an extension in includeFilter when one is
+        /// given (null accepts all); and, when numberOfDays is above 0, written within that many
+        /// whole days before now.
+        /// </summary>
+        public static bool ShouldHandleLocalFile(FileInfo file, bool includeReadOnly, List<string> includeFilter, long numberOfDays, DateTime now)
+        {
+            if (file == null || !file.Exists)
+                return false;
+            if ((file.Attributes & (FileAttributes.Hidden | FileAttributes.System)) != 0
+                || (!includeReadOnly && (file.Attributes & FileAttributes.ReadOnly) != 0)
+                || IsTempFile(file.FullName)
+                || string.Equals(file.Name, "desktop.ini", StringComparison.OrdinalIgnoreCase)
+                || new[] { ".prf", ".mhc", ".ctx" }.Contains(file.Extension, StringComparer.OrdinalIgnoreCase))
+                return false;
+            if (includeFilter != null && !includeFilter.Contains(file.Extension.TrimStart('.'), StringComparer.OrdinalIgnoreCase))
+                return false;
+            return numberOfDays <= 0 || (now - file.LastWriteTime).Days <= numberOfDays;
         }
 
         /// <summary>

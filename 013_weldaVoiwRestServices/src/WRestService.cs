@@ -1,16 +1,21 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
+using Com.weldaVo.iwCommandUtilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
 using weldaVo.Utilities;
 
 namespace weldaVo.iwRestServices
 {
     /// <summary>
-    /// The session with a server's REST API: login, session check and logout, with the last
+    /// The session with a server's REST API: login, session check and logout, and the logged-in
+    /// user's lists (recent, checked out, matters, favorites), with the last
     /// error of a call kept in LastError and LastErrorCode (the HTTP status, or -1 when the
     /// server did not answer).
     /// </summary>
@@ -77,6 +82,132 @@ namespace weldaVo.iwRestServices
             if (Token != null)
                 Call("DELETE", "/v2/session", null);
             Token = null;
+        }
+
+        /// <summary>
+        /// GET .../documents/recent: the documents edited in the last numberOfDays days (0: any
+        /// time), newest first; only the latest version of each with IW_RECENTDOCUMENT_LATEST, and
+        /// only the document types in filterTypes when it has any. 0 on success, else
+        /// LastErrorCode with LastError in lastError.
+        /// </summary>
+        public int GetRecentDocuments(WSRecentDocumentTypes documentTypes, int numberOfDays, int numberOfItems, int offset,
+            bool includeTotal, List<string> filterTypes, out IWObjects documents, out int totalCount, ref string lastError)
+        {
+            var query = new WRestQuery();
+            query.Add("days", numberOfDays.ToString(CultureInfo.InvariantCulture));
+            query.Add("latest", documentTypes.HasFlag(WSRecentDocumentTypes.IW_RECENTDOCUMENT_LATEST) ? "true" : "false");
+            return GetList("documents/recent", query, numberOfItems, offset, includeTotal, filterTypes, null,
+                out documents, out totalCount, ref lastError);
+        }
+
+        /// <summary>
+        /// GET .../documents/checked-out: the documents the logged-in user has checked out.
+        /// </summary>
+        public int GetAllCheckoutDocuments(int numberOfItems, bool includeTotal, List<string> filterTypes,
+            out IWObjects documents, out int totalCount, ref string lastError)
+        {
+            return GetList("documents/checked-out", new WRestQuery(), numberOfItems, 0, includeTotal, filterTypes, null,
+                out documents, out totalCount, ref lastError);
+        }
+
+        /// <summary>
+        /// GET .../workspaces/recent: the workspaces edited in the last numberOfDays days (0: any
+        /// time), newest first, of the library database (every library when it is empty).
+        /// </summary>
+        public int GetRecentWorkspaces(int numberOfDays, int numberOfItems, int offset, bool includeTotal, string database,
+            out IWObjects workspaces, out int totalCount, ref string lastError)
+        {
+            var query = new WRestQuery();
+            query.Add("days", numberOfDays.ToString(CultureInfo.InvariantCulture));
+            return GetList("workspaces/recent", query, numberOfItems, offset, includeTotal, null, database,
+                out workspaces, out totalCount, ref lastError);
+        }
+
+        /// <summary>
+        /// GET .../folders/recent: as GetRecentWorkspaces, for folders.
+        /// </summary>
+        public int GetRecentFolders(int numberOfDays, int numberOfItems, int offset, bool includeTotal, string database,
+            out IWObjects folders, out int totalCount, ref string lastError)
+        {
+            var query = new WRestQuery();
+            query.Add("days", numberOfDays.ToString(CultureInfo.InvariantCulture));
+            return GetList("folders/recent", query, numberOfItems, offset, includeTotal, null, database,
+                out folders, out totalCount, ref lastError);
+        }
+
+        /// <summary>
+        /// GET .../matters: the logged-in user's matter workspaces.
+        /// </summary>
+        public int GetMyMatters(int numberOfItems, int offset, bool includeTotal, string database,
+            out IWObjects matters, out int totalCount, ref string lastError)
+        {
+            return GetList("matters", new WRestQuery(), numberOfItems, offset, includeTotal, null, database,
+                out matters, out totalCount, ref lastError);
+        }
+
+        /// <summary>
+        /// GET .../favorites: the logged-in user's favorite workspaces, folders and documents; the
+        /// documents only of the types in filterTypes when it has any.
+        /// </summary>
+        public int GetMyFavorites(int numberOfItems, int offset, bool includeTotal, List<string> filterTypes, string database,
+            out IWObjects favorites, out int totalCount, ref string lastError)
+        {
+            return GetList("favorites", new WRestQuery(), numberOfItems, offset, includeTotal, filterTypes, database,
+                out favorites, out totalCount, ref lastError);
+        }
+
+        /// <summary>
+        /// GET /v2/customers/{customer}/{list} with the query, the page, the document types and
+        /// the library, the answer's objects made by WDocProfileManager. totalCount is the
+        /// server's count of all matches when includeTotal, else the number returned.
+        /// </summary>
+        private int GetList(string list, WRestQuery query, int numberOfItems, int offset, bool includeTotal,
+            List<string> filterTypes, string database, out IWObjects objects, out int totalCount, ref string lastError)
+        {
+            objects = null;
+            totalCount = 0;
+            query.Add("limit", numberOfItems.ToString(CultureInfo.InvariantCulture));
+            query.Add("offset", offset.ToString(CultureInfo.InvariantCulture));
+            if (includeTotal)
+                query.Add("total", "true");
+            foreach (string type in filterTypes ?? new List<string>())
+                query.Add("type", type);
+            if (!string.IsNullOrEmpty(database))
+                query.Add("library", database);
+
+            var answer = Call("GET", $"/v2/customers/{Uri.EscapeDataString(CustomerID ?? "")}/{list}?{query}", null);
+            if (answer == null)
+            {
+                lastError = LastError;
+                return LastErrorCode == 0 ? -1 : LastErrorCode;
+            }
+            objects = new WObjects();
+            foreach (JToken item in answer["data"] as JArray ?? new JArray())
+            {
+                IWObject wObject = ToWObject(item);
+                if (wObject != null)
+                    objects.AddItem(wObject);
+            }
+            totalCount = (int?)answer["total_count"] ?? objects.Count;
+            return 0;
+        }
+
+        /// <summary>
+        /// A document (or email) by its profile, else the folder, workspace or shortcut the
+        /// item's wstype names; null for an item of no known kind.
+        /// </summary>
+        private IWObject ToWObject(JToken item)
+        {
+            string wstype = (string)item["wstype"];
+            IWObject wObject = string.Equals(wstype, "document", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(wstype, "email", StringComparison.OrdinalIgnoreCase)
+                ? WDocProfileManager.CreateDocumentObjectFromJToken(item.ToString(Formatting.None), RestHostUrl)
+                : WDocProfileManager.CreateWObjectFromJToken(item, RestHostUrl);
+            if (wObject == null)
+                Log.Warn($"an item of unknown kind '{wstype}' was left out");
+            else if (string.IsNullOrEmpty(wObject.ServerName))
+                wObject.ServerName = UrlUtil.GetRelativeUrl(RestHostUrl, true);
+            return wObject;
         }
 
         private JObject Call(string method, string path, JObject body)

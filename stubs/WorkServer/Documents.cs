@@ -1,6 +1,7 @@
 // A stand-in for the document server that the client talks to, written for this project.
 // Documents: each version is a profile DIR/libraries/<lib>/documents/<docnum>.<version>.json
-// (any JSON object), with optional content <docnum>.<version>.bin beside it (not served yet).
+// (any JSON object), with optional content <docnum>.<version>.bin beside it (not served yet), and
+// its history <docnum>.<version>.history.json (a JSON array of entries, oldest first).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,13 +17,22 @@ namespace WorkServer
     {
         static readonly Regex FileName = new Regex(@"^(\d+)\.(\d+)\.json$", RegexOptions.IgnoreCase);
         static readonly Regex DocId = new Regex(@"^(?:([^!]+)!)?(\d+)\.(\d+)$");
-        const int DefaultLimit = 500;
+        internal const int DefaultLimit = 500;
+        readonly object sync = new object();
 
-        /// <summary>Handles GET .../libraries/{lib}/documents/search and .../documents/{docid}.</summary>
-        public Reply Handle(Request r, string lib, string libFolder, string[] rest)
+        /// <summary>
+        /// Handles GET .../libraries/{lib}/documents/search, .../documents/{docid}, and GET and POST
+        /// .../documents/{docid}/history.
+        /// </summary>
+        public Reply Handle(Request r, string user, string lib, string libFolder, string[] rest)
         {
-            if (r.Method != "GET" || rest.Length != 1) throw ApiException.NotFound("unknown path");
             string folder = Path.Combine(libFolder, "documents");
+            if (rest.Length == 2 && Server.Eq(rest[1], "history"))
+            {
+                if (r.Method == "GET") return History(rest[0], lib, folder);
+                if (r.Method == "POST") return AddHistory(r, user, rest[0], lib, folder);
+            }
+            if (r.Method != "GET" || rest.Length != 1) throw ApiException.NotFound("unknown path");
             return Server.Eq(rest[0], "search") ? Search(r, lib, folder) : Get(rest[0], lib, folder);
         }
 
@@ -34,7 +44,8 @@ namespace WorkServer
             {
                 if (p.Key == "limit") limit = Number(p);
                 else if (p.Key == "offset") offset = Number(p);
-                else filters.Add(p);
+                // The search names the comment field "comments"; profiles keep it as "comment".
+                else filters.Add(p.Key == "comments" ? new KeyValuePair<string, string>("comment", p.Value) : p);
             }
 
             var found = All(lib, folder)
@@ -44,7 +55,44 @@ namespace WorkServer
             return Reply.Json(new JArray(found));
         }
 
-        static Reply Get(string docId, string lib, string folder)
+        static Reply Get(string docId, string lib, string folder) => Reply.Json(Find(docId, lib, folder));
+
+        /// <summary>The document version's history, oldest entry first; empty when it has none.</summary>
+        Reply History(string docId, string lib, string folder)
+        {
+            string path = HistoryPath(Find(docId, lib, folder), folder);
+            lock (sync) return Reply.Json(ReadHistory(path));
+        }
+
+        /// <summary>Adds the posted entry to the version's history, with who and when.</summary>
+        Reply AddHistory(Request r, string user, string docId, string lib, string folder)
+        {
+            string path = HistoryPath(Find(docId, lib, folder), folder);
+            JObject entry = r.JsonBody();
+            if (entry["activity_code"] == null) throw ApiException.BadRequest("activity_code is required");
+            entry["user"] = user;
+            entry["activity_date"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+            lock (sync)
+            {
+                JArray history = ReadHistory(path);
+                history.Add(entry);
+                File.WriteAllText(path, history.ToString(Formatting.Indented), new System.Text.UTF8Encoding(false));
+            }
+            return Reply.Json(entry);
+        }
+
+        static string HistoryPath(JObject doc, string folder) =>
+            Path.Combine(folder, (long)doc["document_number"] + "." + (long)doc["version"] + ".history.json");
+
+        static JArray ReadHistory(string path)
+        {
+            if (!File.Exists(path)) return new JArray();
+            using (var reader = new JsonTextReader(new StringReader(File.ReadAllText(path))) { DateParseHandling = DateParseHandling.None })
+                return JArray.Load(reader);
+        }
+
+        /// <summary>The version the id names ("lib!num.ver" or "num.ver"); 404 when there is none.</summary>
+        static JObject Find(string docId, string lib, string folder)
         {
             Match m = DocId.Match(docId);
             if (!m.Success) throw ApiException.BadRequest("not a document id: " + docId);
@@ -53,13 +101,12 @@ namespace WorkServer
             long number = long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
             long version = long.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
 
-            JObject doc = All(lib, folder).FirstOrDefault(d => (long)d["document_number"] == number && (long)d["version"] == version)
+            return All(lib, folder).FirstOrDefault(d => (long)d["document_number"] == number && (long)d["version"] == version)
                 ?? throw ApiException.NotFound("unknown document " + docId);
-            return Reply.Json(doc);
         }
 
         /// <summary>Every profile of the library, with the server's own fields set.</summary>
-        static IEnumerable<JObject> All(string lib, string folder)
+        internal static IEnumerable<JObject> All(string lib, string folder)
         {
             if (!Directory.Exists(folder)) yield break;
             foreach (string path in Directory.GetFiles(folder, "*.json"))
@@ -89,7 +136,7 @@ namespace WorkServer
             return text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        static int Number(KeyValuePair<string, string> p)
+        internal static int Number(KeyValuePair<string, string> p)
         {
             if (!int.TryParse(p.Value, NumberStyles.None, CultureInfo.InvariantCulture, out int n))
                 throw ApiException.BadRequest(p.Key + " must be a whole number, not '" + p.Value + "'");

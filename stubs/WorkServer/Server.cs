@@ -2,7 +2,8 @@
 // It serves the JSON API under http://127.0.0.1:N/api from a data folder:
 //   DIR/users.txt        one user a line: "userid password Full Name"
 //   DIR/customer.txt     first line: the customer id (default "1")
-//   DIR/libraries/<lib>/ one folder per library (documents/, extensions/)
+//   DIR/libraries/<lib>/ one folder per library (documents/, workspaces/, folders/, extensions/)
+//   DIR/matters/<user>.txt, DIR/favorites/<user>.txt  the user's lists, one object id a line
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +28,7 @@ namespace WorkServer
         readonly Dictionary<string, User> sessions = new Dictionary<string, User>();
         readonly Documents documents = new Documents();
         readonly Extensions extensions;
+        readonly Listings listings;
         Thread loop;
         bool running;
 
@@ -39,6 +41,7 @@ namespace WorkServer
             string first = File.Exists(customerFile) ? File.ReadLines(customerFile).FirstOrDefault()?.Trim() : null;
             customerId = string.IsNullOrEmpty(first) ? "1" : first;
             extensions = new Extensions(baseUrl + "api/v2/customers/" + Uri.EscapeDataString(customerId) + "/libraries/");
+            listings = new Listings(this.dataFolder, Libraries);
             listener.Prefixes.Add(baseUrl);
         }
 
@@ -116,6 +119,11 @@ namespace WorkServer
                 if (r.Method == "GET") return SessionInfo(user);
                 if (r.Method == "DELETE") return Logout(r);
             }
+            if (s.Length >= 5 && Eq(s[2], "customers") && !Eq(s[4], "libraries"))
+            {
+                if (!Eq(s[3], customerId)) throw ApiException.NotFound("unknown customer " + s[3]);
+                return listings.Handle(r, user.Id, s.Skip(4).ToArray());
+            }
             if (s.Length >= 5 && Eq(s[2], "customers") && Eq(s[4], "libraries"))
             {
                 if (!Eq(s[3], customerId)) throw ApiException.NotFound("unknown customer " + s[3]);
@@ -127,7 +135,7 @@ namespace WorkServer
                         ?? throw ApiException.NotFound("unknown library " + s[5]);
                     string libFolder = Path.Combine(dataFolder, "libraries", lib);
                     string[] rest = s.Skip(7).ToArray();
-                    if (Eq(s[6], "documents")) return documents.Handle(r, lib, libFolder, rest);
+                    if (Eq(s[6], "documents")) return documents.Handle(r, user.Id, lib, libFolder, rest);
                     if (Eq(s[6], "extensions")) return extensions.Handle(r, lib, libFolder, rest);
                 }
             }
@@ -285,6 +293,14 @@ namespace WorkServer
         public byte[] Body;
 
         public static Reply Json(JToken data) => Wrap("data", data, 200);
+
+        /// <summary>A page of a list, with the count of the whole list when total is given.</summary>
+        public static Reply List(JArray page, int? total)
+        {
+            var answer = new JObject { ["data"] = page };
+            if (total != null) answer["total_count"] = total;
+            return new Reply { Body = new UTF8Encoding(false).GetBytes(answer.ToString(Formatting.None)) };
+        }
 
         public static Reply Error(int status, string message) =>
             Wrap("error", new JObject { ["code"] = status.ToString(), ["message"] = message }, status);

@@ -21,9 +21,16 @@ namespace Work.Tests
             var docs = Directory.CreateDirectory(Path.Combine(Data, "libraries", "ACTIVE", "documents")).FullName;
             Directory.CreateDirectory(Path.Combine(Data, "libraries", "ARCHIVE"));
             File.WriteAllText(Path.Combine(Data, "users.txt"), "ann secret Ann Smith\nbob hunter2 Bob Jones\n");
-            File.WriteAllText(Path.Combine(docs, "12.1.json"), "{\"name\":\"Memo to staff\",\"comments\":\"first\",\"custom3\":\"C1\"}");
-            File.WriteAllText(Path.Combine(docs, "12.2.json"), "{\"name\":\"Memo to staff\",\"comments\":\"revised\",\"custom3\":\"C1\"}");
+            File.WriteAllText(Path.Combine(docs, "12.1.json"), "{\"name\":\"Memo to staff\",\"comment\":\"first\",\"custom3\":\"C1\"}");
+            File.WriteAllText(Path.Combine(docs, "12.2.json"), "{\"name\":\"Memo to staff\",\"comment\":\"revised\",\"custom3\":\"C1\"}");
             File.WriteAllText(Path.Combine(docs, "3.1.json"), "{\"name\":\"Lease\",\"custom3\":\"C2\"}");
+            // Ann's lists: Agenda (edited yesterday, checked out by her), a workspace, a folder in it.
+            string yesterday = "\"edit_date\":\"" + DateTime.UtcNow.AddDays(-1).ToString("o") + "\"";
+            File.WriteAllText(Path.Combine(docs, "7.1.json"), "{\"name\":\"Agenda\",\"is_checked_out\":true,\"in_use_by\":\"ann\"," + yesterday + "}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "libraries", "ACTIVE", "workspaces")).FullName, "20.json"), "{\"name\":\"Smith v Jones\"," + yesterday + "}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "libraries", "ACTIVE", "folders")).FullName, "30.json"), "{\"name\":\"Pleadings\",\"workspace_id\":\"ACTIVE!20\"," + yesterday + "}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "matters")).FullName, "ann.txt"), "ACTIVE!20\n");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "favorites")).FullName, "ann.txt"), "ACTIVE!7.1\nACTIVE!30\n");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;

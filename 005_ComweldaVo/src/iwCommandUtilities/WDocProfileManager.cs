@@ -2566,7 +2566,7 @@ namespace Com.weldaVo.iwCommandUtilities
                     // existed or the copy-back succeeded.
                     if (!WADSManager.DefaultAlternateStreamExists(filePath, ADS_NAME))
                     {
-                        delete = !WADSManager.WriteAlternateStream(filePath, ADS_NAME, File.ReadAllText(name), true);
+                        delete = WADSManager.WriteAlternateStream(filePath, ADS_NAME, File.ReadAllText(name), true);
                     }
                     // The non-short-circuit & evaluates both sides. Because both are bools, the
                     // result is the same as using &&.
@@ -2581,7 +2581,7 @@ namespace Com.weldaVo.iwCommandUtilities
                     bool delete = true;
                     if (!WADSManager.DefaultAlternateStreamExists(filePath, ADS_COMMENT_NAME))
                     {
-                        delete = !WADSManager.WriteAlternateStream(filePath, ADS_COMMENT_NAME, File.ReadAllText(name), true);
+                        delete = WADSManager.WriteAlternateStream(filePath, ADS_COMMENT_NAME, File.ReadAllText(name), true);
                     }
                     if (deleteBackup & delete)
                     {

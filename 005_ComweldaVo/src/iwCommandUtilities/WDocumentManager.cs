@@ -28,6 +28,15 @@ namespace Com.weldaVo.iwCommandUtilities
         }
 
         /// <summary>
+        /// The document whose profile is kept with the local file; null when it has none or the
+        /// file is not one of the recent documents (see GetWDocumentFromPath).
+        /// </summary>
+        public static IWDocument GetWObjectFromPath(string path)
+        {
+            return WDocProfileManager.GetWDocumentFromPath(path);
+        }
+
+        /// <summary>
         /// A copy of the document made the virtual document with the reserved id: VirtualID is
         /// docId, ID and the library are taken from docId when the document has none, and
         /// FilePath is the file the document will be saved to (its folder is created).

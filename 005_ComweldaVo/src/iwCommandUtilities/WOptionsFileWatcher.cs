@@ -1,3 +1,4 @@
+using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
 using System;
 using System.IO;
@@ -8,7 +9,7 @@ namespace Com.weldaVo.iwCommandUtilities
     /// Watches imWorkOptions.xml in both the roaming and the local app data config folders and
     /// raises one event for any change, create, delete or rename in either.
     /// </summary>
-    public class WOptionsFileWatcher : IDisposable
+    public class WOptionsFileWatcher : IDisposable, IWOptionsFileWatcher
     {
         private readonly FileSystemWatcher m_oAppDataFileSystemWatcher = new FileSystemWatcher();
         private readonly FileSystemWatcher m_oLocalAppDataFileSystemWatcher = new FileSystemWatcher();
@@ -23,6 +24,12 @@ namespace Com.weldaVo.iwCommandUtilities
         }
         public delegate void OptionsFileChangedHandler(object source, EventArgs e);
         public event OptionsFileChangedHandler OnOptionsFileChanged;
+
+        event EventHandler IWOptionsFileWatcher.OnOptionsFileChanged
+        {
+            add { OnOptionsFileChanged += new OptionsFileChangedHandler(value); }
+            remove { OnOptionsFileChanged -= new OptionsFileChangedHandler(value); }
+        }
 
         private void InitializeFileWatchers()
         {
