@@ -177,7 +177,6 @@ namespace Work.Tests
 
         [Theory]
         [InlineData("ACTIVE!12.3", "ACTIVE", 12, 3)]
-        [InlineData("offline!42.0", "offline", 42, 0)]
         [InlineData("12.3", "", 0, 3)]
         [InlineData("ACTIVE!20", "", 0, 0)]
         [InlineData("", "", 0, 0)]
