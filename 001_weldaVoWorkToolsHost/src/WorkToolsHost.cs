@@ -15,9 +15,9 @@ namespace weldaVo.Work.Tools.Host
     /// the name=value pairs as context items (names under weldaVo.Command.CustomProperties. go
     /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
-    /// becomes that document as the server has it; name:int=N and name:long=N give numbers), runs
-    /// Execute and prints its status, the context items that came back and the objects a listing
-    /// command returned.
+    /// becomes that document as the server has it; name:int=N and name:long=N give numbers,
+    /// name:ptr=N a window handle), runs Execute and prints its status, the context items that
+    /// came back and the objects a listing command returned.
     /// </summary>
     public static class WorkToolsHost
     {
@@ -58,9 +58,10 @@ namespace weldaVo.Work.Tools.Host
                         search[attribute] = value;
                         items.Add(ProfileSearch, search);
                     }
-                    else if (name.EndsWith(":int") || name.EndsWith(":long"))
+                    else if (name.EndsWith(":int") || name.EndsWith(":long") || name.EndsWith(":ptr"))
                     {
-                        // A number, for an item the command reads as one (name:int=3, name:long=120).
+                        // A number, for an item the command reads as one (name:int=3, name:long=120,
+                        // a window handle name:ptr=0).
                         bool isInt = name.EndsWith(":int");
                         if (!long.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out long number)
                             || (isInt && (number < int.MinValue || number > int.MaxValue)))
@@ -68,7 +69,8 @@ namespace weldaVo.Work.Tools.Host
                             Console.Error.WriteLine($"{args[i]}: not a number of that kind");
                             return 2;
                         }
-                        items.Add(name.Substring(0, name.LastIndexOf(':')), isInt ? (object)(int)number : number);
+                        items.Add(name.Substring(0, name.LastIndexOf(':')), isInt ? (object)(int)number
+                            : name.EndsWith(":ptr") ? (object)new IntPtr(number) : number);
                     }
                     else
                         items.Add(name, value);

@@ -13,7 +13,6 @@ using weldaVo.iwFilePicker;
 using Com.weldaVo.iwCommandUtilities;
 using static System.Net.Mime.MediaTypeNames;
 using weldaVo.Common.Properties;
-using weldaVo.IWInterfaces.WoTelemetry;
 using System.IO.Compression;
 using weldaVo.iwObjects;
 using static weldaVo.IWInterfaces.IWContextItems;

@@ -1,5 +1,5 @@
 using weldaVo.IWInterfaces;
-using weldaVo.iwForms;
+using iwForms;
 using weldaVo.iwObjects;
 using weldaVo.Utilities;
 using System;
@@ -34,7 +34,7 @@ namespace weldaVo.iwCommands
             var hWnd = (IntPtr)ContextItems.ObjectByName("weldaVo.ParentWindow");
             var onClosingAction = (Action<IWFormReturnResults>)ContextItems.ObjectByName("weldaVo.FilePicker.OnClosingAction");
 
-            var results = FilePicker.ShowForm(sUrl, hWnd, onClosingAction);
+            var results = FilePicker.ShowForm(sUrl, hWnd);
             ContextItems.Add("weldaVo.FilePicker.FormReturnResults", results);
 
             return 1;

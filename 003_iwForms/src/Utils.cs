@@ -9,7 +9,7 @@ using weldaVo.Utilities;
 
 namespace iwForms
 {
-    public static class Utils
+    public static partial class Utils
     {
         const string VERSION = "10.0";
         static string GetProcessName()

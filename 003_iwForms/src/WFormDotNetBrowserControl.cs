@@ -1,6 +1,5 @@
 namespace iwForms
 {
-    using IWViewModel;
     using System.Windows.Forms;
 
     /// <summary>

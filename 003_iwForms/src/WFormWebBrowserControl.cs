@@ -114,7 +114,7 @@ namespace iwForms
 
         protected override string GetOutputParameters()
         {
-            return _objectForScripting.OutputParameters;
+            return _objectForScripting.OutputParameters as string;
         }
 
         protected override void SetInputParameters(string value)

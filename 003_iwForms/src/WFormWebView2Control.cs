@@ -42,7 +42,7 @@ namespace iwForms
 
         protected override string GetOutputParameters()
         {
-            return _objectForScripting.OutputParameters;
+            return _objectForScripting.OutputParameters as string;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace iwForms
     /// <summary>
     /// A concrete builder for <see cref="weldaVo.IWInterfaces.IfiwOpenForm"/>.
     /// </summary>
-    public class WOpenFormBuilder : WBaseFormBuilder
+    public partial class WOpenFormBuilder : WBaseFormBuilder
     {
         #region Constructors
 

@@ -4,7 +4,7 @@ using System.IO;
 using weldaVo.iwObjects;
 using weldaVo.Utilities;
 namespace iwForms {
-    public class WSaveFormBuilder : WBaseFormBuilder {
+    public partial class WSaveFormBuilder : WBaseFormBuilder {
         #region private methods
         /// <summary>
         /// Only save-form properties get the file name, button, path and base save settings; common

@@ -1,7 +1,6 @@
 namespace iwForms
 {
     using weldaVo.IWInterfaces;
-    using IWViewModel;
     using System.Windows.Forms;
 
     /// <summary>

@@ -3,7 +3,7 @@ using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
 
 namespace iwForms {
-    public class WVersionFormBuilder : WBaseFormBuilder {
+    public partial class WVersionFormBuilder : WBaseFormBuilder {
 
         #region private methods
         /// <summary>

@@ -1,5 +1,5 @@
 using weldaVo.Utilities;
-using IWInterfaces;
+using weldaVo.IWInterfaces;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Newtonsoft.Json.Linq;
@@ -1121,7 +1121,7 @@ namespace iwForms
             }
 
             // extraHeaders is passed as raw header text on a GET request.
-            var request = this.CoreWebView2.Environment.CreateWebResourceRequest(url, "GET", stream: null, headers: extraHeaders);
+            var request = this.CoreWebView2.Environment.CreateWebResourceRequest(url, "GET", null, extraHeaders);
             this.CoreWebView2.NavigateWithWebResourceRequest(request);
         }
 

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 namespace iwForms
 {
     using weldaVo.Utilities;
-    using weldaVo.ZipHttpServer;
+    using iwZipHttpServer;
 
     public partial class WorkWebView2Control
     {

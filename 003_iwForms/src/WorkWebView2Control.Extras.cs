@@ -12,7 +12,7 @@ namespace iwForms
 {
     using weldaVo.IWInterfaces;
     using weldaVo.Utilities;
-    using weldaVo.ZipHttpServer;
+    using iwZipHttpServer;
 
     public partial class WorkWebView2Control: IWorkWebView2Control
     {

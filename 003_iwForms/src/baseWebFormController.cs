@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using iwZipHttpServer;
 using iwForms.Wrappers;
 using Microsoft.Web.WebView2.WinForms;
-using weldaVo.Common.LocalizableRes;
 
 namespace iwForms
 {

@@ -1,4 +1,3 @@
-using DotNetBrowser.Browser.Mapping;
 using DotNetBrowser.Controls;
 using DotNetBrowser.Logging;
 using DotNetBrowser.WinForms;
@@ -6,11 +5,8 @@ using DotNetBrowser.WinFormsNoXWalk;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
 using weldaVo.Work.Tools;
-using weldaVo.Work.Tools.WBrowserOptionConfig;
-using weldaVo.Work.Tools.WPickerData;
+using static weldaVo.Work.Tools.WPickerData;
 using weldaVo.iwObjects;
-using iwExtensibility.Security;
-using iwto;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -596,7 +592,7 @@ namespace iwForms
 			set { StartingProfile = value; }
 		}
 
-		public WObject NewVersionDocument
+		public WPickerData.WObject NewVersionDocument
 		{
 			get
 			{
@@ -604,7 +600,7 @@ namespace iwForms
 				// document.
 				if (FormSelectedAction >= 0)
 				{
-					return new WObject(ExtractDocProfileAsJson(OutputParamsAsJSON));
+					return new WPickerData.WObject(ExtractDocProfileAsJson(OutputParamsAsJSON));
 				}
 				return null;
 			}

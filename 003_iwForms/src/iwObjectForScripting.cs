@@ -2,7 +2,6 @@ using weldaVo.Utilities;
 using weldaVo.Work.Tools;
 using System;
 using System.Runtime.InteropServices;
-using weldaVo.Work.Tools.WPickerData;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using static weldaVo.Work.Tools.WPlugInHost;

@@ -1,4 +1,3 @@
-using DotNetBrowser.Browser.Mapping;
 using DotNetBrowser.Controls;
 using DotNetBrowser.Logging;
 using DotNetBrowser.WinForms;
@@ -6,11 +5,7 @@ using DotNetBrowser.WinFormsNoXWalk;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
 using weldaVo.Work.Tools;
-using weldaVo.Work.Tools.WBrowserOptionConfig;
-using weldaVo.Work.Tools.WPickerData;
 using weldaVo.iwObjects;
-using iwExtensibility.Security;
-using iwto;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -100,9 +100,9 @@ namespace weldaVo.IWInterfaces
 
         string Class { get; }
 
-        long DocNum { get; }
+        long DocNum { get; set; }
 
-        long VersionNumber { get; }
+        long VersionNumber { get; set; }
 
         /// <summary>
         /// The local file of the document.
@@ -147,7 +147,33 @@ namespace weldaVo.IWInterfaces
 
         bool IsCheckedOut { get; }
 
-        DateTime checkout_date { get; }
+        DateTime checkout_date { get; set; }
+
+        DateTime checkout_due_date { get; set; }
+
+        string checkout_comments { get; set; }
+
+        /// <summary>
+        /// The path the checkout is to move to when the document is saved elsewhere, or empty.
+        /// </summary>
+        string New_CheckoutPath { get; set; }
+
+        /// <summary>
+        /// The security of a new document: "private", "public" or "view".
+        /// </summary>
+        string DefaultSecurity { get; set; }
+
+        DateTime CreateDate { get; }
+
+        /// <summary>
+        /// While true, every attribute set is marked changed.
+        /// </summary>
+        bool Track_Change { get; set; }
+
+        /// <summary>
+        /// Forgets which attributes were changed.
+        /// </summary>
+        void ResetTrackChanges();
 
         string checkout_path { get; set; }
 
@@ -260,6 +286,11 @@ namespace weldaVo.IWInterfaces
         /// The workspace the folder belongs to, or null.
         /// </summary>
         IWWorkspace Workspace { get; }
+
+        /// <summary>
+        /// Where the folder sits: wsTab, wsFolder (right under its workspace) or wsSubFolder.
+        /// </summary>
+        WSTypes ObjectType { get; }
     }
 
     /// <summary>

@@ -75,6 +75,16 @@ namespace weldaVo.IWInterfaces
         IWAppTypes TypesMapping { get; }
 
         /// <summary>
+        /// The capabilities of the server's web application.
+        /// </summary>
+        IWCompatibilityChecker CompatibilityChecker { get; }
+
+        /// <summary>
+        /// The path of the web application under RestHostUrl, such as "/work".
+        /// </summary>
+        string WebUrlPrefix { get; }
+
+        /// <summary>
         /// Logs in; 0 on success. status is 0 when the user cancelled, below 200 for an
         /// authentication failure, else the HTTP status.
         /// </summary>

@@ -41,8 +41,34 @@ namespace weldaVo.Work.Tools
 
         private readonly List<object> _plugIns = new List<object>();
 
+        /// <summary>
+        /// The actions the forms deliver to their plug-ins: the save form (Initialize, PreOK,
+        /// PostOK, Cancel), the open form and the new-version form.
+        /// </summary>
+        public enum SupportedActions
+        {
+            Initialize,
+            PreOK,
+            PostOK,
+            Cancel,
+            OnBeforeInitializeOpenForm,
+            OnBeforeOpenFormOK,
+            OnOpenFormOK,
+            OnCancelOpenForm,
+            WBPF_AUTOMATION_ACTION_NEW_VERSION_INIT,
+            WBPF_AUTOMATION_ACTION_NEW_VERSION_PREOK,
+            WBPF_AUTOMATION_ACTION_NEW_VERSION_POSTOK,
+            WBPF_AUTOMATION_ACTION_NEW_VERSION_CANCEL,
+        }
+
+        /// <summary>
+        /// The plug-in host of this process: the one created last; null while none was created.
+        /// </summary>
+        public static WPlugInHost ThisHost { get; private set; }
+
         protected WPlugInHost()
         {
+            ThisHost = this;
         }
 
         public abstract bool LoadPlugIns();

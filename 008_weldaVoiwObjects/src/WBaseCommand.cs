@@ -166,7 +166,7 @@ namespace weldaVo.iwObjects
                 iwErrorBox.Show(exception, source, null, (IsUIVisible || showErrorBox) && !noDialogs);
         }
 
-        protected void Fire_OnCancel()
+        protected internal void Fire_OnCancel()
         {
             object context = ContextItems;
             var status = IWEnumCallbackStatusType.iwCancel;

@@ -37,6 +37,15 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// Raises the command's OnCancel event.
+        /// </summary>
+        public static void Fire_OnCancel(this IWCommand command)
+        {
+            if (command is WBaseCommand baseCommand)
+                baseCommand.Fire_OnCancel();
+        }
+
+        /// <summary>
         /// Raises the command's ExecuteFailed event.
         /// </summary>
         public static void Fire_ExecuteFailed(this IWCommand command, Exception exception, ref object context, ref IWEnumCallbackStatusType status)

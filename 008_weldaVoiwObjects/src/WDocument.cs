@@ -17,6 +17,19 @@ namespace weldaVo.iwObjects
             WSType = WSTypes.ImWSDOCUMENT;
         }
 
+        /// <summary>
+        /// The document a profile (JSON) describes, on the named server, kept in the local file.
+        /// </summary>
+        public WDocument(string jsonProfile, string serverName, string localFileName) : this()
+        {
+            if (Com.weldaVo.iwCommandUtilities.WDocProfileManager.CreateDocumentObjectFromJToken(jsonProfile, null, localFileName) is WDocument profile)
+            {
+                CopyFrom(profile);
+            }
+            ServerName = serverName;
+            FilePath = localFileName;
+        }
+
         public string Description
         {
             get => GetString(WSProfileAttributeID.imProfileDescription);
@@ -142,6 +155,20 @@ namespace weldaVo.iwObjects
         }
 
         public string checkout_location { get; set; }
+
+        public string New_CheckoutPath { get; set; }
+
+        public string DefaultSecurity
+        {
+            get => GetString(WSProfileAttributeID.imProfileDefaultSecurity);
+            set => SetAttributeByID(WSProfileAttributeID.imProfileDefaultSecurity, value);
+        }
+
+        public DateTime CreateDate
+        {
+            get => GetDate(WSProfileAttributeID.imProfileCreateDate);
+            set => SetDate(WSProfileAttributeID.imProfileCreateDate, value);
+        }
 
         public DateTime EditDate
         {

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json.Linq;
 using weldaVo.IWInterfaces;
 
 namespace weldaVo.iwObjects
@@ -13,6 +14,48 @@ namespace weldaVo.iwObjects
         public WFolder()
         {
             WSType = WSTypes.ImWSFolder;
+        }
+
+        /// <summary>
+        /// The folder (or workspace, or other location) a picker returned as JSON, on the named
+        /// server.
+        /// </summary>
+        public WFolder(string json, string serverName) : this()
+        {
+            JObject location = JObject.Parse(json);
+            ID = (string)location["id"];
+            SetAttributeByID(WSProfileAttributeID.imProfileDatabase, location["database"]);
+            SetAttributeByID(WSProfileAttributeID.imProfileName, location["name"]);
+            SetAttributeByID(WSProfileAttributeID.imProfileDescription, location["description"]);
+            Folder_Type = (string)location["folder_type"];
+            Parent_ID = (string)location["parent_id"];
+            Workspace_ID = (string)location["workspace_id"];
+            Workspace_Name = (string)location["workspace_name"];
+            switch ((string)location["wstype"])
+            {
+                case "workspace":
+                    WSType = WSTypes.ImWSWorkspace;
+                    break;
+                case "document_search_folder":
+                    WSType = WSTypes.ImWSSavedSearch;
+                    break;
+            }
+            ServerName = serverName;
+        }
+
+        /// <summary>
+        /// A tab, a folder right under its workspace, or a folder under another folder.
+        /// </summary>
+        public WSTypes ObjectType
+        {
+            get
+            {
+                if (string.Equals(Folder_Type, "tab", StringComparison.OrdinalIgnoreCase))
+                    return WSTypes.wsTab;
+                if (string.IsNullOrEmpty(Parent_ID) || string.Equals(Parent_ID, Workspace_ID, StringComparison.OrdinalIgnoreCase))
+                    return WSTypes.wsFolder;
+                return WSTypes.wsSubFolder;
+            }
         }
 
         public WSAccessRights EffectiveRights { get; set; }

@@ -65,6 +65,16 @@ namespace weldaVo.iwObjects
             ID = id;
         }
 
+        public WObject(string database, string id, string serverName) : this(database, id)
+        {
+            ServerName = serverName;
+        }
+
+        /// <summary>
+        /// The object the id names, on no particular server.
+        /// </summary>
+        public static IWObject FromID(string id) => FromID(id, null);
+
         /// <summary>
         /// The object the id names, on the named server: a document for "DATABASE!number.version",
         /// else an object of the id's library.
@@ -123,6 +133,8 @@ namespace weldaVo.iwObjects
 
         public bool IsAttributeValueChanged(WSProfileAttributeID attributeId) => _changed.Contains(Canonical(attributeId));
 
+        public void ResetTrackChanges() => _changed.Clear();
+
         public override string ToString() => ID;
 
         /// <summary>
@@ -134,6 +146,26 @@ namespace weldaVo.iwObjects
             copy._attributes = new Dictionary<WSProfileAttributeID, object>(_attributes);
             copy._changed = new HashSet<WSProfileAttributeID>(_changed);
             return copy;
+        }
+
+        /// <summary>
+        /// Takes over the state of another object of this kind (its profile copied), as the
+        /// constructors that build an object from JSON do with the object the JSON gives.
+        /// </summary>
+        protected void CopyFrom(WObject source)
+        {
+            for (Type type = GetType(); type != null && type != typeof(object); type = type.BaseType)
+            {
+                if (!type.IsInstanceOfType(source))
+                    continue;
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                    | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(this, field.GetValue(source));
+                }
+            }
+            _attributes = new Dictionary<WSProfileAttributeID, object>(source._attributes);
+            _changed = new HashSet<WSProfileAttributeID>(source._changed);
         }
 
         protected string GetString(WSProfileAttributeID attributeId) => GetAttributeValueByID(attributeId) as string;
@@ -245,6 +277,34 @@ namespace weldaVo.iwObjects
     public class WObjects : IWObjects
     {
         private readonly List<IWObject> _items = new List<IWObject>();
+
+        public WObjects()
+        {
+        }
+
+        /// <summary>
+        /// The objects of a JSON array (or a single object) as a picker returns them: documents,
+        /// folders, workspaces and shortcuts, each on the named server. Entries of unknown kind are
+        /// left out.
+        /// </summary>
+        public WObjects(string json, string serverName)
+        {
+            JToken token = string.IsNullOrWhiteSpace(json) ? null : JToken.Parse(json);
+            foreach (JToken item in token is JArray array ? (IEnumerable<JToken>)array : token is JObject ? new[] { token } : new JToken[0])
+            {
+                string wstype = (string)item["wstype"];
+                IWObject wObject = string.Equals(wstype, "document", StringComparison.OrdinalIgnoreCase)
+                    ? Com.weldaVo.iwCommandUtilities.WDocProfileManager.CreateDocumentObjectFromJToken(item.ToString())
+                    : Com.weldaVo.iwCommandUtilities.WDocProfileManager.CreateWObjectFromJToken(item);
+                if (wObject == null)
+                {
+                    Log.Warn($"an object of unknown kind '{wstype}' was left out");
+                    continue;
+                }
+                wObject.ServerName = serverName;
+                _items.Add(wObject);
+            }
+        }
 
         public int Count => _items.Count;
 

@@ -181,6 +181,21 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// The server of the address whose session has this token; failing that, the server of
+        /// the address.
+        /// </summary>
+        public IWWeldaVoServer GetServerByUrlnToken(string url, object token)
+        {
+            if (string.IsNullOrEmpty(url))
+                return null;
+            string address = url.Trim().TrimEnd('/');
+            bool Under(string root) => !string.IsNullOrEmpty(root) && address.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            var servers = AllServers.Cast<IWWeldaVoServer>().Where(s => Under(s.RestHostUrl) || Under(s.Url)).ToList();
+            return servers.FirstOrDefault(s => token != null && Equals(s.Token?.ToString(), token.ToString()))
+                ?? servers.FirstOrDefault();
+        }
+
+        /// <summary>
         /// Connects to the named server (the preferred one when no name is given) through
         /// WSnapConnectCmd; 1 when connected, with the server in server.
         /// </summary>

@@ -12,7 +12,7 @@ namespace weldaVo.iwObjects
     /// <summary>
     /// A document server: its address, its REST session and its connection state.
     /// </summary>
-    public class WWeldaVoServer : IWWeldaVoServer
+    public class WWeldaVoServer : IWWeldaVoServer, IWConnector
     {
         private string _url;
         private bool _tokenExpired;
@@ -104,6 +104,17 @@ namespace weldaVo.iwObjects
         /// The server's document types; empty until they are added.
         /// </summary>
         public IWAppTypes TypesMapping { get; } = new WAppTypes();
+
+        /// <summary>
+        /// The capabilities the server's web application reports.
+        /// </summary>
+        public IWCompatibilityChecker CompatibilityChecker => _compatibilityChecker ?? (_compatibilityChecker = new WCompatibilityChecker(this));
+        private IWCompatibilityChecker _compatibilityChecker;
+
+        /// <summary>
+        /// The server keeps its web application (dialogs, panes) under "/work".
+        /// </summary>
+        public string WebUrlPrefix => "/work";
 
         public WWeldaVoServer Clone()
         {

@@ -160,6 +160,25 @@ namespace weldaVo.Utilities
         }
 
         /// <summary>
+        /// The file name without the given extension (".docx", compared without case) when it
+        /// ends with it, and without its folder unless keepFolder: "C:\a\Report.docx" with
+        /// ".docx" gives "Report".
+        /// </summary>
+        public static string GetFileNameWithoutExtension(string fileName, string extension, bool keepFolder)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return fileName;
+            }
+            string name = keepFolder ? fileName : Path.GetFileName(fileName);
+            if (!string.IsNullOrEmpty(extension) && name.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
+            {
+                name = name.Substring(0, name.Length - extension.Length);
+            }
+            return name;
+        }
+
+        /// <summary>
         /// True for a non-empty run of decimal digits that fits a long.
         /// </summary>
         public static bool IsNumeric(string text)

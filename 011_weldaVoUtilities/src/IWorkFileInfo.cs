@@ -8,6 +8,12 @@ namespace weldaVo.Utilities
     public interface IfIWorkFileInfo
     {
         long Length { get; }
+
+        bool Exists { get; }
+
+        string Name { get; }
+
+        void Delete();
     }
 
     /// <summary>
@@ -27,6 +33,12 @@ namespace weldaVo.Utilities
             }
 
             public long Length => _info.Length;
+
+            public bool Exists => _info.Exists;
+
+            public string Name => _info.Name;
+
+            public void Delete() => _info.Delete();
         }
     }
 }

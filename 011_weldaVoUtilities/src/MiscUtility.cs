@@ -24,6 +24,16 @@ namespace weldaVo.Utilities
             return (T)Enum.Parse(typeof(T), match);
         }
 
+        /// <summary>
+        /// Restores a string the code keeps hidden under a key. The hidden strings are not part
+        /// of this client, so none can be restored: it throws NotSupportedException, which the
+        /// callers handle as a failed step.
+        /// </summary>
+        public static string RestoreString(string key)
+        {
+            throw new NotSupportedException($"the hidden string {key} is not available");
+        }
+
         private static string Normalize(string name) => (name ?? string.Empty).Replace("_", "").ToLowerInvariant();
 
         /// <summary>

@@ -56,6 +56,12 @@ namespace weldaVo.iwRestServices
         public bool Ping() => Call("GET", "", null) != null;
 
         /// <summary>
+        /// What the server tells about itself at its API root (API versions, product, web
+        /// application version and capabilities); null when it does not answer.
+        /// </summary>
+        public JObject GetServerInfo() => Call("GET", "", null);
+
+        /// <summary>
         /// Logs in with LoginUser and Password; 0 on success, else LastErrorCode.
         /// </summary>
         public int Login()
