@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -119,119 +121,20 @@ namespace iwZipHttpServer
                 Log.Warn($"{_package} does not exist, {path} not served");
                 return;
             }
-            byte[] content = ZipPackage.ReadEntry(_package, path);
-            if (content == null)
+            using (var zip = ZipFile.OpenRead(_package))
             {
-                context.Response.StatusCode = 404;
-                return;
-            }
-            context.Response.ContentType = System.Web.MimeMapping.GetMimeMapping(path);
-            context.Response.ContentLength64 = content.Length;
-            context.Response.OutputStream.Write(content, 0, content.Length);
-        }
-
-        /// <summary>
-        /// Reads one entry of a zip file: its central directory names the entry, stored or
-        /// deflated.
-        /// </summary>
-        private static class ZipPackage
-        {
-            private const uint EndOfDirectory = 0x06054b50;
-            private const uint DirectoryEntry = 0x02014b50;
-            private const uint LocalHeader = 0x04034b50;
-
-            /// <summary>
-            /// The content of the entry of that path ("a/b.html", compared without case); null when
-            /// the zip has none.
-            /// </summary>
-            public static byte[] ReadEntry(string zipFile, string path)
-            {
-                using (var stream = File.OpenRead(zipFile))
-                using (var reader = new BinaryReader(stream))
+                var entry = zip.Entries.FirstOrDefault(e => string.Equals(e.FullName, path, StringComparison.OrdinalIgnoreCase));
+                if (entry == null)
                 {
-                    long end = FindEndOfDirectory(reader);
-                    if (end < 0)
-                    {
-                        return null;
-                    }
-                    stream.Position = end + 10;
-                    int entries = reader.ReadUInt16();
-                    reader.ReadUInt32();
-                    stream.Position = reader.ReadUInt32();
-                    for (int i = 0; i < entries && reader.ReadUInt32() == DirectoryEntry; i++)
-                    {
-                        stream.Position += 6;
-                        int method = reader.ReadUInt16();
-                        stream.Position += 8;
-                        int compressedSize = (int)reader.ReadUInt32();
-                        int size = (int)reader.ReadUInt32();
-                        int nameLength = reader.ReadUInt16();
-                        int extraLength = reader.ReadUInt16();
-                        int commentLength = reader.ReadUInt16();
-                        stream.Position += 8;
-                        long localHeader = reader.ReadUInt32();
-                        string name = System.Text.Encoding.UTF8.GetString(reader.ReadBytes(nameLength));
-                        stream.Position += extraLength + commentLength;
-                        if (string.Equals(name, path, StringComparison.OrdinalIgnoreCase))
-                        {
-                            return ReadContent(reader, localHeader, method, compressedSize, size);
-                        }
-                    }
-                    return null;
+                    context.Response.StatusCode = 404;
+                    return;
                 }
-            }
-
-            private static long FindEndOfDirectory(BinaryReader reader)
-            {
-                Stream stream = reader.BaseStream;
-                for (long position = stream.Length - 22; position >= Math.Max(0, stream.Length - 22 - ushort.MaxValue); position--)
+                context.Response.ContentType = System.Web.MimeMapping.GetMimeMapping(path);
+                context.Response.ContentLength64 = entry.Length;
+                using (var content = entry.Open())
                 {
-                    stream.Position = position;
-                    if (reader.ReadUInt32() == EndOfDirectory)
-                    {
-                        return position;
-                    }
+                    content.CopyTo(context.Response.OutputStream);
                 }
-                return -1;
-            }
-
-            private static byte[] ReadContent(BinaryReader reader, long localHeader, int method, int compressedSize, int size)
-            {
-                Stream stream = reader.BaseStream;
-                stream.Position = localHeader;
-                if (reader.ReadUInt32() != LocalHeader)
-                {
-                    return null;
-                }
-                stream.Position = localHeader + 26;
-                int nameLength = reader.ReadUInt16();
-                int extraLength = reader.ReadUInt16();
-                stream.Position += nameLength + extraLength;
-                byte[] compressed = reader.ReadBytes(compressedSize);
-                if (method == 0)
-                {
-                    return compressed;
-                }
-                if (method != 8)
-                {
-                    Log.Warn($"zip compression method {method} is not supported");
-                    return null;
-                }
-                var content = new byte[size];
-                using (var inflater = new System.IO.Compression.DeflateStream(new MemoryStream(compressed), System.IO.Compression.CompressionMode.Decompress))
-                {
-                    int read = 0;
-                    while (read < size)
-                    {
-                        int n = inflater.Read(content, read, size - read);
-                        if (n == 0)
-                        {
-                            break;
-                        }
-                        read += n;
-                    }
-                }
-                return content;
             }
         }
     }
