@@ -8,7 +8,7 @@ namespace weldaVo.iwCommands
 {
     /// <summary>
     /// Selection and connection helpers. GetWObjectByMatchingType and GetWObjectFromString were
-    /// moved here from Utilities.2.cs, which needs the 003 forms and is not in the build yet.
+    /// moved here from Utilities.2.cs, while that file waited for the 003 forms.
     /// </summary>
     public partial class Utilities
     {
@@ -31,7 +31,7 @@ namespace weldaVo.iwCommands
         /// <summary>
         /// The objects the user selected: the context item of that name when the caller handed it
         /// in (a selection string becomes the object it names). Otherwise the selection form of
-        /// the form type would ask, and that form (003) is not in the build yet.
+        /// the form type would ask; no command in the build asks for it yet, so it is not joined.
         /// </summary>
         internal object GetSelectedObjects(ref IWCommand wCmd, string contextName, bool allowMultiple,
             IWEnumFormType formType, IWEnumObjectSelectionType objectSelType, ref object additionalInfo, ref IWEnumCallbackStatusType statusType)
@@ -44,7 +44,7 @@ namespace weldaVo.iwCommands
             }
             if (selected == null && wCmd?.ContextItems?.ObjectByName("weldaVo.UnitTest") == null)
             {
-                throw new NotSupportedException(string.Format("the selection form {0} is not in the build yet", formType));
+                throw new NotSupportedException(string.Format("the selection form {0} is not joined yet", formType));
             }
             Log.TraceExit();
             return selected;
