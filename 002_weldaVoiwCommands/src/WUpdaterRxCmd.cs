@@ -84,7 +84,7 @@ namespace weldaVo.iwCommands
                 RouteMessage();
 
                 IWEnumCallbackStatusType statusType = IWEnumCallbackStatusType.iwCallBkStatusSuccess;
-                Fire_ExecuteSucceeded(out statusType);
+                Fire_ExecuteSucceeded(ref statusType);
                 
                 // Set command execute status 
                 CommandExecuteStatus = IWCommandExecuteStatus.iwXStatusSucceded;
@@ -97,7 +97,7 @@ namespace weldaVo.iwCommands
 
                 IWEnumCallbackStatusType statusType = IWEnumCallbackStatusType.iwCallBkStatusSuccess;
                 object callbackPtr = null;
-                Fire_ExecuteFailed(ex, out callbackPtr, out statusType);
+                Fire_ExecuteFailed(ex, ref callbackPtr, ref statusType);
 
                 // The error box is skipped when a UnitTest context item is present.
                 if (ContextItems?.ObjectByName("weldaVo.UnitTest") == null)

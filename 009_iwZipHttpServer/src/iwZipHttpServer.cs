@@ -34,13 +34,39 @@ namespace iwZipHttpServer
         public const string PackageName = "WebApp.zip";
 
         private readonly HttpListener _listener = new HttpListener();
-        private readonly string _package;
-        private readonly Thread _thread;
+        private readonly string _package = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PackageName);
+        private readonly IResponseHandler[] _handlers = new IResponseHandler[0];
+        private readonly bool _stopWhenHandled;
+        private Thread _thread;
 
         public iwZipHttpServer()
         {
-            _package = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PackageName);
-            int port = GetFreePort();
+            Start(GetFreePort());
+        }
+
+        /// <summary>
+        /// Serves on the port given, asking the handlers first; with stopWhenHandled it stops after
+        /// the first request a handler answers (a ping). When the port cannot be had (another
+        /// program holds it), the failure is logged and the server is not running.
+        /// </summary>
+        public iwZipHttpServer(IResponseHandler[] handlers, int port, bool stopWhenHandled)
+        {
+            _handlers = handlers ?? _handlers;
+            _stopWhenHandled = stopWhenHandled;
+            try
+            {
+                Start(port);
+            }
+            catch (Exception ex) when (ex is HttpListenerException || ex is SocketException)
+            {
+                Log.PublishException(ExceptionType.Error, ex, $"port {port}");
+            }
+        }
+
+        public string baseUrl { get; private set; }
+
+        private void Start(int port)
+        {
             baseUrl = $"http://127.0.0.1:{port}";
             _listener.Prefixes.Add(baseUrl + "/");
             _listener.Start();
@@ -48,8 +74,6 @@ namespace iwZipHttpServer
             _thread.Start();
             Log.Info($"serving {_package} on {baseUrl}");
         }
-
-        public string baseUrl { get; }
 
         public bool IsRunning => _listener.IsListening;
 
@@ -93,9 +117,14 @@ namespace iwZipHttpServer
                 {
                     return;
                 }
+                bool handled = false;
                 try
                 {
-                    Answer(context);
+                    handled = _handlers.Any(handler => handler.Handle(context));
+                    if (!handled)
+                    {
+                        Answer(context);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -104,6 +133,10 @@ namespace iwZipHttpServer
                 finally
                 {
                     context.Response.Close();
+                }
+                if (handled && _stopWhenHandled)
+                {
+                    Stop();
                 }
             }
         }
@@ -136,6 +169,47 @@ namespace iwZipHttpServer
                     content.CopyTo(context.Response.OutputStream);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// A part of the local server that answers some requests itself, before the package is asked.
+    /// </summary>
+    public interface IResponseHandler
+    {
+        /// <summary>
+        /// Answers the request and returns true when it is one of its own; false otherwise.
+        /// </summary>
+        bool Handle(HttpListenerContext context);
+    }
+
+    /// <summary>
+    /// Answers "/userphoto" with the user's picture: the file ".face" in the user's home folder,
+    /// where desktops keep the account picture (404 when there is none).
+    /// </summary>
+    public class iwUserPhotoHandler : IResponseHandler
+    {
+        public const string PhotoPath = "/userphoto";
+
+        public static string PhotoFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".face");
+
+        public bool Handle(HttpListenerContext context)
+        {
+            if (!string.Equals(context.Request.Url.AbsolutePath, PhotoPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            if (!File.Exists(PhotoFile))
+            {
+                context.Response.StatusCode = 404;
+                return true;
+            }
+            byte[] photo = File.ReadAllBytes(PhotoFile);
+            context.Response.ContentType = photo.Length > 3 && photo[0] == 0x89 && photo[1] == 'P' ? "image/png"
+                : photo.Length > 3 && photo[0] == 'G' && photo[1] == 'I' ? "image/gif" : "image/jpeg";
+            context.Response.ContentLength64 = photo.Length;
+            context.Response.OutputStream.Write(photo, 0, photo.Length);
+            return true;
         }
     }
 }
