@@ -1605,7 +1605,7 @@ namespace weldaVo.iwCommands
         {
             if (_selDoc?.Server?.RestAgency.DocumentAgent is IWRestAgentStatus agentStatus)
             {
-                if (agentStatus.LastReturnCode != System.Net.HttpStatusCode.OK)
+                if (agentStatus.LastReturnCode != (int)System.Net.HttpStatusCode.OK)
                 {
                     if (!string.IsNullOrEmpty(agentStatus.LastRequestError))
                     {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Com.weldaVo.iwCommandUtilities;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
-using Utilities;
 
 namespace weldaVo.iwCommands
 {
@@ -204,7 +203,7 @@ namespace weldaVo.iwCommands
             }
 
             // Return the idealfilepath if the current file is in use.
-            if (_oUtil.IsFileInUse(idealFilePath))
+            if (Utilities.IsFileInUse(idealFilePath))
             {
                 Log.Info($"{idealFilePath} is in use.");
                 Log.TraceExit();
@@ -339,7 +338,8 @@ namespace weldaVo.iwCommands
                     wDocument.FilePath = idealFilePath;
                 }
 
-                return IsConflictweldaVoFile(wDocument.Server, wDocument, localProfile, out usingLocalFilePath);
+                bool allowDownload = true;
+                return IsConflictweldaVoFile(wDocument.Server, wDocument, localProfile, out usingLocalFilePath, ref allowDownload);
             }
 
             return IsConflictAtAll(wDocument.Server, wDocument, localProfile, out usingLocalFilePath);
@@ -373,7 +373,7 @@ namespace weldaVo.iwCommands
                 }
 
                 WDocProfileManager.WriteDocumentProfile(driveDoc, filePath);
-                _oUtil.SetFileTimeStamp(driveDoc, filePath, imCreateTimeType.imCTNone);
+                _oUtil.SetFileTimeStamp(driveDoc, filePath, Utilities.imCreateTimeType.imCTNone);
                 return true;
             }
             return false;
@@ -421,7 +421,7 @@ namespace weldaVo.iwCommands
             if (_server.IsReachable && _server.IsConnected != IWEnumConnectionMode.imOFFLINE)
             {
                 // When Online, drive file can only be open offline.
-                if (_oUtil.HandleSnapConnect(this, ref _server) != RESULT_SUCCESS ||
+                if (Utilities.HandleSnapConnect(this, ref _server) != RESULT_SUCCESS ||
                      _server == null || _server.IsConnected == IWEnumConnectionMode.imONLINE)
                 {
                     CommandExecuteStatus = IWCommandExecuteStatus.imCommandWarning;
@@ -432,7 +432,7 @@ namespace weldaVo.iwCommands
 
             // The out argument overwrites the caller's selection with the server copy. A null from
             // either result makes GetFinalFile fail at the checkout or selection steps.
-            IWDocument latestWDoc = _oUtil.GetLatestVersionById(this, _server, DriveDocument.DriveProfile, out wSelDoc);
+            IWDocument latestWDoc = Utilities.GetLatestVersionById(this, _server, DriveDocument.DriveProfile, out wSelDoc);
             if (latestWDoc == null || wSelDoc == null)
             {
                 return null;
@@ -461,11 +461,11 @@ namespace weldaVo.iwCommands
                 // fill in any missing checkout info.
                 _server = _serverMgr.Connect2DocServer(wProfile, ContextItems);
 
-                if (_oUtil.IsDocumentCheckedOutByMe(wProfile) && _server.IsReachable)
+                if (Utilities.IsDocumentCheckedOutByMe(wProfile) && _server.IsReachable)
                 {
                     GetMissedCheckoutInfo(ref wProfile);
 
-                    if (_oUtil.IsDocumentCheckedOutByMeAtThisDevice(wProfile))
+                    if (Utilities.IsDocumentCheckedOutByMeAtThisDevice(wProfile))
                     {
                         // The new checkout path is preferred, with checkout_path used when it is
                         // null.

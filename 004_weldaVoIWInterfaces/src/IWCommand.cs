@@ -64,5 +64,10 @@ namespace weldaVo.IWInterfaces
         ArrayList ReturnedContextItems { get; }
 
         long Execute();
+
+        /// <summary>
+        /// Takes the context items the command is to run with; 0 on success.
+        /// </summary>
+        long Initialize(IWContextItems context);
     }
 }

@@ -184,7 +184,7 @@ namespace weldaVo.IWInterfaces
         /// <summary>
         /// The time the document's file was last changed, as the profile records it.
         /// </summary>
-        DateTime FileModifyDate { get; }
+        DateTime FileModifyDate { get; set; }
 
         bool HasAttachment { get; }
 
@@ -239,6 +239,70 @@ namespace weldaVo.IWInterfaces
         /// True when the attribute was set while changes were tracked.
         /// </summary>
         bool IsAttributeValueChanged(WSProfileAttributeID attributeId);
+
+        /// <summary>
+        /// The user who has the document checked out, or empty.
+        /// </summary>
+        string in_use_by { get; set; }
+
+        /// <summary>
+        /// The size of the document's file in bytes.
+        /// </summary>
+        long Size { get; set; }
+
+        /// <summary>
+        /// True when the document is checked out by the user logged in to its server.
+        /// </summary>
+        bool IsDocumentCheckedOutByMe { get; }
+
+        /// <summary>
+        /// True when the document is checked out to this machine.
+        /// </summary>
+        bool IsCheckedout2CurrentLocation { get; }
+
+        /// <summary>
+        /// True when the document is checked out by the user to this machine.
+        /// </summary>
+        bool IsDocumentCheckedOutByMeAtThisDevice { get; }
+
+        /// <summary>
+        /// True when the user may carry out the operation on the document: the user's rights
+        /// (every operation changes the document and needs write access, when the rights are
+        /// known) and, unless rightsOnly, a checkout held by nobody else.
+        /// </summary>
+        bool IsOperationAllowed(IWEnumFileOperation operation, bool rightsOnly = false);
+
+        /// <summary>
+        /// True when the object is the same version of the same document (same library, number
+        /// and version, or the same id).
+        /// </summary>
+        bool HasSameID(IWObject other);
+
+        /// <summary>
+        /// A copy with its own profile.
+        /// </summary>
+        IWDocument Clone();
+    }
+
+    /// <summary>
+    /// The operations on a document's file that the user may be allowed. The names of one
+    /// operation share its value.
+    /// </summary>
+    public enum IWEnumFileOperation
+    {
+        // check out (lock)
+        CanCheckout = 1,
+        IW_FILE_CHECKOUT = 1,
+        iwFileOpCheckOut = 1,
+        // check in a changed file
+        iwFileOpCheckin = 2,
+        kCheckInModify = 2,
+        // make a new version
+        iwFileOpNewVersion = 3,
+        iwFileOpCreateVersion = 3,
+        // release the checkout
+        iwFileOpUndoCheckout = 4,
+        iwOperationUnlock = 4,
     }
 
     /// <summary>
@@ -411,6 +475,11 @@ namespace weldaVo.IWInterfaces
         /// Adds the value, or replaces the value of the same name.
         /// </summary>
         void AddItem(string name, string value);
+
+        /// <summary>
+        /// The value of that name, or null.
+        /// </summary>
+        IWAdditionalProperty ItemByName(string name);
     }
 
     /// <summary>

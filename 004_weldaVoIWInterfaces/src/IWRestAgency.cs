@@ -55,6 +55,35 @@ namespace weldaVo.IWInterfaces
         /// Reserves a new version of the document and returns its id.
         /// </summary>
         string GetVirtualVersion(IWDocument wDoc);
+
+        /// <summary>
+        /// Saves the content of the document version to the file; false when the server does
+        /// not give it. The operation is what the content is fetched for.
+        /// </summary>
+        bool DownloadDocument(IWDocument wDoc, string filePath, IWEnumAttemptFileOperation op);
+
+        /// <summary>
+        /// Checks the document version out to the file on this machine: the profile as it is
+        /// then, or null (the server refuses while another user holds the checkout).
+        /// </summary>
+        IWDocument LockDocument(IWDocument wDoc, string checkoutPath);
+
+        /// <summary>
+        /// Checks the file in as the next version of the document: the new version, checked out
+        /// still when keepCheckedOut, or null.
+        /// </summary>
+        IWDocument CheckinDocument(IWDocument wDoc, string filePath, bool keepCheckedOut);
+
+        /// <summary>
+        /// Reads the checkout of the document version (who, where, when) into the document;
+        /// false when the server does not give the version.
+        /// </summary>
+        bool UpdateDocumentCheckoutInfo(IWDocument wDoc);
+
+        /// <summary>
+        /// The id of the latest version of the object's document, or empty.
+        /// </summary>
+        string GetLatestVersionId(IWObject wObject);
     }
 
     /// <summary>
@@ -81,5 +110,7 @@ namespace weldaVo.IWInterfaces
         string id { get; }
 
         string full_name { get; }
+
+        string email { get; }
     }
 }

@@ -52,6 +52,21 @@ namespace weldaVo.IWInterfaces
 
         bool IsReachable { get; }
 
+        /// <summary>
+        /// How the last reachability check ended: 1 reachable, 0 not, -1 not checked yet.
+        /// </summary>
+        int LastReachableStatus { get; }
+
+        /// <summary>
+        /// True when the user closed the login form without logging in.
+        /// </summary>
+        bool LoginCanceled { get; }
+
+        /// <summary>
+        /// The root of the server's REST API.
+        /// </summary>
+        string RestUrl { get; }
+
         WRestService RestService { get; }
 
         /// <summary>

@@ -225,13 +225,52 @@ namespace weldaVo.iwObjects
         /// are shared with this document.
         /// </summary>
         public WDocument Clone() => (WDocument)CloneObject();
+
+        IWDocument IWDocument.Clone() => Clone();
+
+        public string in_use_by
+        {
+            get => GetString(WSProfileAttributeID.imProfileIn_Use_By);
+            set => SetAttributeByID(WSProfileAttributeID.imProfileIn_Use_By, value);
+        }
+
+        public long Size
+        {
+            get => GetLong(WSProfileAttributeID.imProfileSize);
+            set => SetAttributeByID(WSProfileAttributeID.imProfileSize, value);
+        }
+
+        public bool IsDocumentCheckedOutByMe =>
+            IsCheckedOut && !string.IsNullOrEmpty(in_use_by) && string.Equals(in_use_by, Server?.LoginUserID, StringComparison.OrdinalIgnoreCase);
+
+        public bool IsCheckedout2CurrentLocation =>
+            IsCheckedOut && string.Equals(checkout_location, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
+
+        public bool IsDocumentCheckedOutByMeAtThisDevice => IsDocumentCheckedOutByMe && IsCheckedout2CurrentLocation;
+
+        public bool IsOperationAllowed(IWEnumFileOperation operation, bool rightsOnly = false)
+        {
+            if (EffectiveRights != WSAccessRights.ImAccessNone && EffectiveRights < WSAccessRights.ImAccessRead_Write)
+                return false;
+            return rightsOnly || !IsCheckedOut || IsDocumentCheckedOutByMe;
+        }
+
+        public bool HasSameID(IWObject other)
+        {
+            if (other == null)
+                return false;
+            if (other is IWDocument doc && doc.DocNum > 0 && DocNum > 0)
+                return doc.DocNum == DocNum && doc.VersionNumber == VersionNumber
+                    && (string.IsNullOrEmpty(doc.Database) || string.IsNullOrEmpty(Database) || string.Equals(doc.Database, Database, StringComparison.OrdinalIgnoreCase));
+            return !string.IsNullOrEmpty(ID) && string.Equals(ID, other.ID, StringComparison.OrdinalIgnoreCase);
+        }
     }
 
     /// <summary>
     /// A document known only by its id ("DATABASE!number.version"); the database, number and
     /// version are taken from the id.
     /// </summary>
-    public class WPartialDocument : WDocument
+    public class WPartialDocument : WDocument, IWPartialDocument
     {
         public WPartialDocument(string id)
         {
@@ -249,6 +288,13 @@ namespace weldaVo.iwObjects
                 if (long.TryParse(numbers.Substring(dot + 1), NumberStyles.None, CultureInfo.InvariantCulture, out long version))
                     VersionNumber = version;
             }
+        }
+
+        public WPartialDocument(string id, string database, string serverName) : this(id)
+        {
+            if (!string.IsNullOrEmpty(database))
+                Database = database;
+            ServerName = serverName;
         }
     }
 

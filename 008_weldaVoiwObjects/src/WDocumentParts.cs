@@ -43,6 +43,8 @@ namespace weldaVo.iwObjects
                 _items.Add(new WAdditionalProperty(name, value));
         }
 
+        public IWAdditionalProperty ItemByName(string name) => _items.FirstOrDefault(p => p.Name == name);
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
@@ -155,14 +157,17 @@ namespace weldaVo.iwObjects
     /// </summary>
     public class WUser : IWUser
     {
-        public WUser(string id, string fullName)
+        public WUser(string id, string fullName, string email = null)
         {
             this.id = id;
             full_name = fullName;
+            this.email = email;
         }
 
         public string id { get; }
 
         public string full_name { get; }
+
+        public string email { get; }
     }
 }

@@ -12,6 +12,8 @@ namespace weldaVo.iwObjects
         public static WServerMgr ServerManager => WServerMgr.Instance;
 
         public static WClientEnvironment ClientEnvironment { get; } = new WClientEnvironment();
+
+        public static WDriveDocumentFactory DriveDocumentFactory => WDriveDocumentFactory.Instance;
     }
 
     /// <summary>

@@ -51,5 +51,14 @@ namespace weldaVo.iwObjects
             string value = GetOptionValue(options, section, name, null)?.Trim();
             return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number) ? number : defaultValue;
         }
+
+        /// <summary>
+        /// 1 when the options keep old versions unchanged (common, PreserveOldVersion = Y): an
+        /// older version is not edited in place but a copy of it is taken; else 0.
+        /// </summary>
+        public static int GetPreserveOldVersionInfo(IWOptions options)
+        {
+            return GetOptionValueAsBoolean(options, "common", "PreserveOldVersion", false) ? 1 : 0;
+        }
     }
 }

@@ -22,10 +22,39 @@ namespace weldaVo.iwObjects
             /// True ("ResetCacheFolderOnStartup" = 1) to start each session with an empty browser
             /// data folder.
             /// </summary>
-            public static bool ResetCacheFolderOnStartup =>
-                RegistryHandler.GetDWORDValue(Registry.CurrentUser, OptionsKey, "ResetCacheFolderOnStartup",
-                    RegistryHandler.GetDWORDValue(Registry.LocalMachine, OptionsKey, "ResetCacheFolderOnStartup", 0)) == 1;
+            public static bool ResetCacheFolderOnStartup => ReadFlag("ResetCacheFolderOnStartup");
         }
+
+        /// <summary>
+        /// True ("UseNativeFilePicker" = 1) to pick files in the native picker instead of the web one.
+        /// </summary>
+        public static bool UseNativeFilePicker => ReadFlag("UseNativeFilePicker");
+
+        /// <summary>
+        /// True ("OpenInWebClient" = 1) to open documents in the server's web client.
+        /// </summary>
+        public static bool OpenInWebClient => ReadFlag("OpenInWebClient");
+
+        /// <summary>
+        /// True ("M365ForDesktopDisabled" = 1) when the desktop apps of Microsoft 365 are off.
+        /// </summary>
+        public static bool M365ForDesktopDisabled => ReadFlag("M365ForDesktopDisabled");
+
+        public static class OleLinking
+        {
+            /// <summary>
+            /// True ("OleLinkingOnDrive" = 1) when embedded and linked documents take the drive's
+            /// file as their source.
+            /// </summary>
+            public static bool FeatureEnabledOnDrive => ReadFlag("OleLinkingOnDrive");
+        }
+
+        /// <summary>
+        /// True when the DWORD value is 1 under HKCU, else HKLM.
+        /// </summary>
+        private static bool ReadFlag(string name) =>
+            RegistryHandler.GetDWORDValue(Registry.CurrentUser, OptionsKey, name,
+                RegistryHandler.GetDWORDValue(Registry.LocalMachine, OptionsKey, name, 0)) == 1;
 
         private static string ReadString(string name)
         {

@@ -178,6 +178,75 @@ namespace weldaVo.iwObjects
             throw new NotSupportedException("reserving a new version (GetVirtualVersion) is not served yet");
         }
 
+        /// <summary>
+        /// GET .../documents/{id}/download into the file.
+        /// </summary>
+        public bool DownloadDocument(IWDocument wDoc, string filePath, IWEnumAttemptFileOperation op)
+        {
+            Log.TraceEnter($"{wDoc?.ID} ({op})");
+            string url = OperationUrl(DocumentOperation(wDoc) + "/download");
+            bool done = Call("DownloadDocument " + wDoc.ID, () =>
+            {
+                DownloadFile(Server.Token?.ToString(), url, filePath);
+                return true;
+            }, false);
+            Log.TraceExit(done.ToString());
+            return done;
+        }
+
+        /// <summary>
+        /// POST .../documents/{id}/lock with the checkout path and this machine.
+        /// </summary>
+        public IWDocument LockDocument(IWDocument wDoc, string checkoutPath)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/lock";
+            byte[] body = Encoding.UTF8.GetBytes(new JObject
+            {
+                ["checkout_path"] = checkoutPath,
+                ["checkout_location"] = Environment.MachineName,
+                ["comments"] = wDoc.checkout_comments,
+            }.ToString(Formatting.None));
+            IWDocument doc = Call("LockDocument " + wDoc.ID,
+                () => ToDocument(JObject.Parse(CreateRequest<WHttpPostRequest>().Send(OperationUrl(operation), "application/json", body))["data"]), null);
+            Log.TraceExit(doc?.ID);
+            return doc;
+        }
+
+        /// <summary>
+        /// POST .../documents/{id}/versions with the file and, in its "json" part, keep_locked.
+        /// </summary>
+        public IWDocument CheckinDocument(IWDocument wDoc, string filePath, bool keepCheckedOut)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/versions";
+            IWDocument doc = Call("CheckinDocument " + wDoc.ID,
+                () => ToDocument(Upload<WHttpPostRequest, JObject, JObject>(operation, filePath, new JObject { ["keep_locked"] = keepCheckedOut })["data"]), null);
+            Log.TraceExit(doc?.ID);
+            return doc;
+        }
+
+        /// <summary>
+        /// GET .../documents/{id}: its checkout fields copied into the document.
+        /// </summary>
+        public bool UpdateDocumentCheckoutInfo(IWDocument wDoc)
+        {
+            IWDocument current = GetDocument(wDoc);
+            if (current == null)
+                return false;
+            wDoc.SetAttributeByID(WSProfileAttributeID.imProfileIN_CICO, current.IsCheckedOut);
+            wDoc.in_use_by = current.in_use_by;
+            wDoc.checkout_path = current.checkout_path;
+            wDoc.checkout_location = current.checkout_location;
+            wDoc.checkout_date = current.checkout_date;
+            return true;
+        }
+
+        /// <summary>
+        /// The "latest" of the version's profile.
+        /// </summary>
+        public string GetLatestVersionId(IWObject wObject) => GetDocument(wObject)?.Latest ?? string.Empty;
+
         private IWDocument ToDocument(JToken profile)
         {
             if (profile == null || profile.Type != JTokenType.Object)

@@ -146,7 +146,7 @@ namespace weldaVo.iwObjects
         /// <summary>
         /// The document's server, connected as Connect2DocServerByWObject does it.
         /// </summary>
-        public IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems)
+        public IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems = null)
         {
             return Connect2DocServerByWObject(wDoc, contextItems);
         }

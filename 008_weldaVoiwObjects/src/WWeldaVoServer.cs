@@ -84,7 +84,30 @@ namespace weldaVo.iwObjects
         public IWEnumConnectionMode IsConnected =>
             TokenExists && !_tokenExpired ? IWEnumConnectionMode.iwConnectionModeActive : IWEnumConnectionMode.IW_MODE_NULL;
 
-        public bool IsReachable => RestService != null && RestService.Ping();
+        public bool IsReachable
+        {
+            get
+            {
+                bool reachable = RestService != null && RestService.Ping();
+                LastReachableStatus = reachable ? 1 : 0;
+                return reachable;
+            }
+        }
+
+        /// <summary>
+        /// How the last reachability check ended: 1 reachable, 0 not, -1 not checked yet.
+        /// </summary>
+        public int LastReachableStatus { get; private set; } = -1;
+
+        /// <summary>
+        /// True when the user closed the login form without logging in.
+        /// </summary>
+        public bool LoginCanceled { get; private set; }
+
+        /// <summary>
+        /// The root of the server's REST API.
+        /// </summary>
+        public string RestUrl => RestHostUrl;
 
         public WRestService RestService { get; private set; }
 
@@ -93,7 +116,7 @@ namespace weldaVo.iwObjects
         /// <summary>
         /// The logged-in user as the login answered, or null before a login.
         /// </summary>
-        public IWUser LoginUser => TokenExists ? new WUser(RestService.UserID, RestService.FullName) : null;
+        public IWUser LoginUser => TokenExists ? new WUser(RestService.UserID, RestService.FullName, RestService.Email) : null;
 
         /// <summary>
         /// The REST calls on the server's objects.
@@ -132,8 +155,10 @@ namespace weldaVo.iwObjects
         public int AutoLogin(out int status, out string statusText)
         {
             Log.TraceEnter(Url);
+            LoginCanceled = false;
             if (string.IsNullOrEmpty(RestService?.Password) && !AskServerAddress())
             {
+                LoginCanceled = true;
                 status = 0;
                 statusText = "cancelled";
                 Log.TraceExit(statusText);

@@ -11,7 +11,7 @@ namespace weldaVo.Utilities
     /// <summary>
     /// Small file helpers that answer instead of throwing.
     /// </summary>
-    public static class FileUtil
+    public class FileUtil
     {
         /// <summary>
         /// The extension with its dot (".docx"), or an empty string when the name has none.
@@ -185,6 +185,179 @@ namespace weldaVo.Utilities
         {
             return !string.IsNullOrEmpty(text)
                 && long.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out _);
+        }
+        private static readonly char[] InvalidNameChars =
+            Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).Distinct().ToArray();
+
+        /// <summary>
+        /// The text made a file or folder name: characters that names may not hold become "_".
+        /// </summary>
+        public static string GetReplacedString(string text)
+        {
+            var name = new string((text ?? string.Empty).Select(c => InvalidNameChars.Contains(c) ? '_' : c).ToArray()).Trim().TrimEnd('.');
+            return name.Length == 0 ? "_" : name;
+        }
+
+        /// <summary>
+        /// The description part of a document's file name: the name without its folder, its
+        /// extension and the numbers part ("(12.1)") that follows the description.
+        /// </summary>
+        public static string GetDescriptionFromFileName(string fileName, string numbers)
+        {
+            string name = Path.GetFileNameWithoutExtension(fileName ?? string.Empty);
+            if (!string.IsNullOrEmpty(numbers) && name.EndsWith(numbers, StringComparison.OrdinalIgnoreCase))
+                name = name.Substring(0, name.Length - numbers.Length);
+            return name.Trim();
+        }
+
+        /// <summary>
+        /// Deletes the file, read-only or not; true when it is gone (or was never there).
+        /// </summary>
+        public static bool DeleteFile(string fileName)
+        {
+            if (FileExists(fileName) != 1)
+                return true;
+            try
+            {
+                File.SetAttributes(fileName, FileAttributes.Normal);
+                File.Delete(fileName);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.PublishException(ExceptionType.EX_EXPECTED, ex, fileName);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Sets the file's attributes; false when the file is missing or they cannot be set.
+        /// </summary>
+        public static bool ChangeFileAttribute(string fileName, FileAttributes attributes)
+        {
+            if (FileExists(fileName) != 1)
+                return false;
+            try
+            {
+                File.SetAttributes(fileName, attributes);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.PublishException(ExceptionType.EX_EXPECTED, ex, fileName);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The path itself when no file is there, else the first free "name (n).ext" beside it.
+        /// </summary>
+        public static string GetUniqueFileName(string fileName)
+        {
+            if (FileExists(fileName) != 1)
+                return fileName;
+            string folder = Path.GetDirectoryName(fileName) ?? string.Empty;
+            string name = Path.GetFileNameWithoutExtension(fileName);
+            string extension = Path.GetExtension(fileName);
+            for (int n = 1; ; n++)
+            {
+                string candidate = Path.Combine(folder, string.Format(CultureInfo.InvariantCulture, "{0} ({1}){2}", name, n, extension));
+                if (FileExists(candidate) != 1)
+                    return candidate;
+            }
+        }
+
+        /// <summary>
+        /// A new file name in the temporary folder, without an extension.
+        /// </summary>
+        public static string GetTempEmailFileName()
+        {
+            return Path.Combine(Path.GetTempPath(), "weldaVo-" + Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// Creates the folder when it is not there; false when it cannot be created.
+        /// </summary>
+        public static bool EnsureDirectoryExists(string folder)
+        {
+            try
+            {
+                Directory.CreateDirectory(folder);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.PublishException(ExceptionType.EX_EXPECTED, ex, folder);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// True when the comma-separated list holds the item, without regard to case.
+        /// </summary>
+        public static bool FoundMatch(string list, string item)
+        {
+            if (string.IsNullOrEmpty(list) || string.IsNullOrEmpty(item))
+                return false;
+            return list.Split(',').Any(entry => string.Equals(entry.Trim(), item.Trim(), StringComparison.OrdinalIgnoreCase));
+        }
+        /// <summary>
+        /// Creates the folder when it is not there (the file's folder when isFile); false when it
+        /// cannot be created.
+        /// </summary>
+        public static bool EnsureDirectoryExists(string path, bool isFile)
+        {
+            return EnsureDirectoryExists(isFile ? Path.GetDirectoryName(Path.GetFullPath(path)) : path);
+        }
+
+        private static readonly Dictionary<string, string> ApplicationTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "winword", "doc,docx,docm,dot,dotx,dotm,rtf,txt,htm,html" },
+            { "excel", "xls,xlsx,xlsm,xlsb,xlt,xltx,xltm,csv" },
+            { "powerpnt", "ppt,pptx,pptm,pps,ppsx,ppsm,pot,potx,potm" },
+            { "outlook", "msg,eml" },
+            { "acrobat", "pdf" },
+            { "visio", "vsd,vsdx,vsdm,vss,vssx,vst,vstx" },
+            { "winproj", "mpp,mpt" },
+        };
+
+        /// <summary>
+        /// True when the application (by its program name; none means any application) opens
+        /// files of the extension. A type the application does not open is to be downloaded and
+        /// opened in its own program: asDownload becomes true when downloadOthers is set.
+        /// </summary>
+        public static bool IsFileTypeSupported(string applicationName, string extension, ref bool asDownload, bool downloadOthers)
+        {
+            string application = string.IsNullOrEmpty(applicationName) ? null : Path.GetFileNameWithoutExtension(applicationName);
+            if (application == null || !ApplicationTypes.TryGetValue(application, out string types))
+                return true;
+            bool supported = FoundMatch(types, (extension ?? string.Empty).TrimStart('.'));
+            if (!supported && downloadOthers)
+                asDownload = true;
+            return supported;
+        }
+
+        /// <summary>
+        /// The program the system runs for the verb on files of the extension, from the file
+        /// types registered under HKEY_CLASSES_ROOT (.ext, then its type's shell\verb\command);
+        /// with programOnly just the program's path. Empty when none is registered.
+        /// </summary>
+        public static string GetExecFileAssociatedToExtension(string extension, string verb, bool programOnly)
+        {
+            if (string.IsNullOrEmpty(extension))
+                return string.Empty;
+            if (!extension.StartsWith("."))
+                extension = "." + extension;
+            string type = RegistryHandler.GetStringValue(Microsoft.Win32.Registry.ClassesRoot, extension, string.Empty, null);
+            string command = string.IsNullOrEmpty(type) ? null
+                : RegistryHandler.GetStringValue(Microsoft.Win32.Registry.ClassesRoot, type + @"\shell\" + verb + @"\command", string.Empty, null);
+            if (string.IsNullOrEmpty(command) || !programOnly)
+                return command ?? string.Empty;
+            command = command.Trim();
+            if (command.StartsWith("\""))
+                return command.Substring(1, Math.Max(0, command.IndexOf('"', 1) - 1));
+            int space = command.IndexOf(' ');
+            return space < 0 ? command : command.Substring(0, space);
         }
     }
 }

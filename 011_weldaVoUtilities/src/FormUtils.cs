@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
@@ -62,6 +63,17 @@ namespace weldaVo.Utilities
             int zoom = RegistryHandler.GetDWORDValue(Registry.CurrentUser, @"Software\Microsoft\Internet Explorer\Zoom", "ZoomFactor", 100000);
             return zoom > 0 ? zoom / 1000 : 100;
         }
+
+        /// <summary>
+        /// The address of the document in the server's web application
+        /// ({server}/work/link/d/{id}), where the web client opens it.
+        /// </summary>
+        public static string ConstructNgcFileUrl(weldaVo.IWInterfaces.IWDocument wDoc)
+        {
+            string server = wDoc?.Server?.Url;
+            return string.IsNullOrEmpty(server) || string.IsNullOrEmpty(wDoc.ID) ? string.Empty
+                : server.TrimEnd('/') + wDoc.Server.WebUrlPrefix + "/link/d/" + Uri.EscapeDataString(wDoc.ID);
+        }
     }
 
     /// <summary>
@@ -77,6 +89,11 @@ namespace weldaVo.Utilities
             string name = CultureInfo.CurrentUICulture.Name;
             return string.IsNullOrEmpty(name) ? "en-US" : name;
         }
+
+        /// <summary>
+        /// The culture of the UI language the forms use (iwForms.Options.Locale).
+        /// </summary>
+        public static CultureInfo CustomUICulture => CultureInfo.GetCultureInfo(iwForms.Options.Locale);
     }
 
     /// <summary>

@@ -81,6 +81,26 @@ namespace weldaVo.Utilities
         /// The user's temporary folder.
         /// </summary>
         public static string GetUserTempPath() => Path.GetTempPath();
+
+        /// <summary>
+        /// The user's known folder (Downloads is the Downloads folder of the user's home); with
+        /// create, it is created when missing.
+        /// </summary>
+        public static string GetPath(KnownFolder folder, bool create)
+        {
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), folder.ToString());
+            if (create)
+                Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+
+    /// <summary>
+    /// The user's folders FolderUtil.GetPath knows.
+    /// </summary>
+    public enum KnownFolder
+    {
+        Downloads,
     }
 
     /// <summary>

@@ -51,6 +51,11 @@ namespace weldaVo.Utilities
         string ProcessName { get; }
 
         int Id { get; }
+
+        /// <summary>
+        /// The path of the process's program, or null when it cannot be read.
+        /// </summary>
+        string TryGetProcessFileName();
     }
 
     /// <summary>
@@ -100,6 +105,18 @@ namespace weldaVo.Utilities
             public string ProcessName => _process.ProcessName;
 
             public int Id => _process.Id;
+
+            public string TryGetProcessFileName()
+            {
+                try
+                {
+                    return _process.MainModule?.FileName;
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
         }
     }
 

@@ -33,5 +33,13 @@ namespace weldaVo.Utilities
                 return url.TrimEnd('/');
             return hostOnly ? uri.Authority : (uri.Authority + uri.AbsolutePath).TrimEnd('/');
         }
+
+        /// <summary>
+        /// The local path as a file: URI ("file:///home/ann/Memo.docx"); empty for no path.
+        /// </summary>
+        public static string GetUriFormattedPath(string path)
+        {
+            return string.IsNullOrEmpty(path) ? string.Empty : new Uri(System.IO.Path.GetFullPath(path)).AbsoluteUri;
+        }
     }
 }

@@ -42,6 +42,8 @@ namespace weldaVo.iwRestServices
 
         public string FullName { get; private set; }
 
+        public string Email { get; private set; }
+
         public string CustomerID { get; private set; }
 
         public string Token { get; private set; }
@@ -75,6 +77,7 @@ namespace weldaVo.iwRestServices
             CustomerID = (string)data["customer_id"];
             UserID = (string)data["user"]?["id"];
             FullName = (string)data["user"]?["full_name"];
+            Email = (string)data["user"]?["email"];
             return 0;
         }
 

@@ -1,7 +1,9 @@
 // A stand-in for the document server that the client talks to, written for this project.
 // Documents: each version is a profile DIR/libraries/<lib>/documents/<docnum>.<version>.json
-// (any JSON object), with optional content <docnum>.<version>.bin beside it (not served yet), and
-// its history <docnum>.<version>.history.json (a JSON array of entries, oldest first).
+// (any JSON object), with its content <docnum>.<version>.bin beside it (hash and size are
+// reported from it), and its history <docnum>.<version>.history.json (a JSON array of entries,
+// oldest first). A checkout (lock) is kept in the profile: is_checked_out, in_use_by,
+// checkout_path, checkout_location, checkout_date.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,8 +23,10 @@ namespace WorkServer
         readonly object sync = new object();
 
         /// <summary>
-        /// Handles GET .../libraries/{lib}/documents/search, .../documents/{docid}, and GET and POST
-        /// .../documents/{docid}/history.
+        /// Handles GET .../libraries/{lib}/documents/search, .../documents/{docid}, GET and POST
+        /// .../documents/{docid}/history, GET .../documents/{docid}/download (the content), POST
+        /// and DELETE .../documents/{docid}/lock (check out and release) and POST
+        /// .../documents/{docid}/versions (a new version from a multipart "json" profile and "file").
         /// </summary>
         public Reply Handle(Request r, string user, string lib, string libFolder, string[] rest)
         {
@@ -32,6 +36,16 @@ namespace WorkServer
                 if (r.Method == "GET") return History(rest[0], lib, folder);
                 if (r.Method == "POST") return AddHistory(r, user, rest[0], lib, folder);
             }
+            if (rest.Length == 2 && Server.Eq(rest[1], "download") && r.Method == "GET")
+            {
+                string content = ContentPath(Find(rest[0], lib, folder), folder);
+                if (!File.Exists(content)) throw ApiException.NotFound("document " + rest[0] + " has no content");
+                return Reply.File(File.ReadAllBytes(content), "application/octet-stream");
+            }
+            if (rest.Length == 2 && Server.Eq(rest[1], "lock") && (r.Method == "POST" || r.Method == "DELETE"))
+                return Lock(r, user, rest[0], lib, folder);
+            if (rest.Length == 2 && Server.Eq(rest[1], "versions") && r.Method == "POST")
+                return NewVersion(r, user, rest[0], lib, folder);
             if (r.Method != "GET" || rest.Length != 1) throw ApiException.NotFound("unknown path");
             return Server.Eq(rest[0], "search") ? Search(r, lib, folder) : Get(rest[0], lib, folder);
         }
@@ -81,6 +95,96 @@ namespace WorkServer
             return Reply.Json(entry);
         }
 
+        /// <summary>
+        /// Checks the version out to the user (POST, with checkout_path, checkout_location and
+        /// comments in the body) or releases it (DELETE); 409 when another user holds it.
+        /// </summary>
+        Reply Lock(Request r, string user, string docId, string lib, string folder)
+        {
+            lock (sync)
+            {
+                JObject doc = Find(docId, lib, folder);
+                string holder = (bool?)doc["is_checked_out"] == true ? (string)doc["in_use_by"] : null;
+                if (holder != null && !Server.Eq(holder, user))
+                    throw new ApiException(409, "document " + docId + " is checked out by " + holder);
+                string path = ProfilePath(doc, folder);
+                JObject profile = Json.ReadFile(path);
+                if (r.Method == "POST")
+                {
+                    JObject body = r.JsonBody();
+                    profile["is_checked_out"] = true;
+                    profile["in_use_by"] = user;
+                    profile["checkout_path"] = body["checkout_path"];
+                    profile["checkout_location"] = body["checkout_location"];
+                    profile["checkout_comments"] = body["comments"];
+                    profile["checkout_date"] = Now();
+                }
+                else
+                {
+                    foreach (string field in new[] { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date" })
+                        profile.Remove(field);
+                }
+                Json.WriteFile(path, profile);
+                return Reply.Json(Find(docId, lib, folder));
+            }
+        }
+
+        /// <summary>
+        /// Adds the next version of the document with the posted file and profile fields ("json"
+        /// part: the version's profile changes); the version posted from is released unless
+        /// keep_locked is set, when the new version is checked out instead.
+        /// </summary>
+        Reply NewVersion(Request r, string user, string docId, string lib, string folder)
+        {
+            var parts = Multipart.Parse(r.Body(), r.ContentType);
+            byte[] file = parts.FirstOrDefault(p => p.Name == "file")?.Data ?? throw ApiException.BadRequest("a file part is required");
+            var jsonPart = parts.FirstOrDefault(p => p.Name == "json");
+            JObject changes = jsonPart == null ? new JObject() : Json.ParseObject(System.Text.Encoding.UTF8.GetString(jsonPart.Data));
+            lock (sync)
+            {
+                JObject doc = Find(docId, lib, folder);
+                string holder = (bool?)doc["is_checked_out"] == true ? (string)doc["in_use_by"] : null;
+                if (holder != null && !Server.Eq(holder, user))
+                    throw new ApiException(409, "document " + docId + " is checked out by " + holder);
+                long number = (long)doc["document_number"];
+                long version = All(lib, folder).Where(d => (long)d["document_number"] == number).Max(d => (long)d["version"]) + 1;
+                JObject profile = Json.ReadFile(ProfilePath(doc, folder));
+                foreach (string field in new[] { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date" })
+                    profile.Remove(field);
+                foreach (var change in changes.Properties().Where(p => p.Name != "keep_locked"))
+                    profile[change.Name] = change.Value;
+                profile["edit_date"] = profile["file_edit_date"] = Now();
+                profile["last_user"] = user;
+                if ((bool?)changes["keep_locked"] == true)
+                {
+                    profile["is_checked_out"] = true;
+                    profile["in_use_by"] = user;
+                    profile["checkout_path"] = doc["checkout_path"];
+                    profile["checkout_location"] = doc["checkout_location"];
+                    profile["checkout_date"] = Now();
+                }
+                string stem = Path.Combine(folder, number + "." + version);
+                File.WriteAllBytes(stem + ".bin", file);
+                Json.WriteFile(stem + ".json", profile);
+                if (holder != null)
+                {
+                    JObject old = Json.ReadFile(ProfilePath(doc, folder));
+                    foreach (string field in new[] { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date" })
+                        old.Remove(field);
+                    Json.WriteFile(ProfilePath(doc, folder), old);
+                }
+                return Reply.Json(Find(lib + "!" + number + "." + version, lib, folder));
+            }
+        }
+
+        static string Now() => DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+
+        static string ProfilePath(JObject doc, string folder) =>
+            Path.Combine(folder, (long)doc["document_number"] + "." + (long)doc["version"] + ".json");
+
+        static string ContentPath(JObject doc, string folder) =>
+            Path.Combine(folder, (long)doc["document_number"] + "." + (long)doc["version"] + ".bin");
+
         static string HistoryPath(JObject doc, string folder) =>
             Path.Combine(folder, (long)doc["document_number"] + "." + (long)doc["version"] + ".history.json");
 
@@ -105,22 +209,39 @@ namespace WorkServer
                 ?? throw ApiException.NotFound("unknown document " + docId);
         }
 
-        /// <summary>Every profile of the library, with the server's own fields set.</summary>
+        /// <summary>
+        /// Every profile of the library, with the server's own fields set: its id, the latest
+        /// version of its document, and the hash (SHA-256) and size of its content.
+        /// </summary>
         internal static IEnumerable<JObject> All(string lib, string folder)
         {
             if (!Directory.Exists(folder)) yield break;
+            var versions = new List<KeyValuePair<long, long>>();
             foreach (string path in Directory.GetFiles(folder, "*.json"))
             {
                 Match m = FileName.Match(Path.GetFileName(path));
-                if (!m.Success) continue;
-                long number = long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
-                long version = long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
-                JObject doc = Json.ReadFile(path);
+                if (m.Success)
+                    versions.Add(new KeyValuePair<long, long>(long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)));
+            }
+            foreach (var v in versions)
+            {
+                long number = v.Key, version = v.Value;
+                long latest = versions.Where(o => o.Key == number).Max(o => o.Value);
+                string stem = Path.Combine(folder, number + "." + version);
+                JObject doc = Json.ReadFile(stem + ".json");
                 doc["id"] = lib + "!" + number + "." + version;
                 doc["database"] = lib;
                 doc["document_number"] = number;
                 doc["version"] = version;
                 doc["wstype"] = "document";
+                doc["is_latest"] = latest == version;
+                doc["latest"] = lib + "!" + number + "." + latest;
+                if (File.Exists(stem + ".bin"))
+                {
+                    using (var sha = System.Security.Cryptography.SHA256.Create())
+                        doc["hash"] = string.Concat(sha.ComputeHash(File.ReadAllBytes(stem + ".bin")).Select(b => b.ToString("x2", CultureInfo.InvariantCulture)));
+                    doc["size"] = new FileInfo(stem + ".bin").Length;
+                }
                 yield return doc;
             }
         }

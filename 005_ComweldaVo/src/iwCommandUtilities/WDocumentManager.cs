@@ -16,9 +16,6 @@ namespace Com.weldaVo.iwCommandUtilities
     /// </summary>
     public static class WDocumentManager
     {
-        private static readonly char[] InvalidNameChars =
-            Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).Distinct().ToArray();
-
         /// <summary>
         /// A document known only by its id ("DATABASE!number.version"), or null for no id.
         /// </summary>
@@ -81,7 +78,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// The document's name for messages: numPLUSname gives "12.1 - Memo", FormatTypeID the
         /// id, every other format "Memo (12.1)".
         /// </summary>
-        public static string GetFormattedFileName(IWDocument wDoc, IWOptions wOptions, IWEnumCaptionFormatType formatType)
+        public static string GetFormattedFileName(IWDocument wDoc, IWOptions wOptions, IWEnumCaptionFormatType formatType = IWEnumCaptionFormatType.iwCaptionFormatTypeDisplay)
         {
             if (wDoc == null)
                 return string.Empty;
@@ -159,13 +156,43 @@ namespace Com.weldaVo.iwCommandUtilities
         }
 
         /// <summary>
-        /// The text made a file or folder name: characters that names may not hold become "_".
+        /// True for a PDF document.
         /// </summary>
-        internal static string ToFileName(string text)
+        public static bool IsPDF(IWDocument wDoc) =>
+            string.Equals(wDoc?.DocExtension?.TrimStart('.'), "pdf", StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// The folder web downloads go to: the folder given, else the "WebDownloadPath" of the
+        /// options (section common); empty when neither names one, and the user then chooses.
+        /// </summary>
+        public static string GetWebDownloadsPath(IWOptions wOptions, string specialFolder)
         {
-            var name = new string((text ?? string.Empty).Select(c => InvalidNameChars.Contains(c) ? '_' : c).ToArray()).Trim().TrimEnd('.');
-            return name.Length == 0 ? "_" : name;
+            string folder = !string.IsNullOrWhiteSpace(specialFolder) ? specialFolder
+                : WOptionsManager.GetOptionValue(wOptions, "common", "WebDownloadPath", string.Empty);
+            return string.IsNullOrWhiteSpace(folder) ? string.Empty : Environment.ExpandEnvironmentVariables(folder.Trim());
         }
+
+        /// <summary>
+        /// The file a web download of the document goes to in the folder: iwWebDownloadDmsId
+        /// names it "Memo (12).docx", iwWebDownLoadDmsIdVer "Memo (12.1).docx",
+        /// iwWebDownloadWorkspaceTitle "Memo.docx"; empty when there is no folder.
+        /// </summary>
+        public static string GetWebDownloadsFullPath(IWDocument wDoc, IWOptions wOptions, string folder, IWEnumCaptionFormatType formatType)
+        {
+            if (wDoc == null || string.IsNullOrEmpty(folder))
+                return string.Empty;
+            GetNumbers(wDoc, out long number, out long version);
+            string name = formatType == IWEnumCaptionFormatType.iwWebDownloadWorkspaceTitle ? wDoc.Description
+                : formatType == IWEnumCaptionFormatType.iwWebDownloadDmsId ? string.Format(CultureInfo.InvariantCulture, "{0} ({1})", wDoc.Description, number)
+                : GetFormattedFileName(wDoc, wOptions);
+            string extension = wDoc.DocExtension?.TrimStart('.');
+            return Path.Combine(folder, ToFileName(name) + (string.IsNullOrEmpty(extension) ? "" : "." + extension));
+        }
+
+        /// <summary>
+        /// The text made a file or folder name (FileUtil.GetReplacedString).
+        /// </summary>
+        internal static string ToFileName(string text) => FileUtil.GetReplacedString(text);
 
         /// <summary>
         /// The number and version the document goes by: a virtual document's from its virtual id,
