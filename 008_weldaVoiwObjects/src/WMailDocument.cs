@@ -14,7 +14,7 @@ namespace weldaVo.iwObjects
     /// properties that tell who mailed which document, kept with the mailed file in its stream
     /// "weldavo.mail" (one "properties" element a sender).
     /// </summary>
-    public class WMailDocument : WDocument
+    public partial class WMailDocument : WDocument
     {
         internal const string PropertiesStream = "weldavo.mail";
         private static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
