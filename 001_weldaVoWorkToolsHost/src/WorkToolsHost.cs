@@ -72,6 +72,8 @@ namespace weldaVo.Work.Tools.Host
                         items.Add(name.Substring(0, name.LastIndexOf(':')), isInt ? (object)(int)number
                             : name.EndsWith(":ptr") ? (object)new IntPtr(number) : number);
                     }
+                    else if (WHostAddinItems.Handles(name))
+                        WHostAddinItems.Add(items, name, value);
                     else
                         items.Add(name, value);
                 }
@@ -88,6 +90,7 @@ namespace weldaVo.Work.Tools.Host
                 if (password != null && !session.Logon())
                     Console.WriteLine(session.LastError);
                 SelectDocument(items, session.Server);
+                WHostAddinItems.SelectDocuments(items, session.Server);
                 var command = CreateCommand(progId);
                 if (command == null)
                 {

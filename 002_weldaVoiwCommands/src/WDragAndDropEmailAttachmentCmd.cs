@@ -1,5 +1,6 @@
 using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
+using weldaVo.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

@@ -8,7 +8,6 @@ using System.Net;
 using weldaVo.Utilities;
 
 using weldaVo.iwObjects;
-using weldaVo.iwObjects.IntegratedApps;
 using weldaVo.IWInterfaces;
 using Com.weldaVo.iwCommandUtilities;
 

@@ -76,6 +76,12 @@ namespace weldaVo.IWInterfaces
         /// A new list of count objects from start on (fewer at the end of the list).
         /// </summary>
         IWObjects GetSubList(int start, int count);
+
+        /// <summary>
+        /// A new list of the objects of the kind: for a document kind (ImWSDOCUMENT or
+        /// weldaVo_IsDocumentObject) every document, e-mails too; else those of that WSType.
+        /// </summary>
+        IWObjects Filter(WSTypes type);
     }
 
     /// <summary>

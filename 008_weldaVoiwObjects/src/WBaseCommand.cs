@@ -7,14 +7,33 @@ using weldaVo.Utilities;
 namespace weldaVo.iwObjects
 {
     /// <summary>
-    /// Handler of a command's success or cancel notification; it may change the status it is given.
+    /// What a command's success, cancel or refresh notification carries: the context and the
+    /// status, which a handler may change.
     /// </summary>
-    public delegate void WCommandEventHandler(IWCommand command, ref object context, ref IWEnumCallbackStatusType status);
+    public class WCommandCallbackEventArgs : EventArgs
+    {
+        public object Context { get; set; }
+
+        public IWEnumCallbackStatusType Status { get; set; }
+    }
+
+    /// <summary>
+    /// What a command's failure notification carries: the error besides the context and status.
+    /// </summary>
+    public class WCommandExceptionCallbackEventArgs : WCommandCallbackEventArgs
+    {
+        public Exception Exception { get; set; }
+    }
+
+    /// <summary>
+    /// Handler of a command's success, cancel or refresh notification; the sender is the command.
+    /// </summary>
+    public delegate void WCommandEventHandler(object pMyInterface, WCommandCallbackEventArgs e);
 
     /// <summary>
     /// Handler of a command's failure notification.
     /// </summary>
-    public delegate void WCommandFailedEventHandler(IWCommand command, Exception error, ref object context, ref IWEnumCallbackStatusType status);
+    public delegate void WCommandFailedEventHandler(object pMyInterface, WCommandExceptionCallbackEventArgs e);
 
     /// <summary>
     /// Base of the commands: their presentation, their context items and status, and the events
@@ -24,6 +43,7 @@ namespace weldaVo.iwObjects
     {
         protected const string _WELDAVO_COMMAND_CUSTOM_PROPERTIES_ = "weldaVo.Command.CustomProperties";
         protected const string _WELDAVO_SELECTED_WOBJECT_ = "weldaVo.SelectedWObject";
+        protected const string _WELDAVO_SELECTED_WOBJECTS_ = "weldaVo.SelectedWObjects";
         // The name of an ADS_Operation: what to do with the profile kept with a local file.
         protected const string _WELDAVO_ADS_OPERATION = "weldaVo.ADS.Operation";
         protected const string _WELDAVO_NRL_FILE_NAME_ = "weldaVo.Nrl.FileName";
@@ -45,7 +65,7 @@ namespace weldaVo.iwObjects
         public string Screentip { get; set; }
         public string Supertip { get; set; }
         public IWEnumImageSize iMageSize { get; set; }
-        public object Picture { get; set; }
+        public virtual object Picture { get; set; }
 
         public IWContextItems ContextItems { get; set; }
 
@@ -109,6 +129,15 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// The selection of the Word document (an Outlook item's editor): where the user types;
+        /// null when it is no Word document.
+        /// </summary>
+        protected static object GetWordSelection(object wordDocument)
+        {
+            return (wordDocument as Microsoft.Office.Interop.Word.Document)?.Application?.Selection;
+        }
+
+        /// <summary>
         /// Lets go of what the last run left: the context items, and the status back to ready.
         /// </summary>
         public virtual void Clear()
@@ -125,13 +154,27 @@ namespace weldaVo.iwObjects
 
         protected void Fire_ExecuteSucceeded(ref object context, ref IWEnumCallbackStatusType status)
         {
-            ExecuteSucceeded?.Invoke(this, ref context, ref status);
+            Raise(ExecuteSucceeded, ref context, ref status);
         }
 
         protected internal void Fire_ExecuteFailed(Exception error, ref object context, ref IWEnumCallbackStatusType status)
         {
             Log.Error($"{Name} failed", error);
-            ExecuteFailed?.Invoke(this, error, ref context, ref status);
+            var args = new WCommandExceptionCallbackEventArgs { Context = context, Status = status, Exception = error };
+            ExecuteFailed?.Invoke(this, args);
+            context = args.Context;
+            status = args.Status;
+        }
+
+        /// <summary>
+        /// Raises a notification; the context and status come back as the handlers left them.
+        /// </summary>
+        private void Raise(WCommandEventHandler handler, ref object context, ref IWEnumCallbackStatusType status)
+        {
+            var args = new WCommandCallbackEventArgs { Context = context, Status = status };
+            handler?.Invoke(this, args);
+            context = args.Context;
+            status = args.Status;
         }
 
         /// <summary>
@@ -170,14 +213,14 @@ namespace weldaVo.iwObjects
         {
             object context = ContextItems;
             var status = IWEnumCallbackStatusType.iwCancel;
-            OnCancel?.Invoke(this, ref context, ref status);
+            Raise(OnCancel, ref context, ref status);
         }
 
         protected void Fire_OnRefresh()
         {
             object context = ContextItems;
             var status = IWEnumCallbackStatusType.iCS_NoAction;
-            OnRefresh?.Invoke(this, ref context, ref status);
+            Raise(OnRefresh, ref context, ref status);
         }
     }
 }

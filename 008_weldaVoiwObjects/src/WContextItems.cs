@@ -45,6 +45,15 @@ namespace weldaVo.iwObjects
 
         public void RemoveByName(string name) => _items.RemoveAll(i => i.Name == name);
 
+        /// <summary>
+        /// Adds the other's items (an item of the same name takes the other's object).
+        /// </summary>
+        public void Append(IWContextItems other)
+        {
+            foreach (IWContextItem item in other ?? new WContextItems())
+                Add(item.Name, item.Object);
+        }
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

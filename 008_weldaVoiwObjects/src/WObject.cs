@@ -333,6 +333,15 @@ namespace weldaVo.iwObjects
             return sub;
         }
 
+        public IWObjects Filter(WSTypes type)
+        {
+            var filtered = new WObjects();
+            bool documents = type == WSTypes.ImWSDOCUMENT || type == WSTypes.weldaVo_IsDocumentObject;
+            foreach (IWObject wObject in _items.Where(o => documents ? o is IWDocument : o.WSType == type))
+                filtered.AddItem(wObject);
+            return filtered;
+        }
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

@@ -1,6 +1,8 @@
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using weldaVo.IWInterfaces;
 
 namespace weldaVo.iwObjects
@@ -53,6 +55,29 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// The elements inside the option, each read as the object of this namespace its name
+        /// names (as &lt;WDocumentTypeFilter&gt;&lt;Name&gt;Word&lt;/Name&gt;&lt;Types&gt;*.docx&lt;/Types&gt;&lt;/WDocumentTypeFilter&gt;);
+        /// an element of no such type is left out; null when the option is missing.
+        /// </summary>
+        public static ArrayList GetOptionInnerXMLObjects(IWOptions options, string section, string name)
+        {
+            XElement option = (options as WOptions)?.Root.Element(section)?.Element(name);
+            if (option == null)
+                return null;
+            var objects = new ArrayList();
+            foreach (XElement element in option.Elements())
+            {
+                var type = typeof(WOptionsManager).Assembly.GetType(typeof(WOptionsManager).Namespace + "." + element.Name.LocalName);
+                if (type != null)
+                {
+                    using (var reader = element.CreateReader())
+                        objects.Add(new XmlSerializer(type).Deserialize(reader));
+                }
+            }
+            return objects;
+        }
+
+        /// <summary>
         /// 1 when the options keep old versions unchanged (common, PreserveOldVersion = Y): an
         /// older version is not edited in place but a copy of it is taken; else 0.
         /// </summary>
@@ -60,5 +85,16 @@ namespace weldaVo.iwObjects
         {
             return GetOptionValueAsBoolean(options, "common", "PreserveOldVersion", false) ? 1 : 0;
         }
+    }
+
+    /// <summary>
+    /// A document type filter of a picker, as the options name it: the name shown and the file
+    /// types ("*.docx;*.doc").
+    /// </summary>
+    public class WDocumentTypeFilter
+    {
+        public string Name { get; set; }
+
+        public string Types { get; set; }
     }
 }

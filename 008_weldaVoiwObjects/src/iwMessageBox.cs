@@ -13,6 +13,14 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// The message box in front of the owner window (none when it is null).
+        /// </summary>
+        public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+        {
+            return MessageBox.Show(owner, text, caption, buttons, icon);
+        }
+
+        /// <summary>
         /// Asks with buttons of the given texts: Yes (when showYes), No (when showNo) and Cancel.
         /// </summary>
         public static DialogResult Show(string text, bool showYes, string yesText, bool showNo, string noText)

@@ -34,6 +34,14 @@ namespace weldaVo.Utilities
         }
 
         /// <summary>
+        /// The format filled with the arguments, numbers and dates written as the invariant culture writes them.
+        /// </summary>
+        public static string FormatByInvariantCulture(this string format, params object[] args)
+        {
+            return string.Format(CultureInfo.InvariantCulture, format, args);
+        }
+
+        /// <summary>
         /// The pairs as a query string ("?a=1&amp;b=2", values URL-encoded); empty when there are none.
         /// </summary>
         public static string ToQueryString(this System.Collections.Specialized.NameValueCollection values)

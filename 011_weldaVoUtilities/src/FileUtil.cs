@@ -231,6 +231,18 @@ namespace weldaVo.Utilities
         }
 
         /// <summary>
+        /// Copies the file, making the destination's folder; with overwrite a read-only file there is
+        /// replaced too.
+        /// </summary>
+        public static void FileCopy(string source, string destination, bool overwrite)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(destination)));
+            if (overwrite && FileExists(destination) == 1)
+                File.SetAttributes(destination, FileAttributes.Normal);
+            File.Copy(source, destination, overwrite);
+        }
+
+        /// <summary>
         /// Sets the file's attributes; false when the file is missing or they cannot be set.
         /// </summary>
         public static bool ChangeFileAttribute(string fileName, FileAttributes attributes)

@@ -103,6 +103,8 @@ namespace weldaVo.Utilities
     {
         IfIWorkRegistryKey OpenSubKey(string name, bool writable);
 
+        IfIWorkRegistryKey CreateSubKey(string name);
+
         object GetValue(string name);
 
         object GetValue(string name, object defaultValue);
@@ -115,7 +117,10 @@ namespace weldaVo.Utilities
     /// </summary>
     public static class IWorkRegistry
     {
-        public static IfIWorkRegistryKey CurrentUser() => new WorkRegistryKey(Registry.CurrentUser);
+        /// <summary>
+        /// Opens HKEY_CURRENT_USER; callers call it as CurrentUser() or CurrentUser.Invoke().
+        /// </summary>
+        public static Func<IfIWorkRegistryKey> CurrentUser { get; set; } = () => new WorkRegistryKey(Registry.CurrentUser);
 
         private class WorkRegistryKey : IfIWorkRegistryKey
         {
@@ -131,6 +136,8 @@ namespace weldaVo.Utilities
                 var key = _key.OpenSubKey(name, writable);
                 return key == null ? null : new WorkRegistryKey(key);
             }
+
+            public IfIWorkRegistryKey CreateSubKey(string name) => new WorkRegistryKey(_key.CreateSubKey(name));
 
             public object GetValue(string name) => _key.GetValue(name);
 

@@ -2,7 +2,9 @@
 // (Microsoft.Office.Interop.Outlook). Outlook is a host program and is not run. Its Application
 // creates items that keep what the commands put in them (recipients, subject, body, HTML body,
 // attachments, and the text and hyperlinks of the item's Word editor); Display, Send and Save print
-// one line of the item's fields.
+// one line of the item's fields, and so does an item's ToString. A mail kept in a file is read as an
+// Internet message (its headers Subject, From, To and Cc, then its text); a reply or forward of it
+// is a new mail made as Outlook makes one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,6 +38,11 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>An Outlook session.</summary>
     public class Application
     {
+        public NameSpace Session { get; } = new NameSpace();
+
+        /// <summary>A new mail from the mail kept in the template file.</summary>
+        public MailItem CreateItemFromTemplate(string TemplatePath, object InFolder = null) => MailItem.Load(TemplatePath);
+
         /// <summary>A new item of the type asked for, not yet shown, saved or sent.</summary>
         public dynamic CreateItem(OlItemType ItemType)
         {
@@ -51,6 +58,15 @@ namespace Microsoft.Office.Interop.Outlook
                     throw new COMException($"Outlook cannot create an item of type {ItemType}.");
             }
         }
+    }
+
+    /// <summary>The session's store of items: it opens the mails kept in files.</summary>
+    public class NameSpace
+    {
+        internal NameSpace() { }
+
+        /// <summary>The mail kept in the file; a file that is no Internet message is a COM error.</summary>
+        public object OpenSharedItem(string Path) => MailItem.Load(Path);
     }
 
     /// <summary>What every item keeps, and the line it prints.</summary>
@@ -84,7 +100,11 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>Prints one line of what was done with the item and of its fields.</summary>
-        internal void Report(string done)
+        internal void Report(string done) => StandIn.Say($"Outlook: {_kind} {done}; {Fields()}");
+
+        public override string ToString() => $"Outlook {_kind}; {Fields()}";
+
+        private string Fields()
         {
             string links = _editor == null ? "" : string.Join(", ", _editor.Hyperlinks.Cast<Word.Hyperlink>()
                 .Select(l => $"{StandIn.Quote(l.TextToDisplay)} -> {StandIn.Quote(l.Address)}"));
@@ -92,16 +112,71 @@ namespace Microsoft.Office.Interop.Outlook
                 .Select(a => $"{StandIn.Quote(a.DisplayName)} ({a.Size} bytes{(a.Position > 0 ? $" at {a.Position}" : "")})"));
             string recipients = string.Join("; ", Recipients.Cast<Recipient>()
                 .Select(r => r.Name + (r.Type == 2 ? " (cc)" : r.Type == 3 ? " (bcc)" : "")));
-            StandIn.Say($"Outlook: {_kind} {done}; subject {StandIn.Quote(Subject)}; recipients {StandIn.Quote(recipients)}; " +
-                $"body {StandIn.Quote(Body)}; HTML body {StandIn.Quote(HTMLBody)}; attachments [{attachments}]; links [{links}]");
+            return $"subject {StandIn.Quote(Subject)}; recipients {StandIn.Quote(recipients)}; " +
+                $"body {StandIn.Quote(Body)}; HTML body {StandIn.Quote(HTMLBody)}; attachments [{attachments}]; links [{links}]";
         }
     }
 
     public class MailItem
     {
         private readonly ItemData _data = new ItemData("mail");
+        private string _from = "", _to = "", _cc = "";
 
         internal MailItem() { }
+
+        /// <summary>
+        /// The mail kept in the file, read as an Internet message: the headers (Subject, From, To,
+        /// Cc; a line that starts with a blank goes on the header before it) up to the first empty
+        /// line, then the text.
+        /// </summary>
+        internal static MailItem Load(string path)
+        {
+            var lines = File.ReadAllText(StandIn.Existing(path, "Outlook")).Replace("\r\n", "\n").Split('\n');
+            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            string last = null;
+            int i = 0;
+            for (; i < lines.Length && lines[i].Length > 0; i++)
+            {
+                if (last != null && char.IsWhiteSpace(lines[i][0]))
+                    headers[last] += " " + lines[i].Trim();
+                else if (lines[i].IndexOf(':') > 0)
+                    headers[last = lines[i].Substring(0, lines[i].IndexOf(':')).Trim()] = lines[i].Substring(lines[i].IndexOf(':') + 1).Trim();
+                else
+                    throw new COMException($"Outlook cannot open \"{path}\": it is no mail.");
+            }
+            if (headers.Count == 0)
+                throw new COMException($"Outlook cannot open \"{path}\": it is no mail.");
+            string Header(string name) => headers.TryGetValue(name, out string value) ? value : "";
+            var mail = new MailItem { Subject = Header("Subject"), Body = string.Join("\r\n", lines.Skip(i + 1)), _from = Header("From"), _to = Header("To"), _cc = Header("Cc") };
+            mail.BodyFormat = OlBodyFormat.olFormatPlain;
+            return mail;
+        }
+
+        /// <summary>A new mail to the sender, the original quoted below the cursor.</summary>
+        public MailItem Reply() => Answer("RE: ", _from, "");
+
+        /// <summary>A new mail to the sender and to all the original's To and Cc recipients.</summary>
+        public MailItem ReplyAll() => Answer("RE: ", string.Join(", ", new[] { _from, _to }.Where(a => a.Length > 0)), _cc);
+
+        /// <summary>A new mail to no one yet, with the original's attachments.</summary>
+        public MailItem Forward()
+        {
+            MailItem forward = Answer("FW: ", "", "");
+            forward.Attachments.CopyFrom(Attachments);
+            return forward;
+        }
+
+        private MailItem Answer(string prefix, string to, string cc)
+        {
+            var answer = new MailItem { Subject = prefix + Subject, BodyFormat = BodyFormat };
+            foreach (string name in to.Split(',', ';').Select(n => n.Trim()).Where(n => n.Length > 0))
+                answer.Recipients.Add(name);
+            foreach (string name in cc.Split(',', ';').Select(n => n.Trim()).Where(n => n.Length > 0))
+                answer.Recipients.Add(name).Type = 2;
+            answer.Body = $"\r\n\r\n-----Original Message-----\r\nFrom: {_from}\r\nTo: {_to}\r\n" +
+                (_cc.Length > 0 ? $"Cc: {_cc}\r\n" : "") + $"Subject: {Subject}\r\n\r\n{Body}";
+            return answer;
+        }
 
         public string Subject { get => _data.Subject; set => _data.Subject = value; }
 
@@ -122,6 +197,8 @@ namespace Microsoft.Office.Interop.Outlook
         public void Send() => _data.Report("sent");
 
         public void Save() => _data.Report("saved");
+
+        public override string ToString() => _data.ToString();
     }
 
     public class AppointmentItem
@@ -137,6 +214,8 @@ namespace Microsoft.Office.Interop.Outlook
         public Inspector GetInspector => _data.Inspector;
 
         public void Display(object Modal = null) => _data.Report("displayed");
+
+        public override string ToString() => _data.ToString();
     }
 
     /// <summary>A meeting request or answer; Outlook makes these from appointments, never on demand.</summary>
@@ -149,6 +228,8 @@ namespace Microsoft.Office.Interop.Outlook
         public Attachments Attachments => _data.Attachments;
 
         public Inspector GetInspector => _data.Inspector;
+
+        public override string ToString() => _data.ToString();
     }
 
     public class TaskItem
@@ -164,6 +245,8 @@ namespace Microsoft.Office.Interop.Outlook
         public Inspector GetInspector => _data.Inspector;
 
         public void Display(object Modal = null) => _data.Report("displayed");
+
+        public override string ToString() => _data.ToString();
     }
 
     /// <summary>The window of an item; its Word editor is a Word document.</summary>
@@ -228,6 +311,8 @@ namespace Microsoft.Office.Interop.Outlook
             _attachments.Add(attachment);
             return attachment;
         }
+
+        internal void CopyFrom(Attachments other) => _attachments.AddRange(other._attachments);
 
         private static long LimitKB()
         {

@@ -763,6 +763,15 @@ namespace Com.weldaVo.iwCommandUtilities
         }
 
         /// <summary>
+        /// As above, the link naming the given port of the server's host (0: the server's own address).
+        /// </summary>
+        public static string GetTableLinksFromWDocument(IWDocument wDoc, int port, out string imagelink, bool latestVersion)
+        {
+            string httplink = GetTableLinksFromWDocument(wDoc, out imagelink, latestVersion);
+            return port <= 0 || string.IsNullOrEmpty(httplink) ? httplink : new UriBuilder(httplink) { Port = port }.Uri.ToString();
+        }
+
+        /// <summary>
         /// To get IWL link (ID) profile from a wDoc
         /// </summary>
         /// <param name="wDoc">iwDocument object</param>

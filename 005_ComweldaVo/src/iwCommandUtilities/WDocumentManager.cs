@@ -96,6 +96,43 @@ namespace Com.weldaVo.iwCommandUtilities
         }
 
         /// <summary>
+        /// The format the options give a caption of the type (section "captions", the type's
+        /// name), else the default; GetFormattedString fills it.
+        /// </summary>
+        public static string GetFormatByType(IWOptions wOptions, IWEnumCaptionFormatType formatType, string defaultFormat)
+        {
+            return WOptionsManager.GetOptionValue(wOptions, "captions", formatType.ToString(), defaultFormat);
+        }
+
+        /// <summary>
+        /// The document's caption in the format: {0} its description, {1} number, {2} version,
+        /// {3} library, {4} extension, {5} author; an empty format gives GetFormattedFileName's.
+        /// </summary>
+        public static string GetFormattedString(IWDocument wDoc, string format, IWEnumCaptionFormatType formatType)
+        {
+            if (wDoc == null || string.IsNullOrEmpty(format))
+                return GetFormattedFileName(wDoc, null, formatType);
+            GetNumbers(wDoc, out long number, out long version);
+            return string.Format(CultureInfo.InvariantCulture, format, wDoc.Description, number, version, wDoc.Database, wDoc.DocExtension, wDoc.Author);
+        }
+
+        /// <summary>
+        /// Writes a link file (.nrl) of the document in the temporary folder, named as the
+        /// document: its server on the first line, its moniker on the next
+        /// (!nrtdms:0:!database:ACTIVE:!document:12,2:); the file's path.
+        /// </summary>
+        public static string CreateNrlFile(IWDocument wDoc)
+        {
+            GetNumbers(wDoc, out long number, out long version);
+            string server = Uri.TryCreate(wDoc.Server?.Url ?? string.Empty, UriKind.Absolute, out Uri url) ? url.Authority : wDoc.ServerName;
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "weldaVo", "Nrl")).FullName;
+            string path = Path.Combine(folder, ToFileName(GetFormattedFileName(wDoc, null)) + ".nrl");
+            File.WriteAllText(path, string.Format(CultureInfo.InvariantCulture, "{0}\r\n!nrtdms:0:!database:{1}:!document:{2},{3}:\r\n",
+                server, wDoc.Database, number, version));
+            return path;
+        }
+
+        /// <summary>
         /// True when the document's local file changed since its profile was written: its
         /// checksum differs from the profile's hash, or, without a hash (or with timeOnly), its
         /// last write time differs from the profile's file edit date. False when the file is

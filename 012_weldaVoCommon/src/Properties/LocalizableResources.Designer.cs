@@ -2439,6 +2439,15 @@ namespace weldaVo.Common.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to {0} is no e-mail, so it cannot be answered or forwarded..
+        /// </summary>
+        internal static string W_NOT_EMAIL {
+            get {
+                return ResourceManager.GetString("W_NOT_EMAIL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The original cannot be replaced.\nChoose Yes to save your....
         /// </summary>
         internal static string W_NO_SAVE_REPLACE_ORI {
