@@ -158,6 +158,10 @@ namespace weldaVo.Work.Tools.Host
                 return "{ " + string.Join(", ", custom.Cast<IWContextItem>().Select(i => $"{i.Name} = {Describe(i.Object)}")) + " }";
             if (value is IEnumerable list)
                 return "[" + string.Join(", ", list.Cast<object>().Select(Describe)) + "]";
+            if (value is IWFormReturnResults form)
+                return $"{{ SelectedActionID = {form.SelectedActionID}, SelectedWObjects = {Describe(form.SelectedWObjects)}, " +
+                    $"SelectedObjectsAsJson = {Describe(form.SelectedObjectsAsJson)}, SavedFileName = {Describe(form.SavedFileName)}, " +
+                    $"OutputParamsAsJson = {Describe(form.OutputParamsAsJson)} }}";
             return value.ToString();
         }
     }
