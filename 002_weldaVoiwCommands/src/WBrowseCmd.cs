@@ -11,9 +11,7 @@ using weldaVo.iwCommands.Properties;
 using Com.weldaVo.iwCommandUtilities;
 using weldaVo.Utilities;
 using iwForms;
-using Com.weldaVo.iwPortable;
 using weldaVo.Common.Properties;
-using SELECTION_SOURCE_TYPE = weldaVo.IWInterfaces.IWEnumSelectedObjectsSourceType;
 
 namespace weldaVo.iwCommands
 {
@@ -306,7 +304,7 @@ namespace weldaVo.iwCommands
 
         protected void GetObjectsViaBrowseForm()
         {
-            _wFormReturnResults = WBrowseFormBuilder.ShowForm(_server, FormProperties, ActiveWindowHWnd ?? ContextItems?.ObjectByName("ActiveWindowHWnd"), null);
+            _wFormReturnResults = WBrowseFormBuilder.ShowForm(_server, FormProperties, ActiveWindowHWnd ?? ContextItems?.ObjectByName("ActiveWindowHWnd"));
             AddReturnToLegacy(_wFormReturnResults);
             // A null result or an action ID of -1 means the form was cancelled.
             CommandExecuteStatus = _wFormReturnResults == null || _wFormReturnResults.SelectedActionID == -1 ? IWCommandExecuteStatus.IW_COMMAND_CANCELLED : IWCommandExecuteStatus.IW_COMMAND_READY;

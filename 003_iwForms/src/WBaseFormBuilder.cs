@@ -382,11 +382,11 @@ namespace iwForms
             {
                 dResult.SelectedWObjects = new WObjects(dResult.SelectedObjectsAsJson, serverList?.current_server);
             }
-            // When no action was chosen, the number after the first "@" of the first action is
+            // When the action is not numeric (index 0; cancel stays -1), the number after the first "@" of the first action is
             // used. For example, "Open@5" gives 5. The entry must be a string and the suffix
             // numeric, or the conversion throws. A missing "@" or a leading "@" leaves the ID
             // unchanged.
-            if (dResult.SelectedActionID <= 0)
+            if (dResult.SelectedActionID == 0)
             {
                 var browseForm = (_ifiwForm as IfbaseBrowseForm);
                 if ((browseForm != null) && (browseForm.Actions != null) && browseForm.Actions.Count > 0)

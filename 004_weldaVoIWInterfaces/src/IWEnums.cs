@@ -274,4 +274,12 @@ namespace weldaVo.IWInterfaces
         none,
         iwEnumLoginWindows,
     }
+
+    /// <summary>
+    /// What FileUtil.FileExists answers for a file.
+    /// </summary>
+    public enum IWEnumFileStatus
+    {
+        IWE_FILE_STATUS_TRUE = 1,
+    }
 }

@@ -89,6 +89,11 @@ namespace weldaVo.IWInterfaces
         ArrayList DocumentTypeFilters { get; set; }
 
         int SelectedFilterIndex { get; set; }
+
+        /// <summary>
+        /// The server the objects were picked on, when the picker names it.
+        /// </summary>
+        string SelectedServerName { get; set; }
     }
 
     /// <summary>
@@ -114,5 +119,10 @@ namespace weldaVo.IWInterfaces
         string OutputParamsAsJson { get; set; }
 
         int SelectedFilterIndex { get; set; }
+
+        /// <summary>
+        /// The server the objects were picked on, when the picker names it.
+        /// </summary>
+        string SelectedServerName { get; set; }
     }
 }

@@ -62,6 +62,15 @@ namespace weldaVo.Work.Tools
         }
 
         /// <summary>
+        /// The notifications the commands send to the plug-ins: a document's profile or file was
+        /// saved anew (the properties dialog).
+        /// </summary>
+        public enum SupportedNotifications
+        {
+            swDocumentFileSaveAs,
+        }
+
+        /// <summary>
         /// The plug-in host of this process: the one created last; null while none was created.
         /// </summary>
         public static WPlugInHost ThisHost { get; private set; }

@@ -55,6 +55,8 @@ namespace weldaVo.iwObjects
         public ArrayList DocumentTypeFilters { get; set; }
 
         public int SelectedFilterIndex { get; set; }
+
+        public string SelectedServerName { get; set; }
     }
 
     /// <summary>
@@ -77,5 +79,7 @@ namespace weldaVo.iwObjects
         public string OutputParamsAsJson { get; set; }
 
         public int SelectedFilterIndex { get; set; }
+
+        public string SelectedServerName { get; set; }
     }
 }
