@@ -8,17 +8,15 @@ using Com.weldaVo.iwCommandUtilities;
 namespace weldaVo.iwCommands
 {
     /// <summary>
-    /// The dialogs' helpers that the browse and properties commands call: a failed server call,
-    /// the user's choice between the web picker and the native file dialog, and that dialog.
+    /// The dialogs' helpers that the browse and properties commands call: a failed server call
+    /// with its message, and the native file dialog the browse command shows in place of the web
+    /// picker when the options ask for it.
     /// </summary>
     public partial class Utilities
     {
-        private const string CLIENT_KEY = "Software\\weldaVo\\Work\\10.0\\Client\\";
-
         /// <summary>
-        /// A failed server call of the command: the command records it as it does its own (status,
-        /// ExecuteFailed, the error box when its UI is visible), and the status is Failed; the
-        /// message, when given, goes to the log with it.
+        /// A failed server call of the command, as the three-argument form handles it; the
+        /// message, when given, goes to the log with it (isSynchronousCommand changes nothing here).
         /// </summary>
         internal static void CheckWebException(WebException exception, IWCommand wCmd, ref IWEnumCallbackStatusType status,
             string message = null, bool isSynchronousCommand = false)
@@ -27,17 +25,7 @@ namespace weldaVo.iwCommands
             {
                 Log.Error(message, exception);
             }
-            wCmd.CheckWebException(exception);
-            status = IWEnumCallbackStatusType.iwFailed;
-        }
-
-        /// <summary>
-        /// True when the user chose the native file dialog over the web picker: the DWORD
-        /// UseNativeFilePicker under HKCU Software\weldaVo\Work\10.0\Client is 1 (0 by default).
-        /// </summary>
-        internal static bool GetToUseNativeFilePicker()
-        {
-            return RegistryHandler.GetDWORDValue(CLIENT_KEY, "UseNativeFilePicker", 0) == 1;
+            CheckWebException(exception, wCmd, ref status);
         }
 
         /// <summary>

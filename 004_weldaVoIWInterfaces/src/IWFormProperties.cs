@@ -89,11 +89,6 @@ namespace weldaVo.IWInterfaces
         ArrayList DocumentTypeFilters { get; set; }
 
         int SelectedFilterIndex { get; set; }
-
-        /// <summary>
-        /// The server the objects were picked on, when the picker names it.
-        /// </summary>
-        string SelectedServerName { get; set; }
     }
 
     /// <summary>

@@ -55,8 +55,6 @@ namespace weldaVo.iwObjects
         public ArrayList DocumentTypeFilters { get; set; }
 
         public int SelectedFilterIndex { get; set; }
-
-        public string SelectedServerName { get; set; }
     }
 
     /// <summary>
