@@ -100,6 +100,18 @@ namespace Work.Tests
         }
 
         [Fact]
+        public void VersionsShowTheDocumentsPageAndClosingOpensNothing()
+        {
+            using (var standIn = new StandIn())
+            {
+                var output = RunAndClose(standIn, out string address, "weldaVo.iwCommands.WDocVersionsCmd", "weldaVo.SelectedWObject=ACTIVE!12.2");
+                Assert.StartsWith(standIn.Url + "/api/work/dialogs/versions/?id=ACTIVE!12.2&", address);
+                Assert.Equal("0", output["Execute returned"]);
+                Assert.False(output.ContainsKey("weldaVo.SelectedWObjects"));
+            }
+        }
+
+        [Fact]
         public void PropertiesOfADocumentTheServerDoesNotHaveShowNoDialog()
         {
             using (var standIn = new StandIn())
