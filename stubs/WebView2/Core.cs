@@ -11,26 +11,19 @@ using System.Threading.Tasks;
 
 namespace Microsoft.Web.WebView2.Core
 {
-    /// <summary>The browser environment: its version, its user data folder and its options.</summary>
+    /// <summary>
+    /// The browser environment: the version it reports, and the requests it makes. Nothing is kept
+    /// in the user data folder it is given.
+    /// </summary>
     public class CoreWebView2Environment
     {
         /// <summary>The version this stand-in reports for its (absent) runtime.</summary>
         public const string StandInVersion = "1.0.0.0";
 
-        private CoreWebView2Environment(string userDataFolder, CoreWebView2EnvironmentOptions options)
-        {
-            UserDataFolder = userDataFolder;
-            Options = options;
-        }
-
-        /// <summary>Where a runtime would keep its profile; the stand-in writes nothing there.</summary>
-        internal string UserDataFolder { get; }
-        internal CoreWebView2EnvironmentOptions Options { get; }
-
         public static string GetAvailableBrowserVersionString(string browserExecutableFolder = null) => StandInVersion;
 
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
-            => Task.FromResult(new CoreWebView2Environment(userDataFolder, options));
+            => Task.FromResult(new CoreWebView2Environment());
 
         public CoreWebView2WebResourceRequest CreateWebResourceRequest(string uri, string method, Stream postData, string headers)
             => new CoreWebView2WebResourceRequest(uri, method, postData, new CoreWebView2HttpRequestHeaders(headers));
@@ -60,10 +53,6 @@ namespace Microsoft.Web.WebView2.Core
     public class CoreWebView2Controller
     {
         private double _zoomFactor = 1.0;
-
-        internal CoreWebView2Controller(CoreWebView2 core) { CoreWebView2 = core; }
-
-        public CoreWebView2 CoreWebView2 { get; }
 
         public double ZoomFactor
         {
@@ -101,7 +90,7 @@ namespace Microsoft.Web.WebView2.Core
         internal CoreWebView2(CoreWebView2Environment environment)
         {
             Environment = environment;
-            Controller = new CoreWebView2Controller(this);
+            Controller = new CoreWebView2Controller();
         }
 
         public CoreWebView2Environment Environment { get; }
@@ -260,7 +249,7 @@ namespace Microsoft.Web.WebView2.Core
             return found.Value;
         }
 
-        public void SetHeader(string name, string value)
+        private void SetHeader(string name, string value)
         {
             _headers.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
             _headers.Add(new KeyValuePair<string, string>(name, value));
