@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using weldaVo.IWInterfaces;
 using weldaVo.iwObjects;
 using weldaVo.Utilities;
@@ -98,17 +99,42 @@ namespace weldaVo.Work.Tools.Host
 
         public int IsRunning() => _running ? 1 : 0;
 
-        public void OpenDocumentFromLink(string link) => NotInBuild("open", link);
+        public void OpenDocumentFromLink(string link) => Open(link, IWEnumAttemptFileOperation.mimOpen);
 
-        public void OpenDocumentProtectedFromLink(string link) => NotInBuild("open protected", link);
+        public void OpenDocumentProtectedFromLink(string link) => Open(link, IWEnumAttemptFileOperation.IW_EAFO_OPEN_PROTECTED);
 
-        public void OpenDocumentReadonlyFromLink(string link) => NotInBuild("open read-only", link);
+        public void OpenDocumentReadonlyFromLink(string link) => Open(link, IWEnumAttemptFileOperation.IW_EAFO_OPEN_READ_ONLY);
+
+        /// <summary>
+        /// Opens the document the link names (an iwl: link, "lib=...&amp;&amp;num=...&amp;&amp;ver=...",
+        /// or a web link ending in /link/d/{id}) with WFileOpenCmd and prints what it returned;
+        /// LastError tells when the link names no document or the open failed.
+        /// </summary>
+        private void Open(string link, IWEnumAttemptFileOperation operation)
+        {
+            LastError = null;
+            var iwl = Regex.Match(link ?? "", @"lib=([^&]+)&&num=(\d+)&&ver=(\d+)", RegexOptions.IgnoreCase);
+            var web = Regex.Match(link ?? "", @"/link/d/([^/?#]+)$");
+            string id = iwl.Success ? $"{iwl.Groups[1].Value}!{iwl.Groups[2].Value}.{iwl.Groups[3].Value}"
+                : web.Success ? Uri.UnescapeDataString(web.Groups[1].Value) : null;
+            if (id == null)
+            {
+                LastError = $"{link}: not a document link";
+                Console.WriteLine(LastError);
+                return;
+            }
+            var items = new WContextItems { { "weldaVo.SelectedWObject", id } };
+            WorkToolsHost.SelectDocument(items, Server);
+            var command = new iwCommands.WFileOpenCmd { ContextItems = items, FileOperation = operation };
+            if (WorkToolsHost.Run(command) != 0)
+                LastError = $"{link}: not opened";
+        }
 
         public void SavenSyncFromFile(string filePath) => NotInBuild("save and sync", filePath);
 
         private void NotInBuild(string job, string what)
         {
-            LastError = $"{job} of {what}: the open and save-and-sync commands are not in the build yet";
+            LastError = $"{job} of {what}: the save-and-sync command is not in the build yet";
             Log.Warn(LastError);
             Console.WriteLine(LastError);
         }

@@ -16,8 +16,11 @@ namespace weldaVo.Work.Tools.Host
     /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
     /// becomes that document as the server has it; name:int=N and name:long=N give numbers,
-    /// name:ptr=N a window handle), runs Execute and prints its status, the context items that
-    /// came back and the objects a listing command returned.
+    /// name:ptr=N a window handle, name:drive=ID the drive's document of that id), runs Execute
+    /// and prints its status, the context items that came back and the objects a listing command
+    /// returned. --open LINK (--open-protected, --open-readonly) opens the document of the link
+    /// instead, as the host's connector does; WViewCmd, a viewer rather than a command, views the
+    /// selected document.
     /// </summary>
     public static class WorkToolsHost
     {
@@ -28,13 +31,14 @@ namespace weldaVo.Work.Tools.Host
         [STAThread]
         public static int Main(string[] args)
         {
-            string server = null, user = null, password = null, progId = null;
+            string server = null, user = null, password = null, progId = null, open = null, link = null;
             var items = new WContextItems();
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
                 else if (args[i] == "--user" && i + 1 < args.Length) user = args[++i];
                 else if (args[i] == "--password" && i + 1 < args.Length) password = args[++i];
+                else if (args[i].StartsWith("--open") && i + 1 < args.Length) { open = args[i]; link = args[++i]; }
                 else if (progId == null) progId = args[i];
                 else if (args[i].Contains("="))
                 {
@@ -58,6 +62,14 @@ namespace weldaVo.Work.Tools.Host
                         search[attribute] = value;
                         items.Add(ProfileSearch, search);
                     }
+                    else if (name.EndsWith(":drive"))
+                    {
+                        // The drive's document of the id, as the drive hands it to its open.
+                        IWDriveDocument drive = WGlobals.DriveDocumentFactory.CreateDocumentById(value);
+                        if (drive == null)
+                            Console.WriteLine($"{value}: the drive does not keep it");
+                        items.Add(name.Substring(0, name.LastIndexOf(':')), (object)drive ?? value);
+                    }
                     else if (name.EndsWith(":int") || name.EndsWith(":long") || name.EndsWith(":ptr"))
                     {
                         // A number, for an item the command reads as one (name:int=3, name:long=120,
@@ -76,18 +88,28 @@ namespace weldaVo.Work.Tools.Host
                         items.Add(name, value);
                 }
             }
-            if (string.IsNullOrEmpty(server) || progId == null)
+            if (string.IsNullOrEmpty(server) || progId == null && link == null)
             {
-                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]");
+                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] {ProgId [name=value ...] | --open[-protected|-readonly] LINK}");
                 return 2;
             }
 
+            iwCommands.ResourceInitializer.InitializeLocale();
             using (var session = new WHostSession(server, user, password))
             {
                 session.Start();
                 if (password != null && !session.Logon())
                     Console.WriteLine(session.LastError);
+                if (link != null)
+                {
+                    if (open == "--open-protected") session.WorkConnector.OpenDocumentProtectedFromLink(link);
+                    else if (open == "--open-readonly") session.WorkConnector.OpenDocumentReadonlyFromLink(link);
+                    else session.WorkConnector.OpenDocumentFromLink(link);
+                    return session.LastError == null ? 0 : 1;
+                }
                 SelectDocument(items, session.Server);
+                if (progId == typeof(iwCommands.WViewCmd).FullName)
+                    return View(items, session.Server);
                 var command = CreateCommand(progId);
                 if (command == null)
                 {
@@ -95,40 +117,83 @@ namespace weldaVo.Work.Tools.Host
                     return 2;
                 }
                 command.ContextItems = items;
-                long result;
-                try
-                {
-                    result = command.Execute();
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine($"Execute failed: {ex.GetType().Name}: {ex.Message}");
-                    result = -1;
-                }
-                Console.WriteLine($"Execute returned: {result}");
-                Console.WriteLine($"CommandExecuteStatus: {StatusName(command.CommandExecuteStatus)}");
-                foreach (IWContextItem item in command.ContextItems ?? new WContextItems())
-                    Console.WriteLine($"{item.Name} = {Describe(item.Object)}");
-                if (command is IWRequestObjects request)
-                    Console.WriteLine($"ReturnedObjects = {Describe(request.ReturnedObjects)}");
-                return result == 0 ? 0 : 1;
+                return Run(command) == 0 ? 0 : 1;
+            }
+        }
+
+        /// <summary>
+        /// Runs the command and prints its status, the context items that came back and the
+        /// objects a listing command returned; its result, -1 when it threw.
+        /// </summary>
+        internal static long Run(IWCommand command)
+        {
+            long result;
+            try
+            {
+                result = command.Execute();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Execute failed: {ex.GetType().Name}: {ex.Message}");
+                result = -1;
+            }
+            Console.WriteLine($"Execute returned: {result}");
+            Console.WriteLine($"CommandExecuteStatus: {StatusName(command.CommandExecuteStatus)}");
+            foreach (IWContextItem item in command.ContextItems ?? new WContextItems())
+                Console.WriteLine($"{item.Name} = {Describe(item.Object)}");
+            if (command is IWRequestObjects request)
+                Console.WriteLine($"ReturnedObjects = {Describe(request.ReturnedObjects)}");
+            return result;
+        }
+
+        /// <summary>
+        /// Views the selected document through WViewCmd with the server as its service: a
+        /// read-only copy handed to the program of its type.
+        /// </summary>
+        private static int View(IWContextItems items, IWWeldaVoServer server)
+        {
+            var document = items.ObjectByName(SelectedWObject) as IWDocument;
+            try
+            {
+                iwCommands.WViewCmd.View(server, document, WServerMgr.Instance.Options);
+                Console.WriteLine($"viewed: {document?.FilePath ?? "(no document)"}");
+                return document == null ? 1 : 0;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"View failed: {ex.GetType().Name}: {ex.Message}");
+                Console.WriteLine($"read-only copy: {document?.FilePath}");
+                return 1;
             }
         }
 
         /// <summary>
         /// The document id given as the selected object becomes the document the server has under
         /// it, as when the user picks it; an id the server does not know stays as it was given.
+        /// The ids given as the selected objects (a comma-separated list) become the list of those
+        /// documents, each turned the same way.
         /// </summary>
-        private static void SelectDocument(IWContextItems items, IWWeldaVoServer server)
+        internal static void SelectDocument(IWContextItems items, IWWeldaVoServer server)
         {
-            if (!(items.ObjectByName(SelectedWObject) is string id) || !server.Connected
-                || string.IsNullOrEmpty(WDocProfileManager.GetDBNumVerFromID(id, out long number, out _)) || number == 0)
-                return;
+            if (items.ObjectByName(SelectedWObject) is string id)
+                items.Add(SelectedWObject, Document(id, server));
+            if (items.ObjectByName(SelectedWObject + "s") is string ids)
+            {
+                var documents = new WObjects();
+                foreach (string one in ids.Split(','))
+                    documents.AddItem(Document(one.Trim(), server) as IWObject ?? WDocumentManager.GetPartialDocumentInfoFromID(one.Trim()));
+                items.Add(SelectedWObject + "s", documents);
+            }
+        }
+
+        private static object Document(string id, IWWeldaVoServer server)
+        {
+            if (!server.Connected || string.IsNullOrEmpty(WDocProfileManager.GetDBNumVerFromID(id, out long number, out _)) || number == 0)
+                return id;
             var document = server.RestAgency.DocumentAgent.GetDocument(WDocumentManager.GetPartialDocumentInfoFromID(id));
-            if (document != null)
-                items.Add(SelectedWObject, document);
-            else
+            if (document == null)
                 Console.WriteLine($"{SelectedWObject} {id}: {(server.RestAgency.DocumentAgent as IWRestAgentStatus)?.LastRequestError}");
+            return (object)document ?? id;
         }
 
         /// <summary>

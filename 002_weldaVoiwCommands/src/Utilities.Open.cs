@@ -226,7 +226,6 @@ namespace weldaVo.iwCommands
             server = server ?? wDoc?.Server;
             if (server == null || string.IsNullOrEmpty(localFilePath))
                 return false;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(localFilePath)));
             FileUtil.DeleteFile(localFilePath);
             if (!server.RestAgency.DocumentAgent.DownloadDocument(wDoc, localFilePath, op))
             {

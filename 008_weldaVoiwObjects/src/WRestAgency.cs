@@ -179,7 +179,7 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
-        /// GET .../documents/{id}/download into the file.
+        /// GET .../documents/{id}/download into the file (its folder is created).
         /// </summary>
         public bool DownloadDocument(IWDocument wDoc, string filePath, IWEnumAttemptFileOperation op)
         {
@@ -187,6 +187,7 @@ namespace weldaVo.iwObjects
             string url = OperationUrl(DocumentOperation(wDoc) + "/download");
             bool done = Call("DownloadDocument " + wDoc.ID, () =>
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
                 DownloadFile(Server.Token?.ToString(), url, filePath);
                 return true;
             }, false);

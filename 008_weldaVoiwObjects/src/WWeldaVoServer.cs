@@ -12,7 +12,7 @@ namespace weldaVo.iwObjects
     /// <summary>
     /// A document server: its address, its REST session and its connection state.
     /// </summary>
-    public class WWeldaVoServer : IWWeldaVoServer, IWConnector
+    public class WWeldaVoServer : IWWeldaVoServer, IWConnector, IiClient
     {
         private string _url;
         private bool _tokenExpired;
@@ -220,6 +220,25 @@ namespace weldaVo.iwObjects
         public void Logout()
         {
             RestService?.Logout();
+        }
+
+        /// <summary>
+        /// Downloads the document version to the file, checks it out there when checkOut, and
+        /// records the history entry of the given type; throws when the server does not give the
+        /// file.
+        /// </summary>
+        public void GetDocumentFile(IWDocument document, string filePath, bool checkOut, IWDocumentHistoryType historyType)
+        {
+            IWDocumentAgent agent = RestAgency.DocumentAgent;
+            if (!agent.DownloadDocument(document, filePath, IWEnumAttemptFileOperation.mimViewLatestVer)
+                || checkOut && agent.LockDocument(document, filePath) == null)
+                throw new InvalidOperationException($"{document.ID}: {(agent as IWRestAgentStatus)?.LastRequestError}");
+            agent.UpdateDocumentHistory(document, new WDocumentHistory
+            {
+                activity_code = historyType,
+                application = WGlobals.ClientEnvironment.ApplicationName,
+                location = Environment.MachineName,
+            });
         }
 
         public override string ToString() => Url;
