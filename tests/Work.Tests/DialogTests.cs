@@ -62,6 +62,19 @@ namespace Work.Tests
         }
 
         [Fact]
+        public void OpenWithoutDocumentsShowsTheOpenFormAndClosingCancels()
+        {
+            using (var standIn = new StandIn())
+            {
+                var output = RunAndClose(standIn, out string address, "weldaVo.iwCommands.WFileOpenCmd");
+                Assert.StartsWith(standIn.Url + "/api/work/dialogs/file-picker/?", address);
+                Assert.Contains("mode=open", address);
+                Assert.Equal("1", output["Execute returned"]);
+                Assert.Equal(IWCommandExecuteStatus.iwCommandExecuteCancelled, Status(output));
+            }
+        }
+
+        [Fact]
         public void FilePickerOfAnUnknownModeFailsBeforeAFormShows()
         {
             using (var standIn = new StandIn())
