@@ -1,7 +1,5 @@
 using System;
 using weldaVo.IWInterfaces;
-using weldaVo.iwObjects;
-using Com.weldaVo.iwCommandUtilities;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace weldaVo.Work.Tools.Host
@@ -12,14 +10,12 @@ namespace weldaVo.Work.Tools.Host
     /// prints after Execute as it prints every item), CurrentItem.Subject=TEXT and
     /// CurrentItem.Attachment=FILE (again for more files) fill it, ActiveInlineResponseWordEditor=1
     /// gives its Word editor as the active inline response's, and name:bool=true|false a flag
-    /// (IsSecureSendEnabled, EnableSmartAttachment...); a pair it cannot take is told and left out. Several document ids given as
-    /// weldaVo.SelectedWObjects=ID,ID become the server's documents, as when the user picks them.
+    /// (IsSecureSendEnabled, EnableSmartAttachment...); a pair it cannot take is told and left out.
     /// </summary>
     public static class WHostAddinItems
     {
         private const string CurrentItem = "CurrentItem";
         private const string InlineEditor = "ActiveInlineResponseWordEditor";
-        private const string SelectedWObjects = "weldaVo.SelectedWObjects";
 
         public static bool Handles(string name) =>
             name == CurrentItem || name.StartsWith(CurrentItem + ".") || name == InlineEditor || name.EndsWith(":bool");
@@ -37,31 +33,14 @@ namespace weldaVo.Work.Tools.Host
             else if (name == CurrentItem + ".Subject")
                 item.Subject = value;
             else if (name == CurrentItem + ".Attachment")
-                item.Attachments.Add(value);
+            {
+                try { item.Attachments.Add(value); }
+                catch (System.Runtime.InteropServices.COMException ex) { Console.Error.WriteLine($"{name}: {ex.Message}"); }
+            }
             else if (name == InlineEditor)
                 items.Add(InlineEditor, item.GetInspector.WordEditor);
             else
                 Console.Error.WriteLine($"{name}: not an item the add-in gives");
-        }
-
-        /// <summary>
-        /// The documents whose ids weldaVo.SelectedWObjects names (comma-separated); an id the
-        /// server does not know is told and left out.
-        /// </summary>
-        public static void SelectDocuments(IWContextItems items, IWWeldaVoServer server)
-        {
-            if (!(items.ObjectByName(SelectedWObjects) is string ids) || !server.Connected)
-                return;
-            var documents = new WObjects();
-            foreach (string id in ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                IWDocument document = server.RestAgency.DocumentAgent.GetDocument(WDocumentManager.GetPartialDocumentInfoFromID(id.Trim()));
-                if (document != null)
-                    documents.AddItem(document);
-                else
-                    Console.WriteLine($"{SelectedWObjects} {id}: {(server.RestAgency.DocumentAgent as IWRestAgentStatus)?.LastRequestError}");
-            }
-            items.Add(SelectedWObjects, documents);
         }
     }
 }

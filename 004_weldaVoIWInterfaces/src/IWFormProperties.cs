@@ -114,5 +114,10 @@ namespace weldaVo.IWInterfaces
         string OutputParamsAsJson { get; set; }
 
         int SelectedFilterIndex { get; set; }
+
+        /// <summary>
+        /// The server the objects were picked on, when the picker names it.
+        /// </summary>
+        string SelectedServerName { get; set; }
     }
 }

@@ -77,5 +77,7 @@ namespace weldaVo.iwObjects
         public string OutputParamsAsJson { get; set; }
 
         public int SelectedFilterIndex { get; set; }
+
+        public string SelectedServerName { get; set; }
     }
 }
