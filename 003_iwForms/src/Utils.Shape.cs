@@ -12,7 +12,12 @@ namespace iwForms
         /// </summary>
         public static void SetCornerRadius(Form form, int radius)
         {
-            int r = (int)(radius * form.DeviceDpi / 96f);
+            int r;
+            // The DPI of the form's screen, as the form's graphics have it (Mono has no DeviceDpi).
+            using (Graphics graphics = form.CreateGraphics())
+            {
+                r = (int)(radius * graphics.DpiX / 96f);
+            }
             int d = 2 * r;
             var path = new GraphicsPath();
             path.AddArc(0, 0, d, d, 180, 90);

@@ -35,8 +35,8 @@ namespace System.Windows.Forms
     }
 
     /// <summary>
-    /// The items of one level, in their order; when Sortable, added items are placed by the
-    /// list's comparer.
+    /// The items of one level, in their order; while Sortable, they are kept in the order of the
+    /// list's comparer (which holds the column and the direction).
     /// </summary>
     public class TreeListViewItemCollection : IEnumerable<TreeListViewItem>
     {
@@ -54,7 +54,23 @@ namespace System.Windows.Forms
 
         public TreeListViewItem this[int index] => _items[index];
 
-        public bool Sortable { get; set; } = true;
+        /// <summary>
+        /// Setting it sorts the level by the list's comparer.
+        /// </summary>
+        public bool Sortable
+        {
+            get => _sortable;
+            set
+            {
+                _sortable = value;
+                if (value && Sort())
+                {
+                    TreeListView?.ShowRows();
+                }
+            }
+        }
+
+        private bool _sortable = true;
 
         public SortOrder SortOrder { get; set; } = SortOrder.None;
 
@@ -78,12 +94,28 @@ namespace System.Windows.Forms
         {
             item.Attach(_owner, _owner?.TreeListView ?? _list);
             _items.Add(item);
-            ITreeListViewItemComparer comparer = TreeListView?.Comparer;
-            if (Sortable && SortOrder != SortOrder.None && comparer != null)
+            if (Sortable)
             {
-                _items.Sort((x, y) => comparer.Compare(x, y));
+                Sort();
             }
             TreeListView?.ShowRows();
+        }
+
+        /// <summary>
+        /// Orders the level by the list's comparer, keeping the order of items it finds equal;
+        /// false when the list has no comparer.
+        /// </summary>
+        private bool Sort()
+        {
+            ITreeListViewItemComparer comparer = TreeListView?.Comparer;
+            if (comparer == null)
+            {
+                return false;
+            }
+            List<TreeListViewItem> sorted = _items.OrderBy(i => i, Comparer<TreeListViewItem>.Create(comparer.Compare)).ToList();
+            _items.Clear();
+            _items.AddRange(sorted);
+            return true;
         }
 
         public void Remove(TreeListViewItem item)
@@ -222,6 +254,16 @@ namespace System.Windows.Forms
         /// The comparer that orders the items of a level.
         /// </summary>
         public ITreeListViewItemComparer Comparer { get; set; }
+
+        /// <summary>
+        /// The same comparer: the tree orders its levels itself, so the base list never sorts its
+        /// rows; setting null leaves the list unsorted.
+        /// </summary>
+        public new IComparer ListViewItemSorter
+        {
+            get => Comparer;
+            set => Comparer = value as ITreeListViewItemComparer;
+        }
 
         public bool ShowPlusMinusLines { get; set; }
 

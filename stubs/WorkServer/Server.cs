@@ -4,6 +4,7 @@
 //   DIR/customer.txt     first line: the customer id (default "1")
 //   DIR/libraries/<lib>/ one folder per library (documents/, workspaces/, folders/, extensions/)
 //   DIR/matters/<user>.txt, DIR/favorites/<user>.txt  the user's lists, one object id a line
+//   DIR/capabilities.txt the capabilities of the web application it reports, one name a line
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -142,11 +143,22 @@ namespace WorkServer
             throw ApiException.NotFound("unknown path");
         }
 
-        Reply Discovery() => Reply.Json(new JObject
+        /// <summary>
+        /// The API versions, and the capabilities of the web application that DIR/capabilities.txt
+        /// lists (one name a line, read at each call; none without the file: no web application
+        /// is served here).
+        /// </summary>
+        Reply Discovery()
         {
-            ["versions"] = new JArray(new JObject { ["name"] = "v2", ["url"] = baseUrl + "api/v2" }),
-            ["product"] = "WorkServer stand-in",
-        });
+            string file = Path.Combine(dataFolder, "capabilities.txt");
+            var capabilities = File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0) : Enumerable.Empty<string>();
+            return Reply.Json(new JObject
+            {
+                ["versions"] = new JArray(new JObject { ["name"] = "v2", ["url"] = baseUrl + "api/v2" }),
+                ["product"] = "WorkServer stand-in",
+                ["capabilities"] = new JArray(capabilities),
+            });
+        }
 
         Reply Login(Request r)
         {
