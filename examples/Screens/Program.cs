@@ -214,8 +214,10 @@ namespace Screens
             var side = new Panel { Dock = DockStyle.Right, Width = 360, BorderStyle = BorderStyle.FixedSingle };
             host.Controls.Add(side);
             pane.AddToControls(side.Controls);
-            string url = work.RestHostUrl + "/work/dialogs/file-picker/?locale=en-US&" + (tracker
-                ? "from=outlook&dms=" + Uri.EscapeDataString(work.Url) : "mode=emm") + "&userId=ann&customerId=1";
+            // The pane's page, as the work pane's preloader names it, for the signed-in user.
+            string url = work.RestHostUrl + work.WebUrlPrefix + "/dialogs/file-picker/?locale=en-US&"
+                + (tracker ? "from=outlook&dms=" + Uri.EscapeDataString(work.Url) : "mode=emm")
+                + "&userId=" + work.LoginUserID + "&customerId=" + work.CustomerID;
             var label = new Label { Dock = DockStyle.Top, Height = 60, Padding = new Padding(8), UseMnemonic = false };
             host.Controls.Add(label);
             pane.ShowPage(url, work.Token as string);
