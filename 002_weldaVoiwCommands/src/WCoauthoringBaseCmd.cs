@@ -17,7 +17,7 @@ namespace weldaVo.iwCommands
     /// whether to route through the nrl.exe link file; Execute connects first and then optionally
     /// launches that helper.
     /// </summary>
-    public abstract class WCoauthoringBaseCmd : WBaseCommand
+    public abstract partial class WCoauthoringBaseCmd : WBaseCommand
     {
         protected const string ASSEMBLY_IMANEXTCOAUTHOR = @"coauthoring\imanextcoauthor.dll";
 
@@ -175,6 +175,7 @@ namespace weldaVo.iwCommands
                 }
             }
 
+            Directory.CreateDirectory(Path.GetDirectoryName(sTempNrlFile));
             // The document line is written first; WritePrivateProfileString then appends the
             // Command section to the same file, so this order matters.
             File.WriteAllText(

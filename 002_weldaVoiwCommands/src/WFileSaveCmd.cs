@@ -17,6 +17,8 @@ namespace weldaVo.iwCommands
             CommandType = IWCommandType.USER_COMMAND;
         }
 
+        public virtual IWWeldaVoServer weldaVoServer { get; set; }
+
         public override long Execute()
         {
             base.Execute();

@@ -55,6 +55,17 @@ namespace weldaVo.IWInterfaces
         /// Reserves a new version of the document and returns its id.
         /// </summary>
         string GetVirtualVersion(IWDocument wDoc);
+
+        /// <summary>
+        /// The checkout of the document version with the object's id (empty fields when it is
+        /// not checked out), or null.
+        /// </summary>
+        WCheckoutInfo GetDocumentCheckoutInfo(IWObject wObject);
+
+        /// <summary>
+        /// Releases the document version's checkout; true when the server released it.
+        /// </summary>
+        bool UnlockDocument(IWDocument wDoc);
     }
 
     /// <summary>

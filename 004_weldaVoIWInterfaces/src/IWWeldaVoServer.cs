@@ -26,6 +26,11 @@ namespace weldaVo.IWInterfaces
         string[] Databases { get; }
 
         /// <summary>
+        /// True when the logged-in user can work in the library (the name ignores case).
+        /// </summary>
+        bool DatabaseExists(string database);
+
+        /// <summary>
         /// The root URL of the server's REST API.
         /// </summary>
         string RestHostUrl { get; }

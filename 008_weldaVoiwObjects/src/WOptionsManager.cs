@@ -44,6 +44,16 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// Whether a co-authoring check-in keeps the document's old version ("coauthoring"
+        /// PreserveOldVersion; false when missing), for extensions that read no preference of
+        /// their own.
+        /// </summary>
+        public static bool GetPreserveOldVersionInfo(IWOptions options)
+        {
+            return GetOptionValueAsBoolean(options, "coauthoring", "PreserveOldVersion", false);
+        }
+
+        /// <summary>
         /// The option as a whole number; the default when it is missing or not a number.
         /// </summary>
         public static int GetOptionValueAsInt(IWOptions options, string section, string name, int defaultValue)

@@ -178,6 +178,34 @@ namespace weldaVo.iwObjects
             throw new NotSupportedException("reserving a new version (GetVirtualVersion) is not served yet");
         }
 
+        /// <summary>
+        /// GET .../documents/{id}/checkout.
+        /// </summary>
+        public WCheckoutInfo GetDocumentCheckoutInfo(IWObject wObject)
+        {
+            Log.TraceEnter(wObject?.ID);
+            string operation = DocumentOperation(wObject) + "/checkout";
+            WCheckoutInfo info = Call("GetDocumentCheckoutInfo " + wObject.ID, () => Get<JObject>(operation, null)?["data"]?.ToObject<WCheckoutInfo>(), null);
+            Log.TraceExit(info?.checkout_path);
+            return info;
+        }
+
+        /// <summary>
+        /// DELETE .../documents/{id}/lock.
+        /// </summary>
+        public bool UnlockDocument(IWDocument wDoc)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/lock";
+            bool released = Call("UnlockDocument " + wDoc.ID, () =>
+            {
+                CreateRequest<WHttpDeleteRequest>().Send(OperationUrl(operation));
+                return true;
+            }, false);
+            Log.TraceExit(released.ToString());
+            return released;
+        }
+
         private IWDocument ToDocument(JToken profile)
         {
             if (profile == null || profile.Type != JTokenType.Object)

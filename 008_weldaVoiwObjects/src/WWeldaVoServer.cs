@@ -67,6 +67,8 @@ namespace weldaVo.iwObjects
             }
         }
 
+        public bool DatabaseExists(string database) => Databases.Contains(database, StringComparer.OrdinalIgnoreCase);
+
         public string RestHostUrl => string.IsNullOrEmpty(Url) ? null : Url + "/api";
 
         public object Token => RestService?.Token;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting;
 
 namespace weldaVo.Utilities
 {
@@ -123,5 +124,23 @@ namespace weldaVo.Utilities
     public static class IWorkActivator
     {
         public static object CreateInstance(Type type) => Activator.CreateInstance(type);
+
+        /// <summary>
+        /// Creates the public class typeName of the assembly file, with the assembly's folder as
+        /// the current directory meanwhile, so that what it loads beside itself is found.
+        /// </summary>
+        public static ObjectHandle CreateInstanceFromCurrentDirectory(string assemblyFile, string typeName)
+        {
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(Path.GetFullPath(assemblyFile));
+            try
+            {
+                return Activator.CreateInstanceFrom(assemblyFile, typeName);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
     }
 }

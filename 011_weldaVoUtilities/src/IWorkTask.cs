@@ -51,6 +51,43 @@ namespace weldaVo.Utilities
         string ProcessName { get; }
 
         int Id { get; }
+
+        IntPtr MainWindowHandle { get; }
+    }
+
+    /// <summary>
+    /// What a process is started with, as IWorkProcessStartInfo hands it out.
+    /// </summary>
+    public interface IfIWorkProcessStartInfo
+    {
+        string FileName { get; set; }
+
+        string Arguments { get; set; }
+    }
+
+    /// <summary>
+    /// Creates the start information of a program started directly (not through the shell).
+    /// </summary>
+    public static class IWorkProcessStartInfo
+    {
+        public static IfIWorkProcessStartInfo CreateInstance() => new WorkProcessStartInfo();
+
+        internal class WorkProcessStartInfo : IfIWorkProcessStartInfo
+        {
+            public ProcessStartInfo StartInfo { get; } = new ProcessStartInfo { UseShellExecute = false };
+
+            public string FileName
+            {
+                get => StartInfo.FileName;
+                set => StartInfo.FileName = value;
+            }
+
+            public string Arguments
+            {
+                get => StartInfo.Arguments;
+                set => StartInfo.Arguments = value;
+            }
+        }
     }
 
     /// <summary>
@@ -88,6 +125,12 @@ namespace weldaVo.Utilities
         /// </summary>
         public static Func<string, string, Process> StartWithArguments { get; set; } = (fileName, arguments) => Process.Start(fileName, arguments);
 
+        /// <summary>
+        /// Starts a program as the start information describes it.
+        /// </summary>
+        public static IfIWorkProcess StartWithStartInfo(IfIWorkProcessStartInfo startInfo) =>
+            new WorkProcess(Process.Start(((IWorkProcessStartInfo.WorkProcessStartInfo)startInfo).StartInfo));
+
         private class WorkProcess : IfIWorkProcess
         {
             private readonly Process _process;
@@ -100,6 +143,8 @@ namespace weldaVo.Utilities
             public string ProcessName => _process.ProcessName;
 
             public int Id => _process.Id;
+
+            public IntPtr MainWindowHandle => _process.MainWindowHandle;
         }
     }
 

@@ -1,7 +1,8 @@
 // A stand-in for the document server that the client talks to, written for this project.
 // Documents: each version is a profile DIR/libraries/<lib>/documents/<docnum>.<version>.json
 // (any JSON object), with optional content <docnum>.<version>.bin beside it (not served yet), and
-// its history <docnum>.<version>.history.json (a JSON array of entries, oldest first).
+// its history <docnum>.<version>.history.json (a JSON array of entries, oldest first). A profile
+// checked out carries is_checked_out, in_use_by and the checkout_* fields, which unlocking removes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,8 +22,9 @@ namespace WorkServer
         readonly object sync = new object();
 
         /// <summary>
-        /// Handles GET .../libraries/{lib}/documents/search, .../documents/{docid}, and GET and POST
-        /// .../documents/{docid}/history.
+        /// Handles GET .../libraries/{lib}/documents/search, .../documents/{docid}, GET and POST
+        /// .../documents/{docid}/history, GET .../documents/{docid}/checkout and DELETE
+        /// .../documents/{docid}/lock.
         /// </summary>
         public Reply Handle(Request r, string user, string lib, string libFolder, string[] rest)
         {
@@ -32,6 +34,8 @@ namespace WorkServer
                 if (r.Method == "GET") return History(rest[0], lib, folder);
                 if (r.Method == "POST") return AddHistory(r, user, rest[0], lib, folder);
             }
+            if (rest.Length == 2 && Server.Eq(rest[1], "checkout") && r.Method == "GET") return Checkout(rest[0], lib, folder);
+            if (rest.Length == 2 && Server.Eq(rest[1], "lock") && r.Method == "DELETE") return Unlock(rest[0], lib, folder);
             if (r.Method != "GET" || rest.Length != 1) throw ApiException.NotFound("unknown path");
             return Server.Eq(rest[0], "search") ? Search(r, lib, folder) : Get(rest[0], lib, folder);
         }
@@ -79,6 +83,33 @@ namespace WorkServer
                 File.WriteAllText(path, history.ToString(Formatting.Indented), new System.Text.UTF8Encoding(false));
             }
             return Reply.Json(entry);
+        }
+
+        static readonly string[] CheckoutFields = { "checkout_path", "checkout_location", "checkout_comment", "checkout_date", "checkout_due_date" };
+
+        /// <summary>The version's checkout fields (none when it is not checked out).</summary>
+        static Reply Checkout(string docId, string lib, string folder)
+        {
+            JObject doc = Find(docId, lib, folder);
+            var info = new JObject();
+            foreach (string field in CheckoutFields)
+                if (doc[field] != null) info[field] = doc[field];
+            return Reply.Json(info);
+        }
+
+        /// <summary>Releases the version's checkout: its checkout fields leave the profile file.</summary>
+        Reply Unlock(string docId, string lib, string folder)
+        {
+            JObject doc = Find(docId, lib, folder);
+            string path = Path.Combine(folder, (long)doc["document_number"] + "." + (long)doc["version"] + ".json");
+            lock (sync)
+            {
+                JObject profile = Json.ReadFile(path);
+                foreach (string field in CheckoutFields.Concat(new[] { "is_checked_out", "in_use_by" }))
+                    profile.Remove(field);
+                Json.WriteFile(path, profile);
+            }
+            return Reply.Json(Find(docId, lib, folder));
         }
 
         static string HistoryPath(JObject doc, string folder) =>

@@ -22,7 +22,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// <summary>
         /// A document known only by its id ("DATABASE!number.version"), or null for no id.
         /// </summary>
-        public static IWDocument GetPartialDocumentInfoFromID(string id)
+        public static WDocument GetPartialDocumentInfoFromID(string id)
         {
             return string.IsNullOrEmpty(id) ? null : new WPartialDocument(id);
         }

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using weldaVo.IWInterfaces;
+using weldaVo.Work.Tools.Host;
+using Xunit;
+
+namespace Work.Tests
+{
+    /// <summary>
+    /// The co-authoring commands through the start, with the extension stand-in
+    /// (coauthoring/imanextcoauthor.dll) and the server stand-in, where ACTIVE!40.1 is checked out
+    /// by ann to a shared online copy.
+    /// </summary>
+    public class CoAuthorTests
+    {
+        // WCoauthoringBaseCmd and the commands on it are left out of the build until IWEnumSaveDisposition is there.
+        private const string BaseLeftOut = "WCoauthoringBaseCmd needs IWEnumSaveDisposition";
+
+        private static Dictionary<string, string> Run(string notify, params string[] items)
+        {
+            Environment.SetEnvironmentVariable("COAUTHOR_STANDIN_NOTIFY", notify);
+            try
+            {
+                using (var standIn = new StandIn())
+                {
+                    File.WriteAllText(Path.Combine(standIn.Data, "libraries", "ACTIVE", "documents", "40.1.json"),
+                        "{\"name\":\"Shared memo\",\"is_checked_out\":true,\"in_use_by\":\"ann\",\"checkout_path\":\"https://share.test/ann/memo.docx\"}");
+                    return CommandTests.Run(standIn, "weldaVo.iwCommands." + items[0], items.Skip(1).Concat(new[] { "weldaVo.UnitTest=1" }).ToArray());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COAUTHOR_STANDIN_NOTIFY", null);
+            }
+        }
+
+        private static IWCommandExecuteStatus Status(Dictionary<string, string> output) =>
+            (IWCommandExecuteStatus)Enum.Parse(typeof(IWCommandExecuteStatus), output["CommandExecuteStatus"]);
+
+        [Fact(Skip = BaseLeftOut)]
+        public void WorklistRunsTheExtensionWithoutASelectionAndItsActionsRunTheProjectsCommands()
+        {
+            var output = Run("CoauthorStop:ACTIVE!40.1,RevisionCompare:ACTIVE!40.1", "WCoAuthorWorklistCmd");
+            Assert.Equal("0", output["Execute returned"]);
+            Assert.Contains("SelectedIManSession = (session)", output["CoAuthorWorklistCmd.Execute"]);
+            // Stopping runs the extension's check-in, which asks for the upload (the save is not in the build).
+            Assert.Equal("ACTIVE!40.1 from " + Path.Combine(Path.GetTempPath(), "imanextcoauthor", "ACTIVE_40.1.txt") + " gave no new document",
+                output["CoAuthorCheckinCmd.CheckinAsNewDocument"]);
+            Assert.EndsWith("is not part of this build", output["CoAuthorWorklistCmd.RevisionCompare"]);
+        }
+
+        [Fact(Skip = BaseLeftOut)]
+        public void HistoryGivesTheDocumentAndSharingWritesItsLinkFileForNrl()
+        {
+            string links = Path.Combine(Path.GetTempPath(), "weldaVo", "Work");
+            var before = Directory.Exists(links) ? Directory.GetFiles(links, "*.nrl") : new string[0];
+            var output = Run("CoauthorShare", "WCoAuthorHistoryCmd", "weldaVo.SelectedWObject=ACTIVE!40.1");
+            Assert.Equal("0", output["Execute returned"]);
+            Assert.EndsWith("CoAuthoringDocument = ACTIVE!40.1", output["CoAuthorHistoryCmd.Execute"]);
+            // The link file is written; Mono cannot make the Windows call that comes before nrl.exe starts.
+            string link = Assert.Single(Directory.GetFiles(links, "*.nrl").Except(before));
+            Assert.EndsWith(":!database:ACTIVE:!document:40,1:", File.ReadAllLines(link)[1]);
+            File.Delete(link);
+            Assert.StartsWith("failed: weldaVo.iwCommands.WCoAuthorShareCmd failed on ACTIVE!40.1", output["CoAuthorHistoryCmd.CoauthorShare"]);
+        }
+
+        [Fact(Skip = BaseLeftOut)]
+        public void CheckinIsCancelledWhileTheServerStillHasTheDocumentCoauthored()
+        {
+            var output = Run(null, "WCoAuthorCheckinCmd", "weldaVo.SelectedWObject=ACTIVE!40.1");
+            Assert.Equal("-1", output["Execute returned"]);
+            Assert.Equal(IWCommandExecuteStatus.CMDEXESTAT_CANCELLED, Status(output));
+
+            output = Run(null, "WCoAuthorCheckinCmd", "weldaVo.SelectedWObject=ACTIVE!12.2");
+            Assert.Equal("0", output["Execute returned"]);
+        }
+
+        [Fact(Skip = BaseLeftOut)]
+        public void ConnectingCommandsNeedASelectedDocument()
+        {
+            Assert.Equal("0", Run(null, "WCoAuthorShareCmd", "weldaVo.SelectedWObject=ACTIVE!40.1")["Execute returned"]);
+            var output = Run(null, "WCoAuthorUnlockCmd");
+            Assert.Equal("-1", output["Execute returned"]);
+            Assert.Equal(IWCommandExecuteStatus.Failed, Status(output));
+        }
+
+        /// <summary>
+        /// Runs the check with the extension's folder moved away.
+        /// </summary>
+        private static void WithoutExtension(Action check)
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(new Uri(typeof(WorkToolsHost).Assembly.CodeBase).LocalPath), "coauthoring");
+            Directory.Move(folder, folder + ".off");
+            try
+            {
+                check();
+            }
+            finally
+            {
+                Directory.Move(folder + ".off", folder);
+            }
+        }
+
+        [Fact]
+        public void AnExtensionThatCannotBeLoadedFailsTheOutlookConnector() => WithoutExtension(() =>
+        {
+            var output = Run(null, "WOutlookGraphConnectorCmd", "weldaVo.MailboxID=ann@example.test", "weldaVo.MAPIEntryID=00000000A1B2C3D4");
+            Assert.Equal("-1", output["Execute returned"]);
+            Assert.Equal(IWCommandExecuteStatus.Failed, Status(output));
+            Assert.False(output.ContainsKey("weldaVo.GraphAuthToken"));
+        });
+
+        [Fact(Skip = BaseLeftOut)]
+        public void AnExtensionThatCannotBeLoadedFailsTheWorklistAndHistory() => WithoutExtension(() =>
+        {
+            var output = Run(null, "WCoAuthorWorklistCmd");
+            Assert.Equal("-1", output["Execute returned"]);
+            Assert.Equal(IWCommandExecuteStatus.PluginFailed, Status(output));
+            Assert.Equal("-1", Run(null, "WCoAuthorHistoryCmd", "weldaVo.SelectedWObject=ACTIVE!40.1")["Execute returned"]);
+        });
+
+        [Fact]
+        public void OutlookGraphConnectorMapsTheMailToAGraphIdAndReturnsTheToken()
+        {
+            var output = Run(null, "WOutlookGraphConnectorCmd", "weldaVo.MailboxID=ann@example.test", "weldaVo.MAPIEntryID=00000000A1B2C3D4");
+            Assert.Equal("AAAAAKGyw9Q", output["weldaVo.MailGraphID"]);
+            Assert.StartsWith("standin-", output["weldaVo.GraphAuthToken"]);
+
+            output = Run(null, "WOutlookGraphConnectorCmd");
+            Assert.False(output.ContainsKey("weldaVo.MailGraphID"));
+            Assert.StartsWith("standin-", output["weldaVo.GraphAuthToken"]);
+        }
+    }
+}
