@@ -46,10 +46,10 @@ namespace Com.weldaVo.iwCommandUtilities
 
         /// <summary>
         /// The latest document of the server's libraries that is checked out to the co-authored
-        /// copy at location (its checkout path), with the checkout location recorded as the
-        /// document's; null when none is.
+        /// copy at location (its checkout path); null when none is. copyKind says how the caller
+        /// holds the copy (the commands pass "imPortable"); the lookup does not depend on it.
         /// </summary>
-        public static IWDocument GetCoauthoredDocument(string location, IWWeldaVoServer server, string checkoutLocation)
+        public static IWDocument GetCoauthoredDocument(string location, IWWeldaVoServer server, string copyKind)
         {
             foreach (string database in server.Databases)
             {
@@ -58,10 +58,7 @@ namespace Com.weldaVo.iwCommandUtilities
                 IWDocument[] found = server.RestAgency.DocumentAgent.GetDocuments(database, query, out _);
                 IWDocument doc = found?.LastOrDefault(d => string.Equals(d.checkout_path, location, System.StringComparison.OrdinalIgnoreCase));
                 if (doc != null)
-                {
-                    doc.checkout_location = checkoutLocation;
                     return doc;
-                }
             }
             return null;
         }
