@@ -44,22 +44,21 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
-        /// Whether a co-authoring check-in keeps the document's old version ("coauthoring"
-        /// PreserveOldVersion; false when missing), for extensions that read no preference of
-        /// their own.
-        /// </summary>
-        public static bool GetPreserveOldVersionInfo(IWOptions options)
-        {
-            return GetOptionValueAsBoolean(options, "coauthoring", "PreserveOldVersion", false);
-        }
-
-        /// <summary>
         /// The option as a whole number; the default when it is missing or not a number.
         /// </summary>
         public static int GetOptionValueAsInt(IWOptions options, string section, string name, int defaultValue)
         {
             string value = GetOptionValue(options, section, name, null)?.Trim();
             return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number) ? number : defaultValue;
+        }
+
+        /// <summary>
+        /// 1 when the options keep old versions unchanged (common, PreserveOldVersion = Y): an
+        /// older version is not edited in place but a copy of it is taken; else 0.
+        /// </summary>
+        public static int GetPreserveOldVersionInfo(IWOptions options)
+        {
+            return GetOptionValueAsBoolean(options, "common", "PreserveOldVersion", false) ? 1 : 0;
         }
     }
 }

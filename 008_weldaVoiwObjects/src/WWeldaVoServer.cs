@@ -12,7 +12,7 @@ namespace weldaVo.iwObjects
     /// <summary>
     /// A document server: its address, its REST session and its connection state.
     /// </summary>
-    public class WWeldaVoServer : IWWeldaVoServer, IWConnector
+    public class WWeldaVoServer : IWWeldaVoServer, IWConnector, IiClient
     {
         private string _url;
         private bool _tokenExpired;
@@ -86,7 +86,30 @@ namespace weldaVo.iwObjects
         public IWEnumConnectionMode IsConnected =>
             TokenExists && !_tokenExpired ? IWEnumConnectionMode.iwConnectionModeActive : IWEnumConnectionMode.IW_MODE_NULL;
 
-        public bool IsReachable => RestService != null && RestService.Ping();
+        public bool IsReachable
+        {
+            get
+            {
+                bool reachable = RestService != null && RestService.Ping();
+                LastReachableStatus = reachable ? 1 : 0;
+                return reachable;
+            }
+        }
+
+        /// <summary>
+        /// How the last reachability check ended: 1 reachable, 0 not, -1 not checked yet.
+        /// </summary>
+        public int LastReachableStatus { get; private set; } = -1;
+
+        /// <summary>
+        /// True when the user closed the login form without logging in.
+        /// </summary>
+        public bool LoginCanceled { get; private set; }
+
+        /// <summary>
+        /// The root of the server's REST API.
+        /// </summary>
+        public string RestUrl => RestHostUrl;
 
         public WRestService RestService { get; private set; }
 
@@ -95,7 +118,7 @@ namespace weldaVo.iwObjects
         /// <summary>
         /// The logged-in user as the login answered, or null before a login.
         /// </summary>
-        public IWUser LoginUser => TokenExists ? new WUser(RestService.UserID, RestService.FullName) : null;
+        public IWUser LoginUser => TokenExists ? new WUser(RestService.UserID, RestService.FullName, RestService.Email) : null;
 
         /// <summary>
         /// The REST calls on the server's objects.
@@ -134,8 +157,10 @@ namespace weldaVo.iwObjects
         public int AutoLogin(out int status, out string statusText)
         {
             Log.TraceEnter(Url);
+            LoginCanceled = false;
             if (string.IsNullOrEmpty(RestService?.Password) && !AskServerAddress())
             {
+                LoginCanceled = true;
                 status = 0;
                 statusText = "cancelled";
                 Log.TraceExit(statusText);
@@ -197,6 +222,25 @@ namespace weldaVo.iwObjects
         public void Logout()
         {
             RestService?.Logout();
+        }
+
+        /// <summary>
+        /// Downloads the document version to the file, checks it out there when checkOut, and
+        /// records the history entry of the given type; throws when the server does not give the
+        /// file.
+        /// </summary>
+        public void GetDocumentFile(IWDocument document, string filePath, bool checkOut, IWDocumentHistoryType historyType)
+        {
+            IWDocumentAgent agent = RestAgency.DocumentAgent;
+            if (!agent.DownloadDocument(document, filePath, IWEnumAttemptFileOperation.mimViewLatestVer)
+                || checkOut && agent.LockDocument(document, filePath) == null)
+                throw new InvalidOperationException($"{document.ID}: {(agent as IWRestAgentStatus)?.LastRequestError}");
+            agent.UpdateDocumentHistory(document, new WDocumentHistory
+            {
+                activity_code = historyType,
+                application = WGlobals.ClientEnvironment.ApplicationName,
+                location = Environment.MachineName,
+            });
         }
 
         public override string ToString() => Url;

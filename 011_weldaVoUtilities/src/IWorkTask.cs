@@ -53,6 +53,11 @@ namespace weldaVo.Utilities
         int Id { get; }
 
         IntPtr MainWindowHandle { get; }
+
+        /// <summary>
+        /// The path of the process's program, or null when it cannot be read.
+        /// </summary>
+        string TryGetProcessFileName();
     }
 
     /// <summary>
@@ -145,6 +150,18 @@ namespace weldaVo.Utilities
             public int Id => _process.Id;
 
             public IntPtr MainWindowHandle => _process.MainWindowHandle;
+
+            public string TryGetProcessFileName()
+            {
+                try
+                {
+                    return _process.MainModule?.FileName;
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
         }
     }
 
