@@ -1,5 +1,4 @@
 using weldaVo.IWInterfaces;
-using weldaVo.iwObjects;
 
 namespace Com.weldaVo.iwCommandUtilities
 {
@@ -9,9 +8,10 @@ namespace Com.weldaVo.iwCommandUtilities
     public static class WIDManager
     {
         /// <summary>
-        /// The object the id names: a document for "DATABASE!number.version", else an object of
-        /// the id's library; null for no id.
+        /// The object an id ("DATABASE!number.version") names, with its library, number and
+        /// version taken from the id (see WDocumentManager.GetPartialDocumentInfoFromID); null for
+        /// no id.
         /// </summary>
-        public static IWObject GetPartialObjectInfoFromID(string id) => WObject.FromID(id);
+        public static IWObject GetPartialObjectInfoFromID(string id) => WDocumentManager.GetPartialDocumentInfoFromID(id);
     }
 }
