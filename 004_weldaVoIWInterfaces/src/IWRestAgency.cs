@@ -84,6 +84,17 @@ namespace weldaVo.IWInterfaces
         /// The id of the latest version of the object's document, or empty.
         /// </summary>
         string GetLatestVersionId(IWObject wObject);
+
+        /// <summary>
+        /// The checkout of the document version with the object's id (empty fields when it is
+        /// not checked out), or null.
+        /// </summary>
+        WCheckoutInfo GetDocumentCheckoutInfo(IWObject wObject);
+
+        /// <summary>
+        /// Releases the document version's checkout; true when the server released it.
+        /// </summary>
+        bool UnlockDocument(IWDocument wDoc);
     }
 
     /// <summary>
