@@ -24,6 +24,7 @@ namespace weldaVo.Work.Tools.Host
         private const string CustomProperties = "weldaVo.Command.CustomProperties";
         private const string ProfileSearch = "weldaVo.DocumentProfileSearch";
         private const string SelectedWObject = "weldaVo.SelectedWObject";
+        private const string SelectedWObjects = "weldaVo.SelectedWObjects";
 
         [STAThread]
         public static int Main(string[] args)
@@ -72,6 +73,8 @@ namespace weldaVo.Work.Tools.Host
                         items.Add(name.Substring(0, name.LastIndexOf(':')), isInt ? (object)(int)number
                             : name.EndsWith(":ptr") ? (object)new IntPtr(number) : number);
                     }
+                    else if (name == "weldaVo.SelectedPaths")
+                        items.Add(name, Newtonsoft.Json.JsonConvert.DeserializeObject<weldaVo.Work.RestServices.WRestResponseContracts.FilePathDetails[]>(value));
                     else
                         items.Add(name, value);
                 }
@@ -118,9 +121,22 @@ namespace weldaVo.Work.Tools.Host
         /// <summary>
         /// The document id given as the selected object becomes the document the server has under
         /// it, as when the user picks it; an id the server does not know stays as it was given.
+        /// Ids given as the selected objects (joined by commas) become a collection of them.
         /// </summary>
         private static void SelectDocument(IWContextItems items, IWWeldaVoServer server)
         {
+            if (items.ObjectByName(SelectedWObjects) is string ids)
+            {
+                var documents = new WObjects();
+                foreach (string each in ids.Split(',').Select(i => i.Trim()))
+                {
+                    var one = new WContextItems();
+                    one.Add(SelectedWObject, each);
+                    SelectDocument(one, server);
+                    documents.AddItem(one.ObjectByName(SelectedWObject) as IWObject ?? WDocumentManager.GetPartialDocumentInfoFromID(each));
+                }
+                items.Add(SelectedWObjects, documents);
+            }
             if (!(items.ObjectByName(SelectedWObject) is string id) || !server.Connected
                 || string.IsNullOrEmpty(WDocProfileManager.GetDBNumVerFromID(id, out long number, out _)) || number == 0)
                 return;

@@ -47,7 +47,7 @@ namespace weldaVo.iwCommands
 
         protected FileUtil _fileUtil;
         protected Utilities _oUtil;
-        protected IWServerMgr _serverMgr;
+        protected IWServerMgr _serverMgr = WServerMgr.Instance;
         protected string _inputType;
         FilePathDetails[] _filePathContracts;
         protected bool _convertToPdf, _compress;

@@ -3,7 +3,6 @@ using weldaVo.iwObjects;
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
 using weldaVo.Work.Integration.Objects;
-using iwCommandsRes;
 using System;
 using System.Collections;
 using System.IO;

@@ -528,5 +528,17 @@ namespace weldaVo.IWInterfaces
         /// True when the profile was requested for the document.
         /// </summary>
         bool RequestedProfile { get; set; }
+
+        /// <summary>
+        /// True when the application is to open the file as this version (read-only), not as the
+        /// document's latest.
+        /// </summary>
+        bool OpenThisVersion { get; set; }
+
+        /// <summary>
+        /// True once the application printed the file; the command that asked for the print then
+        /// records no print history of its own.
+        /// </summary>
+        bool PrintedThisVersion { get; set; }
     }
 }

@@ -10,5 +10,15 @@ namespace weldaVo.IWInterfaces
         /// none does. isAlreadySignedIn tells whether it is logged in.
         /// </summary>
         IWWeldaVoServer GetBestMatchedServer(string database, string serverName, out bool isAlreadySignedIn);
+
+        /// <summary>
+        /// The document's server (the preferred one for none), logged in when it is not yet.
+        /// </summary>
+        IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems = null);
+
+        /// <summary>
+        /// Connects to the named server (the preferred one for none); 1 when connected.
+        /// </summary>
+        long SnapConnect(string serverName, ref IWWeldaVoServer server, IWContextItems contextItems);
     }
 }

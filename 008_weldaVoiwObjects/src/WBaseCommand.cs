@@ -24,6 +24,7 @@ namespace weldaVo.iwObjects
     {
         protected const string _WELDAVO_COMMAND_CUSTOM_PROPERTIES_ = "weldaVo.Command.CustomProperties";
         protected const string _WELDAVO_SELECTED_WOBJECT_ = "weldaVo.SelectedWObject";
+        protected const string _WELDAVO_SELECTED_WOBJECTS_ = "weldaVo.SelectedWObjects";
         // The name of an ADS_Operation: what to do with the profile kept with a local file.
         protected const string _WELDAVO_ADS_OPERATION = "weldaVo.ADS.Operation";
         protected const string _WELDAVO_NRL_FILE_NAME_ = "weldaVo.Nrl.FileName";

@@ -45,6 +45,15 @@ namespace weldaVo.iwObjects
 
         public void RemoveByName(string name) => _items.RemoveAll(i => i.Name == name);
 
+        /// <summary>
+        /// Adds each item of the other context items (in place of an item of the same name).
+        /// </summary>
+        public void Append(IWContextItems items)
+        {
+            foreach (IWContextItem item in items ?? new WContextItems())
+                Add(item.Name, item.Object);
+        }
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

@@ -131,6 +131,12 @@ namespace weldaVo.iwObjects
         [JsonProperty("requested_profile")]
         public bool RequestedProfile { get; set; }
 
+        [JsonProperty("open_this_version")]
+        public bool OpenThisVersion { get; set; }
+
+        [JsonProperty("printed_this_version")]
+        public bool PrintedThisVersion { get; set; }
+
         /// <summary>
         /// The context of the JSON, or null when it is empty or not a context.
         /// </summary>

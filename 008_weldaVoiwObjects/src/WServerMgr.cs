@@ -103,7 +103,8 @@ namespace weldaVo.iwObjects
 
         /// <summary>
         /// The known server the object came from: by its server name, else by the server part of
-        /// its internal id ("server:id"); null when neither names a known server.
+        /// its internal id ("server:id"), else the logged-in server that holds its library; null
+        /// when none does.
         /// </summary>
         public IWWeldaVoServer GetServer(IWObject wObject)
         {
@@ -116,7 +117,7 @@ namespace weldaVo.iwObjects
             {
                 server = GetServerByServerName(internalId.Substring(0, internalId.Length - wObject.ID.Length - 1));
             }
-            return server;
+            return server ?? GetBestMatchedServer(wObject.Database, null, out _);
         }
 
         /// <summary>

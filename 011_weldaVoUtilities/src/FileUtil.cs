@@ -338,21 +338,30 @@ namespace weldaVo.Utilities
         }
 
         /// <summary>
-        /// The program the system runs for the verb on files of the extension, from the file
-        /// types registered under HKEY_CLASSES_ROOT (.ext, then its type's shell\verb\command);
-        /// with programOnly just the program's path. Empty when none is registered.
+        /// The program the system runs to open files of the extension.
         /// </summary>
-        public static string GetExecFileAssociatedToExtension(string extension, string verb, bool programOnly)
+        public static string GetExecFileAssociatedToExtension(string extension) => GetExecFileAssociatedToExtension(extension, "open", true);
+
+        /// <summary>
+        /// The path of the program the system runs for the verb on files of the extension, from
+        /// the file types registered under HKEY_CLASSES_ROOT (.ext, then its type's
+        /// shell\verb\command); with openWhenMissing, that of the "open" verb when the type has
+        /// no such verb. Empty when none is registered.
+        /// </summary>
+        public static string GetExecFileAssociatedToExtension(string extension, string verb, bool openWhenMissing)
         {
             if (string.IsNullOrEmpty(extension))
                 return string.Empty;
             if (!extension.StartsWith("."))
                 extension = "." + extension;
             string type = RegistryHandler.GetStringValue(Microsoft.Win32.Registry.ClassesRoot, extension, string.Empty, null);
-            string command = string.IsNullOrEmpty(type) ? null
-                : RegistryHandler.GetStringValue(Microsoft.Win32.Registry.ClassesRoot, type + @"\shell\" + verb + @"\command", string.Empty, null);
-            if (string.IsNullOrEmpty(command) || !programOnly)
-                return command ?? string.Empty;
+            string Command(string v) => string.IsNullOrEmpty(type) ? null
+                : RegistryHandler.GetStringValue(Microsoft.Win32.Registry.ClassesRoot, type + @"\shell\" + v + @"\command", string.Empty, null);
+            string command = Command(verb);
+            if (string.IsNullOrEmpty(command) && openWhenMissing)
+                command = Command("open");
+            if (string.IsNullOrEmpty(command))
+                return string.Empty;
             command = command.Trim();
             if (command.StartsWith("\""))
                 return command.Substring(1, Math.Max(0, command.IndexOf('"', 1) - 1));

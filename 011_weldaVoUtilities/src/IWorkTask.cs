@@ -56,6 +56,75 @@ namespace weldaVo.Utilities
         /// The path of the process's program, or null when it cannot be read.
         /// </summary>
         string TryGetProcessFileName();
+
+        bool HasExited { get; }
+    }
+
+    /// <summary>
+    /// What a process is started with, as IWorkProcessStartInfo hands it out.
+    /// </summary>
+    public interface IfIWorkProcessStartInfo
+    {
+        string FileName { get; set; }
+
+        string Arguments { get; set; }
+
+        /// <summary>
+        /// True when the shell starts it: FileName may then be a file, opened with the verb.
+        /// </summary>
+        bool UseShellExecute { get; set; }
+
+        string Verb { get; set; }
+
+        /// <summary>
+        /// The verbs the system offers for FileName (empty when it offers none).
+        /// </summary>
+        string[] Verbs { get; }
+    }
+
+    /// <summary>
+    /// Creates the start information of a program started directly (not through the shell).
+    /// </summary>
+    public static class IWorkProcessStartInfo
+    {
+        public static IfIWorkProcessStartInfo CreateInstance() => new WorkProcessStartInfo();
+
+        /// <summary>
+        /// The start information of a file the shell opens (with the verb set later).
+        /// </summary>
+        public static IfIWorkProcessStartInfo CreateInstanceWithFileName(string fileName) =>
+            new WorkProcessStartInfo { FileName = fileName, UseShellExecute = true };
+
+        internal class WorkProcessStartInfo : IfIWorkProcessStartInfo
+        {
+            public ProcessStartInfo StartInfo { get; } = new ProcessStartInfo { UseShellExecute = false };
+
+            public string FileName
+            {
+                get => StartInfo.FileName;
+                set => StartInfo.FileName = value;
+            }
+
+            public string Arguments
+            {
+                get => StartInfo.Arguments;
+                set => StartInfo.Arguments = value;
+            }
+
+            public bool UseShellExecute
+            {
+                get => StartInfo.UseShellExecute;
+                set => StartInfo.UseShellExecute = value;
+            }
+
+            public string Verb
+            {
+                get => StartInfo.Verb;
+                set => StartInfo.Verb = value;
+            }
+
+            public string[] Verbs => StartInfo.Verbs ?? new string[0];
+        }
     }
 
     /// <summary>
@@ -93,6 +162,16 @@ namespace weldaVo.Utilities
         /// </summary>
         public static Func<string, string, Process> StartWithArguments { get; set; } = (fileName, arguments) => Process.Start(fileName, arguments);
 
+        /// <summary>
+        /// Starts a program as the start information describes it; null when the shell handed
+        /// the file to a program that was already running.
+        /// </summary>
+        public static IfIWorkProcess StartWithStartInfo(IfIWorkProcessStartInfo startInfo)
+        {
+            Process process = Process.Start(((IWorkProcessStartInfo.WorkProcessStartInfo)startInfo).StartInfo);
+            return process == null ? null : new WorkProcess(process);
+        }
+
         private class WorkProcess : IfIWorkProcess
         {
             private readonly Process _process;
@@ -105,6 +184,8 @@ namespace weldaVo.Utilities
             public string ProcessName => _process.ProcessName;
 
             public int Id => _process.Id;
+
+            public bool HasExited => _process.HasExited;
 
             public string TryGetProcessFileName()
             {

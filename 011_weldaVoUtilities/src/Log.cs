@@ -58,6 +58,14 @@ namespace weldaVo.Utilities
     }
 
     /// <summary>
+    /// The level of a trace entry; an explicit one is written like any other trace.
+    /// </summary>
+    public enum LogLevel
+    {
+        LL_EXPLICIT,
+    }
+
+    /// <summary>
     /// The client's log. Entries go to one file, FileName, with the time, the level, the process
     /// and the calling member. The level comes from the WORK_LOG_LEVEL environment variable
     /// (Debug, Info, Warn, Error or Fatal; Info when unset); traces are written at Debug level.
@@ -91,6 +99,12 @@ namespace weldaVo.Utilities
             => Write(Level.Debug, member, "enter");
 
         public static void TraceExit(int traceLevel, [CallerMemberName] string member = "")
+            => Write(Level.Debug, member, "exit");
+
+        public static void TraceEnter(LogLevel level, [CallerMemberName] string member = "")
+            => Write(Level.Debug, member, "enter");
+
+        public static void TraceExit(LogLevel level, [CallerMemberName] string member = "")
             => Write(Level.Debug, member, "exit");
 
         public static void TraceExit(string message = null, [CallerMemberName] string member = "")

@@ -1,7 +1,8 @@
 // Part of the stand-in for the Office interop assemblies, written for this project: PowerPoint
 // (Microsoft.Office.Interop.PowerPoint). PowerPoint is a host program and is not run. Presentations
 // opened from a path are kept (their content is not read); a comparison (a merge of another file
-// into a presentation) prints one line; an export to PDF writes the file it is asked to write.
+// into a presentation) and a print request print one line each; an export to PDF writes the file it
+// is asked to write.
 using System.Collections;
 using Microsoft.Office.Core;
 
@@ -68,6 +69,9 @@ namespace Microsoft.Office.Interop.PowerPoint
         public MsoTriState Saved { get; set; } = MsoTriState.msoTrue;
 
         public void Close() => _application.Presentations.Files.Remove(this);
+
+        /// <summary>Prints the presentation: here, one line that says so.</summary>
+        public void PrintOut() => StandIn.Say($"PowerPoint: printed {StandIn.Quote(FullName)}");
 
         /// <summary>Compares the file at Path with this presentation, marking its changes here: prints what was asked.</summary>
         public void Merge(string Path)

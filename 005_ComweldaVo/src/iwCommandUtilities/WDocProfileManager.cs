@@ -709,7 +709,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// <param name="wDoc">iwDocument object</param>
         /// <param name="latestVersion">latest version or not</param>
         /// <returns>HTTP link</returns>
-        public static string GetHttpLinkFromWDocument(IWDocument wDoc, bool latestVersion)
+        public static string GetHttpLinkFromWDocument(IWDocument wDoc, bool latestVersion = false)
         {
             Log.TraceEnter();
 
