@@ -30,6 +30,9 @@ namespace weldaVo.Work.Tools.Host
         public static int Main(string[] args)
         {
             string server = null, user = null, password = null, progId = null;
+            // Windows gives every program %LOCALAPPDATA%; the paths the commands expand take it.
+            if (Environment.GetEnvironmentVariable("LOCALAPPDATA") == null)
+                Environment.SetEnvironmentVariable("LOCALAPPDATA", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
             var items = new WContextItems();
             for (int i = 0; i < args.Length; i++)
             {

@@ -21,7 +21,7 @@ namespace weldaVo.iwCommands
         private readonly RadioButton _first = new RadioButton { Name = "first", Text = "First", AutoSize = true };
         private readonly RadioButton _last = new RadioButton { Name = "last", Text = "Last", AutoSize = true };
         private readonly RadioButton _nth = new RadioButton { Name = "page", Text = "Page", AutoSize = true };
-        private readonly NumericUpDown _pageNo = new NumericUpDown { Name = "pageNo", Width = 60 };
+        private readonly NumericUpDown _pageNo = new NumericUpDown { Name = "pageNo", Size = new Size(60, 22) };
 
         public WInsertPagesForm(IWInsertPages pages)
         {
@@ -44,9 +44,9 @@ namespace weldaVo.iwCommands
             _pageNo.Minimum = 1;
             _pageNo.Maximum = Math.Max(1, pages.Pages);
             _pageNo.Value = Math.Min(_pageNo.Maximum, Math.Max(1, pages.PageNo));
-            _pageNo.Location = new Point(180, 18);
-            var of = new Label { Text = "of " + pages.Pages, AutoSize = true, Location = new Point(246, 22) };
-            page.Controls.AddRange(new Control[] { _first, _last, _nth, _pageNo, of });
+            _pageNo.Location = new Point(192, 90);
+            var of = new Label { Text = "of " + pages.Pages, AutoSize = true, Location = new Point(258, 94) };
+            page.Controls.AddRange(new Control[] { _first, _last, _nth });
             _first.Checked = pages.FirstPage;
             _last.Checked = pages.LastPage && !pages.FirstPage;
             _nth.Checked = pages.PageNth && !pages.FirstPage && !pages.LastPage;
@@ -59,7 +59,7 @@ namespace weldaVo.iwCommands
             ok.Click += (s, e) => Save();
             AcceptButton = ok;
             CancelButton = cancel;
-            Controls.AddRange(new Control[] { file, locationLabel, _location, page, ok, cancel });
+            Controls.AddRange(new Control[] { file, locationLabel, _location, _pageNo, of, page, ok, cancel });
         }
 
         public DialogResult ShowForm() => ShowDialog();

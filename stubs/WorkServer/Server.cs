@@ -1,6 +1,6 @@
 // A stand-in for the document server that the client talks to, written for this project.
 // It serves the JSON API under http://127.0.0.1:N/api from a data folder:
-//   DIR/users.txt        one user a line: "userid password Full Name"
+//   DIR/users.txt        one user a line: "userid password Full Name" (then "<e-mail>", optional)
 //   DIR/customer.txt     first line: the customer id (default "1")
 //   DIR/libraries/<lib>/ one folder per library (documents/, workspaces/, folders/, extensions/)
 //   DIR/matters/<user>.txt, DIR/favorites/<user>.txt  the user's lists, one object id a line
@@ -191,7 +191,7 @@ namespace WorkServer
             throw ApiException.Unauthorized("unknown or expired token");
         }
 
-        static JObject UserJson(User u) => new JObject { ["id"] = u.Id, ["full_name"] = u.FullName };
+        static JObject UserJson(User u) => new JObject { ["id"] = u.Id, ["full_name"] = u.FullName, ["email"] = u.Email };
 
         /// <summary>Reads DIR/users.txt anew at each sign-in, so a test may change it.</summary>
         List<User> ReadUsers()
@@ -207,8 +207,13 @@ namespace WorkServer
                 if (first <= 0) continue;
                 int second = line.IndexOf(' ', first + 1);
                 string password = second < 0 ? line.Substring(first + 1) : line.Substring(first + 1, second - first - 1);
-                string fullName = second < 0 ? "" : line.Substring(second + 1).Trim();
-                users.Add(new User { Id = line.Substring(0, first), Password = password, FullName = fullName });
+                string fullName = second < 0 ? "" : line.Substring(second + 1).Trim(), email = null;
+                if (fullName.EndsWith(">") && fullName.LastIndexOf('<') >= 0)
+                {
+                    email = fullName.Substring(fullName.LastIndexOf('<') + 1).TrimEnd('>');
+                    fullName = fullName.Substring(0, fullName.LastIndexOf('<')).Trim();
+                }
+                users.Add(new User { Id = line.Substring(0, first), Password = password, FullName = fullName, Email = email });
             }
             return users;
         }
@@ -226,7 +231,7 @@ namespace WorkServer
 
         sealed class User
         {
-            public string Id, Password, FullName;
+            public string Id, Password, FullName, Email;
         }
     }
 
