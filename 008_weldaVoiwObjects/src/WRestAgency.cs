@@ -248,6 +248,38 @@ namespace weldaVo.iwObjects
         /// </summary>
         public string GetLatestVersionId(IWObject wObject) => GetDocument(wObject)?.Latest ?? string.Empty;
 
+        /// <summary>
+        /// GET .../documents/{id}: its checkout fields.
+        /// </summary>
+        public WCheckoutInfo GetDocumentCheckoutInfo(IWObject wObject)
+        {
+            IWDocument doc = GetDocument(wObject);
+            return doc == null ? null : new WCheckoutInfo
+            {
+                checkout_path = doc.checkout_path,
+                checkout_location = doc.checkout_location,
+                checkout_comment = doc.checkout_comments,
+                checkout_date = doc.checkout_date,
+                checkout_due_date = doc.checkout_due_date,
+            };
+        }
+
+        /// <summary>
+        /// DELETE .../documents/{id}/lock.
+        /// </summary>
+        public bool UnlockDocument(IWDocument wDoc)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/lock";
+            bool released = Call("UnlockDocument " + wDoc.ID, () =>
+            {
+                CreateRequest<WHttpDeleteRequest>().Send(OperationUrl(operation));
+                return true;
+            }, false);
+            Log.TraceExit(released.ToString());
+            return released;
+        }
+
         private IWDocument ToDocument(JToken profile)
         {
             if (profile == null || profile.Type != JTokenType.Object)

@@ -52,6 +52,8 @@ namespace weldaVo.Utilities
 
         int Id { get; }
 
+        IntPtr MainWindowHandle { get; }
+
         /// <summary>
         /// The path of the process's program, or null when it cannot be read.
         /// </summary>
@@ -186,6 +188,8 @@ namespace weldaVo.Utilities
             public int Id => _process.Id;
 
             public bool HasExited => _process.HasExited;
+
+            public IntPtr MainWindowHandle => _process.MainWindowHandle;
 
             public string TryGetProcessFileName()
             {
