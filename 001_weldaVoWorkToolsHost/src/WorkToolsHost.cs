@@ -16,7 +16,8 @@ namespace weldaVo.Work.Tools.Host
     /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
     /// becomes that document as the server has it; name:int=N and name:long=N give numbers,
-    /// name:ptr=N a window handle, name:drive=ID the drive's document of that id), runs Execute
+    /// name:ptr=N a window handle, name:drive=ID the drive's document of that id, and
+    /// weldaVo.SelectedPaths the files of its JSON array), runs Execute
     /// and prints its status, the context items that came back and the objects a listing command
     /// returned. --open LINK (--open-protected, --open-readonly) opens the document of the link
     /// instead, as the host's connector does; WViewCmd, a viewer rather than a command, views the
@@ -32,6 +33,9 @@ namespace weldaVo.Work.Tools.Host
         public static int Main(string[] args)
         {
             string server = null, user = null, password = null, progId = null, open = null, link = null;
+            // Windows gives every program %LOCALAPPDATA%; the paths the commands expand take it.
+            if (Environment.GetEnvironmentVariable("LOCALAPPDATA") == null)
+                Environment.SetEnvironmentVariable("LOCALAPPDATA", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
             var items = new WContextItems();
             for (int i = 0; i < args.Length; i++)
             {
@@ -84,6 +88,8 @@ namespace weldaVo.Work.Tools.Host
                         items.Add(name.Substring(0, name.LastIndexOf(':')), isInt ? (object)(int)number
                             : name.EndsWith(":ptr") ? (object)new IntPtr(number) : number);
                     }
+                    else if (name == "weldaVo.SelectedPaths")
+                        items.Add(name, Newtonsoft.Json.JsonConvert.DeserializeObject<weldaVo.Work.RestServices.WRestResponseContracts.FilePathDetails[]>(value));
                     else if (WHostAddinItems.Handles(name))
                         WHostAddinItems.Add(items, name, value);
                     else

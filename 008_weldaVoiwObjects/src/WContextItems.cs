@@ -46,11 +46,11 @@ namespace weldaVo.iwObjects
         public void RemoveByName(string name) => _items.RemoveAll(i => i.Name == name);
 
         /// <summary>
-        /// Adds the other's items (an item of the same name takes the other's object).
+        /// Adds each item of the other context items (in place of an item of the same name).
         /// </summary>
-        public void Append(IWContextItems other)
+        public void Append(IWContextItems items)
         {
-            foreach (IWContextItem item in other ?? new WContextItems())
+            foreach (IWContextItem item in items ?? new WContextItems())
                 Add(item.Name, item.Object);
         }
 

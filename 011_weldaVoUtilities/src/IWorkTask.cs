@@ -58,6 +58,8 @@ namespace weldaVo.Utilities
         /// The path of the process's program, or null when it cannot be read.
         /// </summary>
         string TryGetProcessFileName();
+
+        bool HasExited { get; }
     }
 
     /// <summary>
@@ -68,6 +70,18 @@ namespace weldaVo.Utilities
         string FileName { get; set; }
 
         string Arguments { get; set; }
+
+        /// <summary>
+        /// True when the shell starts it: FileName may then be a file, opened with the verb.
+        /// </summary>
+        bool UseShellExecute { get; set; }
+
+        string Verb { get; set; }
+
+        /// <summary>
+        /// The verbs the system offers for FileName (empty when it offers none).
+        /// </summary>
+        string[] Verbs { get; }
     }
 
     /// <summary>
@@ -76,6 +90,12 @@ namespace weldaVo.Utilities
     public static class IWorkProcessStartInfo
     {
         public static IfIWorkProcessStartInfo CreateInstance() => new WorkProcessStartInfo();
+
+        /// <summary>
+        /// The start information of a file the shell opens (with the verb set later).
+        /// </summary>
+        public static IfIWorkProcessStartInfo CreateInstanceWithFileName(string fileName) =>
+            new WorkProcessStartInfo { FileName = fileName, UseShellExecute = true };
 
         internal class WorkProcessStartInfo : IfIWorkProcessStartInfo
         {
@@ -92,6 +112,20 @@ namespace weldaVo.Utilities
                 get => StartInfo.Arguments;
                 set => StartInfo.Arguments = value;
             }
+
+            public bool UseShellExecute
+            {
+                get => StartInfo.UseShellExecute;
+                set => StartInfo.UseShellExecute = value;
+            }
+
+            public string Verb
+            {
+                get => StartInfo.Verb;
+                set => StartInfo.Verb = value;
+            }
+
+            public string[] Verbs => StartInfo.Verbs ?? new string[0];
         }
     }
 
@@ -131,10 +165,14 @@ namespace weldaVo.Utilities
         public static Func<string, string, Process> StartWithArguments { get; set; } = (fileName, arguments) => Process.Start(fileName, arguments);
 
         /// <summary>
-        /// Starts a program as the start information describes it.
+        /// Starts a program as the start information describes it; null when the shell handed
+        /// the file to a program that was already running.
         /// </summary>
-        public static IfIWorkProcess StartWithStartInfo(IfIWorkProcessStartInfo startInfo) =>
-            new WorkProcess(Process.Start(((IWorkProcessStartInfo.WorkProcessStartInfo)startInfo).StartInfo));
+        public static IfIWorkProcess StartWithStartInfo(IfIWorkProcessStartInfo startInfo)
+        {
+            Process process = Process.Start(((IWorkProcessStartInfo.WorkProcessStartInfo)startInfo).StartInfo);
+            return process == null ? null : new WorkProcess(process);
+        }
 
         private class WorkProcess : IfIWorkProcess
         {
@@ -148,6 +186,8 @@ namespace weldaVo.Utilities
             public string ProcessName => _process.ProcessName;
 
             public int Id => _process.Id;
+
+            public bool HasExited => _process.HasExited;
 
             public IntPtr MainWindowHandle => _process.MainWindowHandle;
 
