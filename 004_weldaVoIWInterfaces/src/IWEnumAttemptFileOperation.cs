@@ -10,7 +10,6 @@ namespace weldaVo.IWInterfaces
     {
         // none set yet
         mimDefaultOperation = 0,
-        iwUnkown = 0,
         IW_FOP_NULL = 0,
         opNotConfigured = 0,
         iwUnknownFileSaveOption = 0,
@@ -129,6 +128,8 @@ namespace weldaVo.IWInterfaces
         // an e-mail's file, for a reply or forward
         iEAF_Mail = 67,
         AttEmail = 67,
+        // set on purpose to no operation the open knows: the file is fetched as it is
+        iwUnkown = 68,
     }
 }
 

@@ -21,7 +21,6 @@ namespace Work.Tests
     /// </summary>
     public class OfficeDocumentTests : IDisposable
     {
-        private const string Options = @"Software\weldaVo\Work\10.0\Common\Options\";
         private readonly string _dataHome = Path.Combine(Path.GetTempPath(), "work-office-" + Guid.NewGuid().ToString("N"));
         private readonly string _savedDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         private readonly StandIn _standIn = new StandIn();
@@ -35,7 +34,6 @@ namespace Work.Tests
                 foreach (string verb in new[] { "open", "print" })
                     Registry.ClassesRoot.CreateSubKey($@"{type}\shell\{verb}\command").SetValue("", $"\"C:\\Office\\{program}\" \"%1\"");
             }
-            Registry.CurrentUser.CreateSubKey(Options).SetValue("UseNativeFilePicker", 1, RegistryValueKind.DWord);
             File.WriteAllText(Path.Combine(_standIn.Data, "users.txt"), "ann secret Ann Smith <ann@example.com>\n");
             string docs = Path.Combine(_standIn.Data, "libraries", "ACTIVE", "documents");
             foreach (var (id, profile) in new[] { ("41.1", "Brief\",\"extension\":\"docx"), ("41.2", "Brief\",\"extension\":\"docx"),
@@ -50,7 +48,6 @@ namespace Work.Tests
         {
             foreach (string key in new[] { ".docx", "Word.Document.12", ".xlsx", "Excel.Sheet.12" })
                 Registry.ClassesRoot.DeleteSubKeyTree(key, false);
-            Registry.CurrentUser.CreateSubKey(Options).DeleteValue("UseNativeFilePicker", false);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _savedDataHome);
             _standIn.Dispose();
             if (Directory.Exists(_dataHome))
@@ -83,8 +80,7 @@ namespace Work.Tests
         [Fact]
         public void DocCompareTakesTheOlderVersionAsTheOriginalInWord()
         {
-            var output = Run("WDocCompareCmd", "weldaVo.SelectedWObjects=ACTIVE!41.2,ACTIVE!41.1", "weldaVo.NoVersionPrompts=true",
-                "weldaVo.AlwaysLatestVersion=true", "weldaVo.UnitTest=1", "weldaVo.Command.CustomProperties.param=Granularity:CharLevel,RevisedAuthor:Ann");
+            var output = Run("WDocCompareCmd", "weldaVo.SelectedWObjects=ACTIVE!41.2,ACTIVE!41.1", "weldaVo.UnitTest=1", "weldaVo.Command.CustomProperties.param=Granularity:CharLevel,RevisedAuthor:Ann");
             Assert.Equal("0", output["Execute returned"]);
             Assert.Matches(@"^compared "".*Brief \(41\.1\)\.docx"" \(original\) with "".*Brief \(41\.2\)\.docx"" \(revised\); wdCompareDestinationNew, wdGranularityCharLevel,.* revised author ""Ann""", output["Word"]);
             // One document, or a file type no Office application compares, fails.
