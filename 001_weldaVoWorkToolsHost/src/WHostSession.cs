@@ -104,7 +104,19 @@ namespace weldaVo.Work.Tools.Host
 
         public void OpenDocumentReadonlyFromLink(string link) => NotInBuild("open read-only", link);
 
-        public void SavenSyncFromFile(string filePath) => NotInBuild("save and sync", filePath);
+        /// <summary>
+        /// Saves the local file back to its document and gives up its checkout
+        /// (WFileSavenSyncCmd), printing how it ended; LastError tells why it did not.
+        /// </summary>
+        public void SavenSyncFromFile(string filePath)
+        {
+            var command = new iwCommands.WFileSavenSyncCmd { ContextItems = new WContextItems() };
+            command.ContextItems.Add("weldaVo.Local.FileFullName", filePath);
+            long result = command.Execute();
+            LastError = result == 0 ? null : $"save and sync of {filePath}: {result}, {command.CommandExecuteStatus}";
+            Console.WriteLine($"save and sync of {filePath}: {result}, {command.CommandExecuteStatus}, " +
+                $"{(command.ContextItems.ObjectByName("weldaVo.UpdatedDocument") as IWDocument)?.ID}");
+        }
 
         private void NotInBuild(string job, string what)
         {

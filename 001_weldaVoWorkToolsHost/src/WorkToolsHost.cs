@@ -11,11 +11,12 @@ namespace weldaVo.Work.Tools.Host
 {
     /// <summary>
     /// The start: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]
+    /// (or --save-sync FILE: the connector's save and sync of the file, WHostSession.SavenSyncFromFile)
     /// connects to the server, creates the command by its ProgId (or full class name), gives it
     /// the name=value pairs as context items (names under weldaVo.Command.CustomProperties. go
     /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
-    /// becomes that document as the server has it; name:int=N and name:long=N give numbers,
+    /// or weldaVo.OriginalDocument becomes that document as the server has it; name:int=N and name:long=N give numbers,
     /// name:ptr=N a window handle), runs Execute and prints its status, the context items that
     /// came back and the objects a listing command returned.
     /// </summary>
@@ -28,13 +29,14 @@ namespace weldaVo.Work.Tools.Host
         [STAThread]
         public static int Main(string[] args)
         {
-            string server = null, user = null, password = null, progId = null;
+            string server = null, user = null, password = null, progId = null, saveSync = null;
             var items = new WContextItems();
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
                 else if (args[i] == "--user" && i + 1 < args.Length) user = args[++i];
                 else if (args[i] == "--password" && i + 1 < args.Length) password = args[++i];
+                else if (args[i] == "--save-sync" && i + 1 < args.Length) saveSync = args[++i];
                 else if (progId == null) progId = args[i];
                 else if (args[i].Contains("="))
                 {
@@ -76,9 +78,9 @@ namespace weldaVo.Work.Tools.Host
                         items.Add(name, value);
                 }
             }
-            if (string.IsNullOrEmpty(server) || progId == null)
+            if (string.IsNullOrEmpty(server) || (progId == null && saveSync == null))
             {
-                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...]");
+                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] ProgId [name=value ...] | --save-sync FILE");
                 return 2;
             }
 
@@ -87,7 +89,13 @@ namespace weldaVo.Work.Tools.Host
                 session.Start();
                 if (password != null && !session.Logon())
                     Console.WriteLine(session.LastError);
-                SelectDocument(items, session.Server);
+                SelectDocument(items, session.Server, SelectedWObject);
+                SelectDocument(items, session.Server, "weldaVo.OriginalDocument");
+                if (saveSync != null)
+                {
+                    session.WorkConnector.SavenSyncFromFile(saveSync);
+                    return session.LastError == null ? 0 : 1;
+                }
                 var command = CreateCommand(progId);
                 if (command == null)
                 {
@@ -116,19 +124,19 @@ namespace weldaVo.Work.Tools.Host
         }
 
         /// <summary>
-        /// The document id given as the selected object becomes the document the server has under
+        /// The document id given as the selected (or original) object becomes the document the server has under
         /// it, as when the user picks it; an id the server does not know stays as it was given.
         /// </summary>
-        private static void SelectDocument(IWContextItems items, IWWeldaVoServer server)
+        private static void SelectDocument(IWContextItems items, IWWeldaVoServer server, string name)
         {
-            if (!(items.ObjectByName(SelectedWObject) is string id) || !server.Connected
+            if (!(items.ObjectByName(name) is string id) || !server.Connected
                 || string.IsNullOrEmpty(WDocProfileManager.GetDBNumVerFromID(id, out long number, out _)) || number == 0)
                 return;
             var document = server.RestAgency.DocumentAgent.GetDocument(WDocumentManager.GetPartialDocumentInfoFromID(id));
             if (document != null)
-                items.Add(SelectedWObject, document);
+                items.Add(name, document);
             else
-                Console.WriteLine($"{SelectedWObject} {id}: {(server.RestAgency.DocumentAgent as IWRestAgentStatus)?.LastRequestError}");
+                Console.WriteLine($"{name} {id}: {(server.RestAgency.DocumentAgent as IWRestAgentStatus)?.LastRequestError}");
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace weldaVo.iwCommands
             if (string.IsNullOrEmpty(id))
                 return null;
 
-            IWObject obj = new WObject(null, id);
+            IWObject obj = new WObject(null, id, server?.Display_name);
             IWContextItems ContextItems = new WContextItems
             {
                 {"weldaVo.SelectedWObject", obj}

@@ -145,9 +145,9 @@ namespace weldaVo.iwCommands
                         Log.TraceExit();
                         return false;
                     }
-                    // The server copy is not checked out and its edit date differs from the local
-                    // one, so the save replaces it without asking.
-                    if (!ServerDocument.IsCheckedOut && MiscUtility.IsSameTime(ServerDocument.EditDate, LocalDocument.EditDate) == IWEnumBoolean.iwBoolFalse)
+                    // The server copy is not checked out and its edit date matches the local one, so
+                    // the save replaces it without asking.
+                    if (!ServerDocument.IsCheckedOut && MiscUtility.IsSameTime(ServerDocument.EditDate, LocalDocument.EditDate) == 0)
                     {
                         if (SaveDisposition != IWEnumSaveDisposition.iwSaveReplaceOriginal)
                         {
@@ -156,12 +156,12 @@ namespace weldaVo.iwCommands
                         Log.TraceExit("ShouldSaveReplaceOriginal: return true, no conflict. iwSaveReplaceOrigina. ");
                         return true;
                     }
-                    else if (MiscUtility.IsSameTime(ServerDocument.EditDate, LocalDocument.EditDate) == IWEnumBoolean.iwBoolTrue)
+                    else if (MiscUtility.IsSameTime(ServerDocument.EditDate, LocalDocument.EditDate) == 1)
                     {
                         // CurrentDocument has been changed. Prompt for Override ?
                         var userAction = System.Windows.Forms.DialogResult.No;
-                        // Equal edit dates are treated as a conflict and the user is asked; with
-                        // no UI the save is cancelled.
+                        // A later server edit date is a conflict and the user is asked; with no UI
+                        // the save is cancelled.
                         if (UIVisible)
                         {
                             userAction = iwObjects.iwMessageBox.Show(string.Format(LocalizableResources.W_SAVE_SERVER_NEWER_CONTENT, WDocumentManager.GetFormattedFileName(LocalDocument, iwObjects.WServerMgr.Instance.Options, IWEnumCaptionFormatType.iwCaptionDescriptionEditVersion)).Replace("\\n", "\n"), LocalizableResources._WELDAVO_NORMAL,

@@ -30,24 +30,68 @@ namespace weldaVo.iwCommands
 
         /// <summary>
         /// The objects the user selected: the context item of that name when the caller handed it
-        /// in (a selection string becomes the object it names). Otherwise the selection form of
-        /// the form type would ask; no command in the build asks for it yet, so it is not joined.
+        /// in (a selection string becomes the object it names, of the selection type when it has
+        /// one). Otherwise, when the command's UI
+        /// is visible (and the context items carry no weldaVo.UnitTest), the form of the form type
+        /// asks: the save forms are joined (ShowSaveForm); the other forms are not, as no command in
+        /// the build asks for them. Null when nothing is given and no form may ask.
         /// </summary>
         internal object GetSelectedObjects(ref IWCommand wCmd, string contextName, bool allowMultiple,
             IWEnumFormType formType, IWEnumObjectSelectionType objectSelType, ref object additionalInfo, ref IWEnumCallbackStatusType statusType)
         {
             Log.TraceEnter(contextName);
             object selected = wCmd?.ContextItems?.ObjectByName(contextName);
-            if (selected is string)
+            if (selected is string text)
             {
-                selected = GetWObjectFromString(selected, objectSelType);
+                selected = GetWObjectFromString(text, objectSelType) ?? WObject.FromID(text);
             }
-            if (selected == null && wCmd?.ContextItems?.ObjectByName("weldaVo.UnitTest") == null)
+            if (selected == null && wCmd != null && wCmd.IsUIVisible && wCmd.ContextItems?.ObjectByName("weldaVo.UnitTest") == null)
             {
-                throw new NotSupportedException(string.Format("the selection form {0} is not joined yet", formType));
+                if (formType != IWEnumFormType.iwEnumFormTypeSave && formType != IWEnumFormType.iwEnumFormTypeSaveAs)
+                {
+                    throw new NotSupportedException(string.Format("the selection form {0} is not joined yet", formType));
+                }
+                selected = ShowSaveForm(wCmd, contextName, ref statusType);
             }
             Log.TraceExit();
             return selected;
+        }
+
+        /// <summary>
+        /// The save form of the command's server (else the preferred one), with the actions of
+        /// weldaVo.CommandList and the local file's name and profile (weldaVo.Save.FileName,
+        /// weldaVo.PreImport.DocProf). Its answer goes to the context items: the destination it
+        /// picked under contextName (and returned), the profile as weldaVo.Save.NewProfile, the
+        /// action as weldaVo.SelectedCommand, the name and type filter. statusType is iwCancel
+        /// when the user cancelled.
+        /// </summary>
+        private static object ShowSaveForm(IWCommand wCmd, string contextName, ref IWEnumCallbackStatusType statusType)
+        {
+            IWContextItems items = wCmd.ContextItems;
+            IWWeldaVoServer server = (wCmd as IWRequestServer)?.weldaVoServer ?? WServerMgr.Instance.PreferredServer;
+            var properties = new WSaveFormProperties
+            {
+                Caption = items.ObjectByName("weldaVo.Browse.Caption") as string ?? Common.Properties.LocalizableResources.S_WSAVECMD_LABEL,
+                Actions = items.ObjectByName("weldaVo.CommandList") as System.Collections.ArrayList,
+                SelectionType = IWEnumSelectionType.Single,
+                SaveFileName = items.ObjectByName("weldaVo.Save.FileName") as string,
+                LocalFileName = (wCmd as IWImportFile)?.FileFullName ?? items.ObjectByName("weldaVo.Local.FileFullName") as string,
+                PreSaveDocProfile = items.ObjectByName("weldaVo.PreImport.DocProf") as IWDocument,
+                UIMode = true,
+            };
+            IWFormReturnResults results = iwForms.WSaveFormBuilder.ShowForm(server, properties, items.ObjectByName("weldaVo.ParentWindow"));
+            if (results == null || results.SelectedActionID == -1)
+            {
+                statusType = IWEnumCallbackStatusType.iwCancel;
+                return null;
+            }
+            object destination = (object)results.SelectedWObjects ?? results.ParentObject;
+            items.Add(contextName, destination);
+            items.Add("weldaVo.Save.NewProfile", results.OutputParamsAsJson);
+            items.Add("weldaVo.SelectedCommand", results.SelectedActionID);
+            items.Add("weldaVo.Save.FileName", results.SavedFileName);
+            items.Add("weldaVo.Browse.TypesIndex", results.SelectedFilterIndex);
+            return destination;
         }
 
         /// <summary>

@@ -203,7 +203,8 @@ namespace weldaVo.iwCommands
                     IWEnumCallbackStatusType statusType = IWEnumCallbackStatusType.iwCallBkStatusSuccess;
                     // Handlers of the failure event may ask for a retry; the error box is then
                     // skipped and the attempt starts again.
-                    Fire_ExecuteFailed(ex, out _, out statusType);
+                    object context = null;
+                    Fire_ExecuteFailed(ex, ref context, ref statusType);
                     // If call from within an appdomin, sets status to retry
                     if (statusType == IWEnumCallbackStatusType.iwCallBkStatusRetry)
                         continue;
@@ -454,7 +455,7 @@ namespace weldaVo.iwCommands
                 statusType = IWEnumCallbackStatusType.iwCallBkStatusSuccess;
                 CommandExecuteStatus = IWCommandExecuteStatus.iwXStatusSucceded;
                 // Subscribers may overwrite statusType through this out parameter.
-                Fire_ExecuteSucceeded(out temp, out statusType);
+                Fire_ExecuteSucceeded(ref temp, ref statusType);
 
                 result = 0;
             }

@@ -32,6 +32,11 @@ namespace weldaVo.IWInterfaces
         IWContextItem ItemByName(string name);
 
         void RemoveByName(string name);
+
+        /// <summary>
+        /// Makes the items those of the other collection, and only those.
+        /// </summary>
+        void Replace(IWContextItems items);
     }
 
     /// <summary>

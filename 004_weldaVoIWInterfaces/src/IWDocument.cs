@@ -51,6 +51,12 @@ namespace weldaVo.IWInterfaces
         /// Sets the attribute; null, or a JSON null, removes it.
         /// </summary>
         void SetAttributeByID(WSProfileAttributeID attributeId, object value);
+
+        /// <summary>
+        /// True when the object is the same one: for documents the same version of the same
+        /// document (same library, number and version), else the same id.
+        /// </summary>
+        bool HasSameID(IWObject other);
     }
 
     /// <summary>
@@ -76,6 +82,11 @@ namespace weldaVo.IWInterfaces
         /// A new list of count objects from start on (fewer at the end of the list).
         /// </summary>
         IWObjects GetSubList(int start, int count);
+
+        /// <summary>
+        /// A new list of the objects of the type (iwFile: the documents).
+        /// </summary>
+        IWObjects Filter(WSTypes type);
     }
 
     /// <summary>
@@ -273,15 +284,29 @@ namespace weldaVo.IWInterfaces
         bool IsOperationAllowed(IWEnumFileOperation operation, bool rightsOnly = false);
 
         /// <summary>
-        /// True when the object is the same version of the same document (same library, number
-        /// and version, or the same id).
-        /// </summary>
-        bool HasSameID(IWObject other);
-
-        /// <summary>
         /// A copy with its own profile.
         /// </summary>
         IWDocument Clone();
+
+        /// <summary>
+        /// True for a declared (record) document, which is never overwritten.
+        /// </summary>
+        bool Is_Declared { get; }
+
+        /// <summary>
+        /// True for an archived document.
+        /// </summary>
+        bool Is_Archived { get; }
+
+        /// <summary>
+        /// True for a virtual document kept offline (its virtual id "offline!...").
+        /// </summary>
+        bool IsOfflineVirtual { get; }
+
+        /// <summary>
+        /// Takes the other document's file type (local, or the drive's).
+        /// </summary>
+        void UpdateEnumFileType(IWDocument other);
     }
 
     /// <summary>
@@ -355,6 +380,11 @@ namespace weldaVo.IWInterfaces
         /// Where the folder sits: wsTab, wsFolder (right under its workspace) or wsSubFolder.
         /// </summary>
         WSTypes ObjectType { get; }
+
+        /// <summary>
+        /// The folder as the user sees where it sits: workspace \ folder.
+        /// </summary>
+        string DisplayPath { get; }
     }
 
     /// <summary>
@@ -480,6 +510,11 @@ namespace weldaVo.IWInterfaces
         /// The value of that name, or null.
         /// </summary>
         IWAdditionalProperty ItemByName(string name);
+
+        /// <summary>
+        /// Removes the value of that name, if there is one.
+        /// </summary>
+        void RemoveByName(string name);
     }
 
     /// <summary>

@@ -69,10 +69,40 @@ namespace weldaVo.IWInterfaces
         IWDocument LockDocument(IWDocument wDoc, string checkoutPath);
 
         /// <summary>
-        /// Checks the file in as the next version of the document: the new version, checked out
-        /// still when keepCheckedOut, or null.
+        /// Checks the file in over the document version (its content replaced, its profile
+        /// changes taken): the version, checked out still when keepCheckedOut, or null.
         /// </summary>
         IWDocument CheckinDocument(IWDocument wDoc, string filePath, bool keepCheckedOut);
+
+        /// <summary>
+        /// Files the file as a new document in the folder with the virtual document's profile
+        /// (the history entry takes the comments): the new document, checked out to this machine
+        /// when lockIt, or null.
+        /// </summary>
+        IWDocument CreateNewDocument(IWFolder folder, IWDocument virtualDoc, string filePath, string comments, bool lockIt);
+
+        /// <summary>
+        /// Adds the file as the next version of the original document with the new version's
+        /// profile: the new version, checked out to this machine when lockIt, or null.
+        /// </summary>
+        IWDocument CreateNewVersion(IWDocument original, IWDocument newVersion, string filePath, string comments, bool lockIt);
+
+        /// <summary>
+        /// Checks the document version out with the checkout's path, comment and due date: the
+        /// profile as it is then, or null.
+        /// </summary>
+        IWDocument CheckoutDocument(IWDocument wDoc, WCheckoutInfo checkoutInfo);
+
+        /// <summary>
+        /// Releases the document version's checkout; true when the server released it.
+        /// </summary>
+        bool UnlockDocument(IWDocument wDoc);
+
+        /// <summary>
+        /// Links the fixed-format (PDF) document to the document it was made from; true when the
+        /// server kept the link.
+        /// </summary>
+        bool RelateFixedFormatDocument(IWDocument sourceDocument, IWDocument fixedFormatDocument);
 
         /// <summary>
         /// Reads the checkout of the document version (who, where, when) into the document;
@@ -100,6 +130,11 @@ namespace weldaVo.IWInterfaces
         /// The HTTP status of the last call; -1 when the server did not answer.
         /// </summary>
         int LastReturnCode { get; }
+
+        /// <summary>
+        /// The exception of the last call, null when it succeeded.
+        /// </summary>
+        System.Exception LastRequestException { get; }
     }
 
     /// <summary>

@@ -10,5 +10,20 @@ namespace weldaVo.IWInterfaces
         /// none does. isAlreadySignedIn tells whether it is logged in.
         /// </summary>
         IWWeldaVoServer GetBestMatchedServer(string database, string serverName, out bool isAlreadySignedIn);
+
+        /// <summary>
+        /// The server commands use when none is named.
+        /// </summary>
+        IWWeldaVoServer PreferredServer { get; }
+
+        /// <summary>
+        /// The known server the object came from, or null.
+        /// </summary>
+        IWWeldaVoServer GetServer(IWObject wObject);
+
+        /// <summary>
+        /// The document's server (else the preferred one), logged in when it is not yet.
+        /// </summary>
+        IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems = null);
     }
 }

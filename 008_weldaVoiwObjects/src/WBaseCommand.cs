@@ -45,7 +45,7 @@ namespace weldaVo.iwObjects
         public string Screentip { get; set; }
         public string Supertip { get; set; }
         public IWEnumImageSize iMageSize { get; set; }
-        public object Picture { get; set; }
+        public virtual object Picture { get; set; }
 
         public IWContextItems ContextItems { get; set; }
 

@@ -45,6 +45,22 @@ namespace weldaVo.iwObjects
 
         public void RemoveByName(string name) => _items.RemoveAll(i => i.Name == name);
 
+        /// <summary>
+        /// Adds the other collection's items, each replacing an item of the same name.
+        /// </summary>
+        public void Append(IWContextItems items)
+        {
+            foreach (IWContextItem item in items?.Cast<IWContextItem>().ToList() ?? new List<IWContextItem>())
+                Add(item.Name, item.Object);
+        }
+
+        public void Replace(IWContextItems items)
+        {
+            var copy = items?.Cast<IWContextItem>().Select(i => new WContextItem(i.Name, i.Object)).ToList() ?? new List<WContextItem>();
+            _items.Clear();
+            _items.AddRange(copy);
+        }
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

@@ -248,6 +248,25 @@ namespace weldaVo.iwObjects
 
         public bool IsDocumentCheckedOutByMeAtThisDevice => IsDocumentCheckedOutByMe && IsCheckedout2CurrentLocation;
 
+        public bool Is_Declared => GetBool(WSProfileAttributeID.imProfileIsDeclared);
+
+        public bool Is_Archived => GetBool(WSProfileAttributeID.imProfileARC);
+
+        public bool IsOfflineVirtual => IsVirtual && VirtualID != null && VirtualID.StartsWith("offline!", StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Takes the other document's file type (WConstants.AdditionalProperty_FileType); none
+        /// when it has none.
+        /// </summary>
+        public void UpdateEnumFileType(IWDocument other)
+        {
+            string fileType = other?.AdditionalProperties?.ItemByName(WConstants.AdditionalProperty_FileType)?.Value;
+            if (fileType == null)
+                AdditionalProperties.RemoveByName(WConstants.AdditionalProperty_FileType);
+            else
+                AdditionalProperties.AddItem(WConstants.AdditionalProperty_FileType, fileType);
+        }
+
         public bool IsOperationAllowed(IWEnumFileOperation operation, bool rightsOnly = false)
         {
             if (EffectiveRights != WSAccessRights.ImAccessNone && EffectiveRights < WSAccessRights.ImAccessRead_Write)
@@ -255,7 +274,7 @@ namespace weldaVo.iwObjects
             return rightsOnly || !IsCheckedOut || IsDocumentCheckedOutByMe;
         }
 
-        public bool HasSameID(IWObject other)
+        public override bool HasSameID(IWObject other)
         {
             if (other == null)
                 return false;

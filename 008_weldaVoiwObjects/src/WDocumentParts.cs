@@ -45,6 +45,8 @@ namespace weldaVo.iwObjects
 
         public IWAdditionalProperty ItemByName(string name) => _items.FirstOrDefault(p => p.Name == name);
 
+        public void RemoveByName(string name) => _items.RemoveAll(p => p.Name == name);
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 

@@ -95,6 +95,20 @@ namespace weldaVo.iwObjects
             }
             set => _workspace = value;
         }
+
+        /// <summary>
+        /// "workspace \ folder": the folder's name after its workspace's (its id without a name).
+        /// </summary>
+        public string DisplayPath
+        {
+            get
+            {
+                string name = GetAttributeValueByID(WSProfileAttributeID.imProfileName) as string;
+                name = string.IsNullOrEmpty(name) ? ID : name;
+                string workspace = Workspace?.Name;
+                return string.IsNullOrEmpty(workspace) ? name : workspace + " \\ " + name;
+            }
+        }
     }
 
     /// <summary>

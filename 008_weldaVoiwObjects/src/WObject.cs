@@ -133,6 +133,12 @@ namespace weldaVo.iwObjects
 
         public bool IsAttributeValueChanged(WSProfileAttributeID attributeId) => _changed.Contains(Canonical(attributeId));
 
+        /// <summary>
+        /// The same id, ignoring case (a document also compares its number and version).
+        /// </summary>
+        public virtual bool HasSameID(IWObject other) =>
+            other != null && !string.IsNullOrEmpty(ID) && string.Equals(ID, other.ID, StringComparison.OrdinalIgnoreCase);
+
         public void ResetTrackChanges() => _changed.Clear();
 
         public override string ToString() => ID;
@@ -331,6 +337,18 @@ namespace weldaVo.iwObjects
             foreach (IWObject wObject in _items.Skip(Math.Max(start, 0)).Take(Math.Max(count, 0)))
                 sub.AddItem(wObject);
             return sub;
+        }
+
+        /// <summary>
+        /// The objects of the type; iwFile (and the document types) take the documents.
+        /// </summary>
+        public IWObjects Filter(WSTypes type)
+        {
+            var kept = new WObjects();
+            bool documents = type == WSTypes.iwFile || type == WSTypes.ImWSDOCUMENT;
+            foreach (IWObject wObject in _items.Where(o => documents ? o is IWDocument : o.WSType == type))
+                kept.AddItem(wObject);
+            return kept;
         }
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();

@@ -168,14 +168,32 @@ namespace weldaVo.iwObjects
             return docs;
         }
 
+        /// <summary>
+        /// POST .../libraries/{database}/documents/virtual: a new document number, kept for the
+        /// document until it is filed (its id "DATABASE!number.1"), or empty.
+        /// </summary>
         public string GetVirtualDocument(string database)
         {
-            throw new NotSupportedException("reserving a new document (GetVirtualDocument) is not served yet");
+            Log.TraceEnter(database);
+            if (string.IsNullOrEmpty(database))
+                throw new ArgumentNullException(nameof(database));
+            string operation = string.Format(DOCUMENTS, Uri.EscapeDataString(database)) + "/virtual";
+            string id = Call("GetVirtualDocument " + database, () => (string)Post(operation)?["data"]?["id"], null) ?? string.Empty;
+            Log.TraceExit(id);
+            return id;
         }
 
+        /// <summary>
+        /// POST .../documents/{id}/virtual: the id the document's next version will have, or
+        /// empty.
+        /// </summary>
         public string GetVirtualVersion(IWDocument wDoc)
         {
-            throw new NotSupportedException("reserving a new version (GetVirtualVersion) is not served yet");
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/virtual";
+            string id = Call("GetVirtualVersion " + wDoc.ID, () => (string)Post(operation)?["data"]?["id"], null) ?? string.Empty;
+            Log.TraceExit(id);
+            return id;
         }
 
         /// <summary>
@@ -214,16 +232,116 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
-        /// POST .../documents/{id}/versions with the file and, in its "json" part, keep_locked.
+        /// POST .../documents/{id}/checkin with the file and, in its "json" part, the profile
+        /// changes and keep_locked; the version comes back with the document's local file.
         /// </summary>
         public IWDocument CheckinDocument(IWDocument wDoc, string filePath, bool keepCheckedOut)
         {
             Log.TraceEnter(wDoc?.ID);
-            string operation = DocumentOperation(wDoc) + "/versions";
+            string operation = DocumentOperation(wDoc) + "/checkin";
+            JObject profile = Profile(wDoc, null);
+            profile["keep_locked"] = keepCheckedOut;
             IWDocument doc = Call("CheckinDocument " + wDoc.ID,
-                () => ToDocument(Upload<WHttpPostRequest, JObject, JObject>(operation, filePath, new JObject { ["keep_locked"] = keepCheckedOut })["data"]), null);
+                () => ToDocument(Upload<WHttpPostRequest, JObject, JObject>(operation, filePath, profile)["data"]), null);
+            if (doc != null)
+                doc.FilePath = wDoc.FilePath;
             Log.TraceExit(doc?.ID);
             return doc;
+        }
+
+        /// <summary>
+        /// POST .../libraries/{database}/documents with the file and, in its "json" part, the
+        /// virtual document's profile, the folder (parent_id, workspace_id), the reserved id and,
+        /// when lockIt, the checkout to this machine.
+        /// </summary>
+        public IWDocument CreateNewDocument(IWFolder folder, IWDocument virtualDoc, string filePath, string comments, bool lockIt)
+        {
+            Log.TraceEnter(virtualDoc?.ID);
+            if (virtualDoc == null)
+                throw new ArgumentNullException(nameof(virtualDoc));
+            string database = folder?.Database ?? virtualDoc.Database;
+            if (string.IsNullOrEmpty(database))
+                throw new ArgumentException("the library of the new document is not known", nameof(folder));
+            JObject profile = Profile(virtualDoc, comments);
+            profile["parent_id"] = folder?.ID ?? virtualDoc.Parent_ID;
+            profile["workspace_id"] = folder?.Workspace?.ID ?? virtualDoc.workspace_id;
+            profile["workspace_name"] = folder?.Workspace?.Name ?? virtualDoc.workspace_name;
+            if (virtualDoc.IsVirtual && !string.IsNullOrEmpty(virtualDoc.VirtualID))
+                profile["id"] = virtualDoc.VirtualID;
+            Lock(profile, lockIt, virtualDoc.FilePath ?? filePath);
+            string operation = string.Format(DOCUMENTS, Uri.EscapeDataString(database));
+            IWDocument doc = Call("CreateNewDocument " + database,
+                () => ToDocument(Upload<WHttpPostRequest, JObject, JObject>(operation, filePath, profile)["data"]), null);
+            Log.TraceExit(doc?.ID);
+            return doc;
+        }
+
+        /// <summary>
+        /// POST .../documents/{original id}/versions with the file and, in its "json" part, the new
+        /// version's profile and, when lockIt, the checkout to this machine.
+        /// </summary>
+        public IWDocument CreateNewVersion(IWDocument original, IWDocument newVersion, string filePath, string comments, bool lockIt)
+        {
+            Log.TraceEnter(original?.ID);
+            JObject profile = Profile(newVersion ?? original, comments);
+            Lock(profile, lockIt, newVersion?.checkout_path ?? filePath);
+            string operation = DocumentOperation(original) + "/versions";
+            IWDocument doc = Call("CreateNewVersion " + original.ID,
+                () => ToDocument(Upload<WHttpPostRequest, JObject, JObject>(operation, filePath, profile)["data"]), null);
+            Log.TraceExit(doc?.ID);
+            return doc;
+        }
+
+        /// <summary>
+        /// POST .../documents/{id}/lock with the checkout's path, comment and due date.
+        /// </summary>
+        public IWDocument CheckoutDocument(IWDocument wDoc, WCheckoutInfo checkoutInfo)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/lock";
+            var body = new JObject
+            {
+                ["checkout_path"] = checkoutInfo?.checkout_path ?? wDoc.checkout_path,
+                ["checkout_location"] = Environment.MachineName,
+                ["comments"] = checkoutInfo?.checkout_comment,
+            };
+            if (checkoutInfo != null && checkoutInfo.checkout_due_date != DateTime.MinValue)
+                body["checkout_due_date"] = checkoutInfo.checkout_due_date.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+            IWDocument doc = Call("CheckoutDocument " + wDoc.ID, () => ToDocument(Post(operation, body)["data"]), null);
+            Log.TraceExit(doc?.ID);
+            return doc;
+        }
+
+        /// <summary>
+        /// DELETE .../documents/{id}/lock.
+        /// </summary>
+        public bool UnlockDocument(IWDocument wDoc)
+        {
+            Log.TraceEnter(wDoc?.ID);
+            string operation = DocumentOperation(wDoc) + "/lock";
+            bool released = Call("UnlockDocument " + wDoc.ID, () =>
+            {
+                CreateRequest<WHttpDeleteRequest>().Send(OperationUrl(operation));
+                return true;
+            }, false);
+            Log.TraceExit(released.ToString());
+            return released;
+        }
+
+        /// <summary>
+        /// POST .../documents/{source id}/related with the fixed-format document's id.
+        /// </summary>
+        public bool RelateFixedFormatDocument(IWDocument sourceDocument, IWDocument fixedFormatDocument)
+        {
+            Log.TraceEnter(sourceDocument?.ID);
+            string operation = DocumentOperation(sourceDocument) + "/related";
+            bool kept = Call("RelateFixedFormatDocument " + sourceDocument.ID, () =>
+            {
+                Post(operation, new JObject { ["id"] = fixedFormatDocument?.ID, ["relation"] = "fixed_format" });
+                return true;
+            }, false);
+            Log.TraceExit(kept.ToString());
+            return kept;
         }
 
         /// <summary>
@@ -246,6 +364,33 @@ namespace weldaVo.iwObjects
         /// The "latest" of the version's profile.
         /// </summary>
         public string GetLatestVersionId(IWObject wObject) => GetDocument(wObject)?.Latest ?? string.Empty;
+
+        private JObject Post(string operation, JObject body = null)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes((body ?? new JObject()).ToString(Formatting.None));
+            return JObject.Parse(CreateRequest<WHttpPostRequest>().Send(OperationUrl(operation), "application/json", bytes));
+        }
+
+        /// <summary>
+        /// The profile fields a new document or version takes from the document
+        /// (WDocProfileManager.GetStartingProfile4NewVersion), the comments when given.
+        /// </summary>
+        private JObject Profile(IWDocument wDoc, string comments)
+        {
+            JObject profile = JObject.Parse(WDocProfileManager.GetStartingProfile4NewVersion(Server, wDoc, WServerMgr.Instance.Options));
+            if (!string.IsNullOrEmpty(comments))
+                profile["comment"] = comments;
+            return profile;
+        }
+
+        private static void Lock(JObject profile, bool lockIt, string checkoutPath)
+        {
+            if (!lockIt)
+                return;
+            profile["keep_locked"] = true;
+            profile["checkout_path"] = checkoutPath;
+            profile["checkout_location"] = Environment.MachineName;
+        }
 
         private IWDocument ToDocument(JToken profile)
         {

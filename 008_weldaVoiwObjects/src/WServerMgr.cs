@@ -170,6 +170,16 @@ namespace weldaVo.iwObjects
             return server;
         }
 
+        /// <summary>
+        /// The server of the object id: the one the id's object names (GetServer), else the
+        /// logged-in server that holds the id's library; null when none does.
+        /// </summary>
+        public IWWeldaVoServer GetServerByID(string id)
+        {
+            IWObject wObject = WObject.FromID(id);
+            return GetServer(wObject) ?? (wObject == null ? null : GetBestMatchedServer(wObject.Database, null, out _));
+        }
+
         public IWWeldaVoServer GetServerByUrl(string url)
         {
             if (string.IsNullOrEmpty(url))

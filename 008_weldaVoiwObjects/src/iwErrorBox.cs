@@ -17,6 +17,33 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
+        /// Logs the error and shows the message with the error's.
+        /// </summary>
+        public static void Show(string message, Exception ex, string source)
+        {
+            Log.PublishException(ExceptionType.Error, ex ?? new Exception(message), source);
+            MessageBox.Show(ex == null ? message : message + "\n\n" + ex.Message, LocalizableResources._WELDAVO_NORMAL, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        /// <summary>
+        /// Logs the message and shows it.
+        /// </summary>
+        public static void Show(string message, string source)
+        {
+            Show(message, source, true);
+        }
+
+        /// <summary>
+        /// Logs the message and, with showDialog, shows it.
+        /// </summary>
+        public static void Show(string message, string source, bool showDialog)
+        {
+            Log.Error($"{source}: {message}");
+            if (showDialog)
+                MessageBox.Show(message, LocalizableResources._WELDAVO_NORMAL, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        /// <summary>
         /// Logs the error and, with showDialog, shows it over the owner window (null for none).
         /// </summary>
         public static void Show(Exception ex, string source, IWin32Window owner, bool showDialog)

@@ -12,6 +12,19 @@ namespace weldaVo.iwObjects
             return MessageBox.Show(text, caption, buttons, icon);
         }
 
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
+        {
+            return MessageBox.Show(text, caption, buttons, icon, defaultButton);
+        }
+
+        /// <summary>
+        /// The text with an OK button, under the client's name.
+        /// </summary>
+        public static DialogResult Show(string text)
+        {
+            return MessageBox.Show(text, Common.Properties.LocalizableResources._WELDAVO_NORMAL, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
         /// <summary>
         /// Asks with buttons of the given texts: Yes (when showYes), No (when showNo) and Cancel.
         /// </summary>

@@ -268,6 +268,42 @@ namespace weldaVo.Utilities
         }
 
         /// <summary>
+        /// The file an upload can read: the file itself, or, while another program holds it open,
+        /// a copy of it in the temporary folder (with keepFileName a copy of the same name in a
+        /// folder of its own, else one named as GetTempEmailFileName with the file's extension).
+        /// The caller deletes a copy when done.
+        /// </summary>
+        public static string GetValidImportableFile(string fileName, bool keepFileName = false)
+        {
+            if (!IsInUse(fileName))
+                return fileName;
+            string copy = GetTempEmailFileName();
+            if (keepFileName)
+            {
+                Directory.CreateDirectory(copy);
+                copy = Path.Combine(copy, Path.GetFileName(fileName));
+            }
+            else
+                copy += GetExtension(fileName);
+            File.Copy(fileName, copy, true);
+            Log.Debug($"{fileName} is in use, uploading the copy {copy}");
+            return copy;
+        }
+
+        /// <summary>
+        /// True for a file the client made in the temporary folder (see GetTempEmailFileName).
+        /// </summary>
+        public bool IsweldaVoTempFile(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName))
+                return false;
+            string temp = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(fileName);
+            return full.StartsWith(temp, StringComparison.OrdinalIgnoreCase)
+                && full.Substring(temp.Length).StartsWith("weldaVo-", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// A new file name in the temporary folder, without an extension.
         /// </summary>
         public static string GetTempEmailFileName()

@@ -96,6 +96,9 @@ namespace weldaVo.Utilities
         public static void TraceExit(string message = null, [CallerMemberName] string member = "")
             => Write(Level.Debug, member, "exit" + (message == null ? "" : ": " + message));
 
+        public static void TraceExit(LogTraceFlags flags, [CallerMemberName] string member = "")
+            => Write(Level.Debug, member, "exit [" + flags + "]");
+
         public static void TraceExit(string message, LogTraceFlags flags, [CallerMemberName] string member = "")
             => Write(Level.Debug, member, "exit [" + flags + "]: " + message);
 

@@ -166,6 +166,30 @@ namespace weldaVo.iwRestServices
         }
 
         /// <summary>
+        /// GET .../libraries/{library}/folders/{id}: the folder (or workspace) the object names,
+        /// with its workspace. 0 on success, else LastErrorCode with LastError in message; the
+        /// caller names itself for the log.
+        /// </summary>
+        public int GetDmsFolder(IWObject wObject, string caller, out IWFolder folder, ref string message)
+        {
+            folder = null;
+            string database = wObject?.Database;
+            if (string.IsNullOrEmpty(database) && wObject?.ID?.IndexOf('!') > 0)
+                database = wObject.ID.Substring(0, wObject.ID.IndexOf('!'));
+            var answer = string.IsNullOrEmpty(database) ? null : Call("GET", $"/v2/customers/{Uri.EscapeDataString(CustomerID ?? "")}/libraries/" +
+                $"{Uri.EscapeDataString(database)}/folders/{Uri.EscapeDataString(wObject.ID)}", null);
+            folder = answer?["data"] == null ? null : WDocProfileManager.CreateFolderObjectFromJToken(answer["data"], RestHostUrl);
+            if (folder == null)
+            {
+                message = string.IsNullOrEmpty(LastError) ? $"no folder {wObject?.ID}" : LastError;
+                Log.Warn($"{caller}: {message}");
+                return LastErrorCode == 0 ? -1 : LastErrorCode;
+            }
+            folder.ServerName = wObject.ServerName ?? UrlUtil.GetRelativeUrl(RestHostUrl, true);
+            return 0;
+        }
+
+        /// <summary>
         /// GET /v2/customers/{customer}/{list} with the query, the page, the document types and
         /// the library, the answer's objects made by WDocProfileManager. totalCount is the
         /// server's count of all matches when includeTotal, else the number returned.

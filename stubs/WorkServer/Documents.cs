@@ -25,12 +25,23 @@ namespace WorkServer
         /// <summary>
         /// Handles GET .../libraries/{lib}/documents/search, .../documents/{docid}, GET and POST
         /// .../documents/{docid}/history, GET .../documents/{docid}/download (the content), POST
-        /// and DELETE .../documents/{docid}/lock (check out and release) and POST
-        /// .../documents/{docid}/versions (a new version from a multipart "json" profile and "file").
+        /// and DELETE .../documents/{docid}/lock (check out and release), POST
+        /// .../documents/{docid}/versions (a new version from a multipart "json" profile and "file"),
+        /// POST .../documents (a new document, the same way), POST .../documents/{docid}/checkin
+        /// (the version's file replaced), POST .../documents/virtual and .../{docid}/virtual (the id
+        /// of a new document or version, kept) and POST .../documents/{docid}/related.
         /// </summary>
         public Reply Handle(Request r, string user, string lib, string libFolder, string[] rest)
         {
             string folder = Path.Combine(libFolder, "documents");
+            if (r.Method == "POST")
+            {
+                if (rest.Length == 0) return NewDocument(r, user, lib, folder);
+                if (rest.Length == 1 && Server.Eq(rest[0], "virtual")) return ReserveDocument(lib, folder);
+                if (rest.Length == 2 && Server.Eq(rest[1], "virtual")) return ReserveVersion(rest[0], lib, folder);
+                if (rest.Length == 2 && Server.Eq(rest[1], "checkin")) return Checkin(r, user, rest[0], lib, folder);
+                if (rest.Length == 2 && Server.Eq(rest[1], "related")) return Relate(r, rest[0], lib, folder);
+            }
             if (rest.Length == 2 && Server.Eq(rest[1], "history"))
             {
                 if (r.Method == "GET") return History(rest[0], lib, folder);
@@ -117,11 +128,12 @@ namespace WorkServer
                     profile["checkout_path"] = body["checkout_path"];
                     profile["checkout_location"] = body["checkout_location"];
                     profile["checkout_comments"] = body["comments"];
+                    profile["checkout_due_date"] = body["checkout_due_date"];
                     profile["checkout_date"] = Now();
                 }
                 else
                 {
-                    foreach (string field in new[] { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date" })
+                    foreach (string field in CheckoutFields)
                         profile.Remove(field);
                 }
                 Json.WriteFile(path, profile);
@@ -136,10 +148,7 @@ namespace WorkServer
         /// </summary>
         Reply NewVersion(Request r, string user, string docId, string lib, string folder)
         {
-            var parts = Multipart.Parse(r.Body(), r.ContentType);
-            byte[] file = parts.FirstOrDefault(p => p.Name == "file")?.Data ?? throw ApiException.BadRequest("a file part is required");
-            var jsonPart = parts.FirstOrDefault(p => p.Name == "json");
-            JObject changes = jsonPart == null ? new JObject() : Json.ParseObject(System.Text.Encoding.UTF8.GetString(jsonPart.Data));
+            var (file, changes) = Parts(r);
             lock (sync)
             {
                 JObject doc = Find(docId, lib, folder);
@@ -149,31 +158,156 @@ namespace WorkServer
                 long number = (long)doc["document_number"];
                 long version = All(lib, folder).Where(d => (long)d["document_number"] == number).Max(d => (long)d["version"]) + 1;
                 JObject profile = Json.ReadFile(ProfilePath(doc, folder));
-                foreach (string field in new[] { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date" })
+                foreach (string field in CheckoutFields)
                     profile.Remove(field);
-                foreach (var change in changes.Properties().Where(p => p.Name != "keep_locked"))
-                    profile[change.Name] = change.Value;
-                profile["edit_date"] = profile["file_edit_date"] = Now();
-                profile["last_user"] = user;
-                if ((bool?)changes["keep_locked"] == true)
-                {
-                    profile["is_checked_out"] = true;
-                    profile["in_use_by"] = user;
-                    profile["checkout_path"] = doc["checkout_path"];
-                    profile["checkout_location"] = doc["checkout_location"];
-                    profile["checkout_date"] = Now();
-                }
+                Apply(profile, changes, doc, user);
                 string stem = Path.Combine(folder, number + "." + version);
                 File.WriteAllBytes(stem + ".bin", file);
                 Json.WriteFile(stem + ".json", profile);
                 if (holder != null)
                 {
                     JObject old = Json.ReadFile(ProfilePath(doc, folder));
-                    foreach (string field in new[] { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date" })
+                    foreach (string field in CheckoutFields)
                         old.Remove(field);
                     Json.WriteFile(ProfilePath(doc, folder), old);
                 }
                 return Reply.Json(Find(lib + "!" + number + "." + version, lib, folder));
+            }
+        }
+
+        static readonly string[] CheckoutFields = { "is_checked_out", "in_use_by", "checkout_path", "checkout_location", "checkout_comments", "checkout_date", "checkout_due_date" };
+
+        /// <summary>
+        /// The posted profile changes (all but keep_locked and the checkout's fields), the edit
+        /// dates and the user; with keep_locked the version is checked out to the user, at the
+        /// posted checkout path and location or else the old version's.
+        /// </summary>
+        static void Apply(JObject profile, JObject changes, JObject old, string user)
+        {
+            foreach (var change in changes.Properties().Where(p => p.Name != "keep_locked" && p.Name != "id" && !CheckoutFields.Contains(p.Name)))
+                profile[change.Name] = change.Value;
+            profile["edit_date"] = profile["file_edit_date"] = Now();
+            profile["last_user"] = user;
+            if ((bool?)changes["keep_locked"] == true)
+            {
+                profile["is_checked_out"] = true;
+                profile["in_use_by"] = user;
+                profile["checkout_path"] = changes["checkout_path"] ?? old?["checkout_path"];
+                profile["checkout_location"] = changes["checkout_location"] ?? old?["checkout_location"];
+                profile["checkout_date"] = Now();
+            }
+        }
+
+        static (byte[] file, JObject json) Parts(Request r)
+        {
+            var parts = Multipart.Parse(r.Body(), r.ContentType);
+            byte[] file = parts.FirstOrDefault(p => p.Name == "file")?.Data ?? throw ApiException.BadRequest("a file part is required");
+            var jsonPart = parts.FirstOrDefault(p => p.Name == "json");
+            return (file, jsonPart == null ? new JObject() : Json.ParseObject(System.Text.Encoding.UTF8.GetString(jsonPart.Data)));
+        }
+
+        /// <summary>
+        /// Files the posted file as version 1 of a new document: the number the posted id kept
+        /// (see ReserveDocument), else the next one; its profile the posted one, in the workspace
+        /// of its folder (parent_id) when it names none.
+        /// </summary>
+        Reply NewDocument(Request r, string user, string lib, string folder)
+        {
+            var (file, changes) = Parts(r);
+            if (string.IsNullOrEmpty((string)changes["name"])) throw ApiException.BadRequest("the new document needs a name");
+            lock (sync)
+            {
+                Directory.CreateDirectory(folder);
+                Match m = DocId.Match((string)changes["id"] ?? "");
+                long number = m.Success && File.Exists(Path.Combine(folder, m.Groups[2].Value + ".reserved"))
+                    ? long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) : NextNumber(folder);
+                var profile = new JObject { ["author"] = user, ["operator"] = user, ["create_date"] = Now() };
+                Apply(profile, changes, null, user);
+                Match parent = DocId.Match(((string)changes["parent_id"] ?? "") + ".0");
+                string parentPath = Path.Combine(Path.GetDirectoryName(folder), "folders", parent.Groups[2].Value + ".json");
+                if (parent.Success && profile["workspace_id"]?.Type != JTokenType.String && File.Exists(parentPath))
+                {
+                    JObject parentFolder = Json.ReadFile(parentPath);
+                    profile["workspace_id"] = parentFolder["workspace_id"];
+                    profile["workspace_name"] = parentFolder["workspace_name"];
+                }
+                File.WriteAllBytes(Path.Combine(folder, number + ".1.bin"), file);
+                Json.WriteFile(Path.Combine(folder, number + ".1.json"), profile);
+                File.Delete(Path.Combine(folder, number + ".reserved"));
+                return Reply.Json(Find(lib + "!" + number + ".1", lib, folder));
+            }
+        }
+
+        /// <summary>Keeps the next document number (DIR/.../documents/&lt;num&gt;.reserved) for a new document.</summary>
+        Reply ReserveDocument(string lib, string folder)
+        {
+            lock (sync)
+            {
+                Directory.CreateDirectory(folder);
+                long number = NextNumber(folder);
+                File.WriteAllText(Path.Combine(folder, number + ".reserved"), Now());
+                return Reply.Json(new JObject { ["id"] = lib + "!" + number + ".1" });
+            }
+        }
+
+        /// <summary>The id the document's next version will have.</summary>
+        Reply ReserveVersion(string docId, string lib, string folder)
+        {
+            long number = (long)Find(docId, lib, folder)["document_number"];
+            long version = All(lib, folder).Where(d => (long)d["document_number"] == number).Max(d => (long)d["version"]) + 1;
+            return Reply.Json(new JObject { ["id"] = lib + "!" + number + "." + version });
+        }
+
+        static long NextNumber(string folder) =>
+            Directory.GetFiles(folder).Select(f => Path.GetFileName(f).Split('.')[0])
+                .Select(n => long.TryParse(n, NumberStyles.None, CultureInfo.InvariantCulture, out long v) ? v : 0)
+                .DefaultIfEmpty(0).Max() + 1;
+
+        /// <summary>
+        /// Replaces the version's file with the posted one and takes the posted profile changes;
+        /// the checkout is released unless keep_locked; 409 when another user holds it.
+        /// </summary>
+        Reply Checkin(Request r, string user, string docId, string lib, string folder)
+        {
+            var (file, changes) = Parts(r);
+            lock (sync)
+            {
+                JObject doc = Find(docId, lib, folder);
+                string holder = (bool?)doc["is_checked_out"] == true ? (string)doc["in_use_by"] : null;
+                if (holder != null && !Server.Eq(holder, user))
+                    throw new ApiException(409, "document " + docId + " is checked out by " + holder);
+                string path = ProfilePath(doc, folder);
+                JObject profile = Json.ReadFile(path);
+                bool keep = (bool?)changes["keep_locked"] == true;
+                if (!keep)
+                    foreach (string field in CheckoutFields)
+                        profile.Remove(field);
+                else if (holder != null)
+                    changes.Remove("keep_locked");
+                Apply(profile, changes, doc, user);
+                File.WriteAllBytes(ContentPath(doc, folder), file);
+                Json.WriteFile(path, profile);
+                return Reply.Json(Find(docId, lib, folder));
+            }
+        }
+
+        /// <summary>Adds the posted document id to the version's "related" list.</summary>
+        Reply Relate(Request r, string docId, string lib, string folder)
+        {
+            JObject body = r.JsonBody();
+            string related = (string)body["id"] ?? throw ApiException.BadRequest("id is required");
+            lock (sync)
+            {
+                JObject doc = Find(docId, lib, folder);
+                Find(related, lib, folder);
+                string path = ProfilePath(doc, folder);
+                JObject profile = Json.ReadFile(path);
+                JArray list = profile["related"] as JArray ?? new JArray();
+                if (!list.Any(t => (string)t["id"] == related))
+                    list.Add(new JObject { ["id"] = related, ["relation"] = body["relation"] });
+                profile["related"] = list;
+                Json.WriteFile(path, profile);
+                return Reply.Json(Find(docId, lib, folder));
             }
         }
 

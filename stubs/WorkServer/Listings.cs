@@ -6,6 +6,7 @@
 //   GET .../customers/{c}/folders/recent        DIR/libraries/<lib>/folders/<num>.json, by edit date
 //   GET .../customers/{c}/matters               the workspaces listed in DIR/matters/<user>.txt
 //   GET .../customers/{c}/favorites             the objects listed in DIR/favorites/<user>.txt
+//   GET .../customers/{c}/libraries/{lib}/folders/{id}  one folder (or workspace) of the library
 // Recent lists come newest first by edit_date. Paging: ?limit= (default 500) and ?offset=;
 // ?total=true adds total_count; ?type= (repeatable) keeps the documents of those types (their
 // "type" or "extension"); ?latest=true keeps the latest version of each document.
@@ -99,6 +100,12 @@ namespace WorkServer
                 yield return o;
             }
         }
+
+        /// <summary>The folder (else the workspace) of the library with the id; 404 when there is none.</summary>
+        public Reply Folder(string lib, string id) => Reply.Json(
+            Containers(lib, "folders", "folder").Concat(Containers(lib, "workspaces", "workspace"))
+                .FirstOrDefault(c => Server.Eq((string)c["id"], id) || Server.Eq((string)c["id"], lib + "!" + id))
+            ?? throw ApiException.NotFound("unknown folder " + id));
 
         IEnumerable<JObject> Documents(string lib) =>
             WorkServer.Documents.All(lib, Path.Combine(dataFolder, "libraries", lib, "documents"));

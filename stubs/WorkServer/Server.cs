@@ -137,6 +137,7 @@ namespace WorkServer
                     string[] rest = s.Skip(7).ToArray();
                     if (Eq(s[6], "documents")) return documents.Handle(r, user.Id, lib, libFolder, rest);
                     if (Eq(s[6], "extensions")) return extensions.Handle(r, lib, libFolder, rest);
+                    if (Eq(s[6], "folders") && rest.Length == 1 && r.Method == "GET") return listings.Folder(lib, rest[0]);
                 }
             }
             throw ApiException.NotFound("unknown path");

@@ -203,7 +203,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// </summary>
         /// <param name="wDoc"></param>
         /// <param name="filePath"></param>
-        public static void WriteDocumentProfile(IWDocument wDoc, string filePath)
+        public static void WriteDocumentProfile(IWDocument wDoc, string filePath = null)
         {
             Log.TraceEnter();
             if (wDoc == null)
@@ -709,7 +709,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// <param name="wDoc">iwDocument object</param>
         /// <param name="latestVersion">latest version or not</param>
         /// <returns>HTTP link</returns>
-        public static string GetHttpLinkFromWDocument(IWDocument wDoc, bool latestVersion)
+        public static string GetHttpLinkFromWDocument(IWDocument wDoc, bool latestVersion = false)
         {
             Log.TraceEnter();
 
@@ -2552,7 +2552,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="deleteBackup">delete backup</param>
-        public static void RestoreDocumentProfile(string filePath, bool deleteBackup)
+        public static void RestoreDocumentProfile(string filePath, bool deleteBackup = true)
         {
             try
             {

@@ -75,6 +75,47 @@ namespace Com.weldaVo.iwCommandUtilities
         }
 
         /// <summary>
+        /// The profile of the document with the id that a local file under the document root
+        /// holds (its name carries "(number.version)"), or null.
+        /// </summary>
+        public static IWDocument GetWDocumentFromID(string id, IWOptions wOptions)
+        {
+            string database = WDocProfileManager.GetDBNumVerFromID(id, out long number, out long version);
+            if (string.IsNullOrEmpty(id) || number <= 0 || !Directory.Exists(SysWorkFolder.DocumentRoot))
+                return null;
+            string filter = string.Format(CultureInfo.InvariantCulture, "*({0}.{1}).*", number, version);
+            return Directory.GetFiles(SysWorkFolder.DocumentRoot, filter, SearchOption.AllDirectories)
+                .Where(file => !FileUtil.IsTempFile(file))
+                .Select(file => WDocProfileManager.GetWDocumentFromPath(file))
+                .FirstOrDefault(doc => doc != null && (string.Equals(doc.ID, id, StringComparison.OrdinalIgnoreCase)
+                    || (doc.DocNum == number && doc.VersionNumber == version && string.Equals(doc.Database, database, StringComparison.OrdinalIgnoreCase))));
+        }
+
+        /// <summary>
+        /// The file the document stands for: a temporary ".tmp" file of the document is its file
+        /// with the document's extension; any other file is itself.
+        /// </summary>
+        public static string GetActualFilePathFromTempFile(IWDocument wDoc)
+        {
+            string path = wDoc?.FilePath;
+            string extension = wDoc?.DocExtension?.TrimStart('.');
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(extension)
+                || !string.Equals(Path.GetExtension(path), ".tmp", StringComparison.OrdinalIgnoreCase))
+                return path;
+            return Path.ChangeExtension(path, extension);
+        }
+
+        /// <summary>
+        /// Forgets what is kept in memory of the document's profile. Profiles are read from their
+        /// files each time and not kept (WDocProfileManager.UpdateWDocCache), so there is nothing
+        /// to forget.
+        /// </summary>
+        public static void ClearnMetaDataInCache(IWDocument wDoc)
+        {
+            Log.Debug($"no profile of {wDoc?.ID} is kept in memory");
+        }
+
+        /// <summary>
         /// The document's name for messages: numPLUSname gives "12.1 - Memo", FormatTypeID the
         /// id, every other format "Memo (12.1)".
         /// </summary>
