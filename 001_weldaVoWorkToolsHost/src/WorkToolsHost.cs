@@ -16,7 +16,8 @@ namespace weldaVo.Work.Tools.Host
     /// the name=value pairs as context items (names under weldaVo.Command.CustomProperties. go
     /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
-    /// or weldaVo.OriginalDocument becomes that document as the server has it; name:int=N and name:long=N give numbers,
+    /// or weldaVo.OriginalDocument (ids separated by commas as weldaVo.SelectedWObjects) becomes
+    /// that document as the server has it; name:int=N and name:long=N give numbers,
     /// name:ptr=N a window handle), runs Execute and prints its status, the context items that
     /// came back and the objects a listing command returned.
     /// </summary>
@@ -91,6 +92,7 @@ namespace weldaVo.Work.Tools.Host
                     Console.WriteLine(session.LastError);
                 SelectDocument(items, session.Server, SelectedWObject);
                 SelectDocument(items, session.Server, "weldaVo.OriginalDocument");
+                SelectDocuments(items, session.Server);
                 if (saveSync != null)
                 {
                     session.WorkConnector.SavenSyncFromFile(saveSync);
@@ -137,6 +139,28 @@ namespace weldaVo.Work.Tools.Host
                 items.Add(name, document);
             else
                 Console.WriteLine($"{name} {id}: {(server.RestAgency.DocumentAgent as IWRestAgentStatus)?.LastRequestError}");
+        }
+
+        /// <summary>
+        /// The document ids given as weldaVo.SelectedWObjects (separated by commas) become the
+        /// documents the server has under them, as SelectDocument makes each one; ids it does not
+        /// know are left out.
+        /// </summary>
+        private static void SelectDocuments(IWContextItems items, IWWeldaVoServer server)
+        {
+            const string name = "weldaVo.SelectedWObjects";
+            if (!(items.ObjectByName(name) is string ids))
+                return;
+            var documents = new WObjects();
+            foreach (string id in ids.Split(','))
+            {
+                var one = new WContextItems();
+                one.Add(name, id.Trim());
+                SelectDocument(one, server, name);
+                if (one.ObjectByName(name) is IWObject document)
+                    documents.AddItem(document);
+            }
+            items.Add(name, documents);
         }
 
         /// <summary>

@@ -26,7 +26,8 @@ namespace weldaVo.IWInterfaces
         string ServerName { get; set; }
 
         /// <summary>
-        /// The known server whose display name is ServerName, or null.
+        /// The known server whose display name is ServerName (else the one its internal id names),
+        /// or null.
         /// </summary>
         IWWeldaVoServer Server { get; }
 

@@ -100,7 +100,7 @@ namespace weldaVo.iwObjects
 
         public string ServerName { get; set; }
 
-        public IWWeldaVoServer Server => string.IsNullOrEmpty(ServerName) ? null : WServerMgr.Instance.GetServerByServerName(ServerName);
+        public IWWeldaVoServer Server => WServerMgr.Instance.GetServer(this);
 
         public string InternalID { get; set; }
 

@@ -313,7 +313,7 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
-        /// DELETE .../documents/{id}/lock.
+        /// DELETE .../documents/{id}/lock; the document released then shows no checkout.
         /// </summary>
         public bool UnlockDocument(IWDocument wDoc)
         {
@@ -324,6 +324,13 @@ namespace weldaVo.iwObjects
                 CreateRequest<WHttpDeleteRequest>().Send(OperationUrl(operation));
                 return true;
             }, false);
+            if (released)
+            {
+                wDoc.SetAttributeByID(WSProfileAttributeID.imProfileIN_CICO, false);
+                wDoc.in_use_by = null;
+                wDoc.checkout_path = null;
+                wDoc.checkout_location = null;
+            }
             Log.TraceExit(released.ToString());
             return released;
         }
