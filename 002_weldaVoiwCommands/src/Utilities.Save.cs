@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Windows.Forms;
 using Com.weldaVo.iwCommandUtilities;
 using weldaVo.Common.Properties;
@@ -213,21 +212,6 @@ namespace weldaVo.iwCommands
             serverDoc.InheritiMangeLink(localDoc);
             serverDoc.FilePath = localDoc.FilePath;
             return serverDoc;
-        }
-
-        /// <summary>
-        /// A failed server call of the command: the command records it as it does its own (status,
-        /// ExecuteFailed, the error box when its UI is visible), and the status is Failed; the
-        /// message, when given, goes to the log with it.
-        /// </summary>
-        internal static void CheckWebException(WebException exception, IWCommand wCmd, ref IWEnumCallbackStatusType status,
-            string message, bool isSynchronousCommand = false)
-        {
-            if (!string.IsNullOrEmpty(message))
-            {
-                Log.Error(message, exception);
-            }
-            CheckWebException(exception, wCmd, ref status);
         }
     }
 }

@@ -94,11 +94,6 @@ namespace weldaVo.IWInterfaces
         IWDocument CheckoutDocument(IWDocument wDoc, WCheckoutInfo checkoutInfo);
 
         /// <summary>
-        /// Releases the document version's checkout; true when the server released it.
-        /// </summary>
-        bool UnlockDocument(IWDocument wDoc);
-
-        /// <summary>
         /// Links the fixed-format (PDF) document to the document it was made from; true when the
         /// server kept the link.
         /// </summary>
@@ -114,6 +109,17 @@ namespace weldaVo.IWInterfaces
         /// The id of the latest version of the object's document, or empty.
         /// </summary>
         string GetLatestVersionId(IWObject wObject);
+
+        /// <summary>
+        /// The checkout of the document version with the object's id (empty fields when it is
+        /// not checked out), or null.
+        /// </summary>
+        WCheckoutInfo GetDocumentCheckoutInfo(IWObject wObject);
+
+        /// <summary>
+        /// Releases the document version's checkout; true when the server released it.
+        /// </summary>
+        bool UnlockDocument(IWDocument wDoc);
     }
 
     /// <summary>

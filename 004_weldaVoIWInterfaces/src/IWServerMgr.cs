@@ -22,8 +22,13 @@ namespace weldaVo.IWInterfaces
         IWWeldaVoServer GetServer(IWObject wObject);
 
         /// <summary>
-        /// The document's server (else the preferred one), logged in when it is not yet.
+        /// The document's server (the preferred one for none), logged in when it is not yet.
         /// </summary>
         IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems = null);
+
+        /// <summary>
+        /// Connects to the named server (the preferred one for none); 1 when connected.
+        /// </summary>
+        long SnapConnect(string serverName, ref IWWeldaVoServer server, IWContextItems contextItems);
     }
 }

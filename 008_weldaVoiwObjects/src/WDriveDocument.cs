@@ -121,6 +121,18 @@ namespace weldaVo.iwObjects
     /// </summary>
     public class WCoauthoredDocument
     {
+        /// <summary>
+        /// The co-authored document a file name stands for: valid when the name is such an address.
+        /// </summary>
+        public WCoauthoredDocument(string fileName)
+        {
+            FileName = fileName;
+        }
+
+        public string FileName { get; }
+
+        public bool IsValid => IsCoauthoredDocument(FileName);
+
         public static bool IsCoauthoredDocument(string checkoutPath) => UrlUtil.IsValidURL(checkoutPath, true);
     }
 }

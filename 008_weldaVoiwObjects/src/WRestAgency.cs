@@ -197,7 +197,7 @@ namespace weldaVo.iwObjects
         }
 
         /// <summary>
-        /// GET .../documents/{id}/download into the file.
+        /// GET .../documents/{id}/download into the file (its folder is created).
         /// </summary>
         public bool DownloadDocument(IWDocument wDoc, string filePath, IWEnumAttemptFileOperation op)
         {
@@ -205,6 +205,7 @@ namespace weldaVo.iwObjects
             string url = OperationUrl(DocumentOperation(wDoc) + "/download");
             bool done = Call("DownloadDocument " + wDoc.ID, () =>
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
                 DownloadFile(Server.Token?.ToString(), url, filePath);
                 return true;
             }, false);
@@ -371,6 +372,22 @@ namespace weldaVo.iwObjects
         /// The "latest" of the version's profile.
         /// </summary>
         public string GetLatestVersionId(IWObject wObject) => GetDocument(wObject)?.Latest ?? string.Empty;
+
+        /// <summary>
+        /// GET .../documents/{id}: its checkout fields.
+        /// </summary>
+        public WCheckoutInfo GetDocumentCheckoutInfo(IWObject wObject)
+        {
+            IWDocument doc = GetDocument(wObject);
+            return doc == null ? null : new WCheckoutInfo
+            {
+                checkout_path = doc.checkout_path,
+                checkout_location = doc.checkout_location,
+                checkout_comment = doc.checkout_comments,
+                checkout_date = doc.checkout_date,
+                checkout_due_date = doc.checkout_due_date,
+            };
+        }
 
         private JObject Post(string operation, JObject body = null)
         {

@@ -10,10 +10,11 @@ namespace Com.weldaVo.iwCommandUtilities
     public static class WIDManager
     {
         /// <summary>
-        /// The object the id names: a document for "DATABASE!number.version", else an object of
-        /// the id's library; null for no id.
+        /// The object an id ("DATABASE!number.version") names, with its library, number and
+        /// version taken from the id (see WDocumentManager.GetPartialDocumentInfoFromID); null for
+        /// no id.
         /// </summary>
-        public static IWObject GetPartialObjectInfoFromID(string id) => WObject.FromID(id);
+        public static IWObject GetPartialObjectInfoFromID(string id) => WDocumentManager.GetPartialDocumentInfoFromID(id);
 
         /// <summary>
         /// The objects of the command's context item of that name: the objects it holds, or those
