@@ -386,8 +386,8 @@ namespace weldaVo.iwCommands
                 wDoc.FileModifyDate = localFileInfo.LastWriteTimeUtc;
                 wDoc.Size = localFileInfo.Length;
 
-                // The footer change creates a new server version by checking in the updated local
-                // file, so wDoc is replaced by the returned document.
+                // The footer change is checked in over the server version (the updated local file
+                // replaces its content), so wDoc is replaced by the returned document.
                 wDoc = _server.RestAgency.DocumentAgent.CheckinDocument(wDoc, localFilePath, true);
             }
         }
