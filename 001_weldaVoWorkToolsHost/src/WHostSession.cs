@@ -132,23 +132,15 @@ namespace weldaVo.Work.Tools.Host
 
         /// <summary>
         /// Saves the local file back to its document and gives up its checkout
-        /// (WFileSavenSyncCmd), printing how it ended; LastError tells why it did not.
+        /// (WFileSavenSyncCmd), printing how it ended as the start prints a command; LastError
+        /// tells why it did not.
         /// </summary>
         public void SavenSyncFromFile(string filePath)
         {
             var command = new iwCommands.WFileSavenSyncCmd { ContextItems = new WContextItems() };
             command.ContextItems.Add("weldaVo.Local.FileFullName", filePath);
-            long result = command.Execute();
-            LastError = result == 0 ? null : $"save and sync of {filePath}: {result}, {command.CommandExecuteStatus}";
-            Console.WriteLine($"save and sync of {filePath}: {result}, {command.CommandExecuteStatus}, " +
-                $"{(command.ContextItems.ObjectByName("weldaVo.UpdatedDocument") as IWDocument)?.ID}");
-        }
-
-        private void NotInBuild(string job, string what)
-        {
-            LastError = $"{job} of {what}: the save-and-sync command is not in the build yet";
-            Log.Warn(LastError);
-            Console.WriteLine(LastError);
+            long result = WorkToolsHost.Run(command);
+            LastError = result == 0 ? null : $"save and sync of {filePath}: {result}";
         }
 
         public void Dispose()

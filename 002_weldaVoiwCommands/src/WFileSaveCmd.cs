@@ -191,7 +191,9 @@ namespace weldaVo.iwCommands
                 LocalDocument = LocalDocument, ServerDocument = ServerDocument, SaveDisposition = SaveDisposition,
                 LockOption = LockOption, UIVisible = ui,
             };
-            if (replaceCheck.CanSkipSave())
+            // An unchanged file of a document nobody has checked out has nothing to upload and no
+            // lock to give up, whatever the lock option.
+            if (replaceCheck.CanSkipSave() || (!ServerDocument.IsCheckedOut && !WDocumentManager.IsWorkSiteFileModified(LocalDocument, Options)))
             {
                 Log.Info($"{FileFullName} is the server's {ServerDocument.ID} already");
                 return Succeeded(ServerDocument);

@@ -13,8 +13,9 @@ namespace weldaVo.iwObjects
         SaveCloseDocument,
         SaveCloseAllDocuments,
         DownloadDocuments,
+        // an unlock (WUnlockCmd and WFileDiscardCmd name it each their way)
         eWActivityTypeStableUnlock,
-        WIPC_ACTIVITY_UNLOCK,
+        WIPC_ACTIVITY_UNLOCK = eWActivityTypeStableUnlock,
     }
 
     /// <summary>

@@ -136,7 +136,7 @@ namespace Work.Tests
             string memo = LocalCopy("ACTIVE!12.2", "memo");
             string lease = LocalCopy("ACTIVE!3.1", "lease");
             File.WriteAllText(memo, "memo, synced");
-            Assert.Contains("save and sync of " + memo + ": 0", string.Join("\n", Sync(memo, out int code)));
+            Assert.Equal("ACTIVE!12.2", Sync(memo, out int code)["weldaVo.UpdatedDocument"]);
             Assert.Equal(0, code);
             Assert.Equal("memo, synced", Stored("12.2"));
             Assert.Null(Profile("12.2")["is_checked_out"]);
@@ -146,8 +146,8 @@ namespace Work.Tests
             Assert.False(WDocProfileManager.GetWDocumentFromPath(lease).IsCheckedOut);
         }
 
-        private IEnumerable<string> Sync(string path, out int code) =>
-            Run(out code, "--server", _standIn.Url, "--user", "ann", "--password", "secret", "--save-sync", path).Select(p => p.Key + ": " + p.Value);
+        private Dictionary<string, string> Sync(string path, out int code) =>
+            Run(out code, "--server", _standIn.Url, "--user", "ann", "--password", "secret", "--save-sync", path);
 
         [Fact]
         public void SaveWithTheFormsAnswersInTheContextImportsANewDocument()
