@@ -193,7 +193,9 @@ namespace weldaVo.iwCommands
             };
             // An unchanged file of a document nobody has checked out has nothing to upload and no
             // lock to give up, whatever the lock option.
-            if (replaceCheck.CanSkipSave() || (!ServerDocument.IsCheckedOut && !WDocumentManager.IsWorkSiteFileModified(LocalDocument, Options)))
+            bool saved = ServerDocument != null && !ServerDocument.IsCheckedOut && !WDocumentManager.IsWorkSiteFileModified(LocalDocument, Options)
+                && (SaveDisposition == IWEnumSaveDisposition.iwSaveDispositionUndefined || SaveDisposition == IWEnumSaveDisposition.iwSaveReplaceOriginal);
+            if (replaceCheck.CanSkipSave() || saved)
             {
                 Log.Info($"{FileFullName} is the server's {ServerDocument.ID} already");
                 return Succeeded(ServerDocument);
@@ -207,7 +209,9 @@ namespace weldaVo.iwCommands
                 return Cancel();
             }
 
-            var op = SaveAttempt(replaceCheck.SaveDisposition);
+            // Without a server document the version check lets the user pick the document (a
+            // new-version attempt would need one given).
+            var op = ServerDocument == null ? IWEnumAttemptFileOperation.kSaveAttempt : SaveAttempt(replaceCheck.SaveDisposition);
             var versionCheck = new SaveNewVersionCheck(replaceCheck.ServerDocument ?? ServerDocument, LocalDocument, op, ui)
             {
                 SaveDisposition = replaceCheck.SaveDisposition, LockOption = LockOption, ServerLatestVer = replaceCheck.ServerLatestVer,
