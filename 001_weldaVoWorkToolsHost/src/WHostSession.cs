@@ -130,13 +130,17 @@ namespace weldaVo.Work.Tools.Host
                 LastError = $"{link}: not opened";
         }
 
-        public void SavenSyncFromFile(string filePath) => NotInBuild("save and sync", filePath);
-
-        private void NotInBuild(string job, string what)
+        /// <summary>
+        /// Saves the local file back to its document and gives up its checkout
+        /// (WFileSavenSyncCmd), printing how it ended as the start prints a command; LastError
+        /// tells why it did not.
+        /// </summary>
+        public void SavenSyncFromFile(string filePath)
         {
-            LastError = $"{job} of {what}: the save-and-sync command is not in the build yet";
-            Log.Warn(LastError);
-            Console.WriteLine(LastError);
+            var command = new iwCommands.WFileSavenSyncCmd { ContextItems = new WContextItems() };
+            command.ContextItems.Add("weldaVo.Local.FileFullName", filePath);
+            long result = WorkToolsHost.Run(command);
+            LastError = result == 0 ? null : $"save and sync of {filePath}: {result}";
         }
 
         public void Dispose()

@@ -15,12 +15,13 @@ namespace weldaVo.Work.Tools.Host
     /// the name=value pairs as context items (names under weldaVo.Command.CustomProperties. go
     /// into that item's own context items, names under weldaVo.DocumentProfileSearch. into that
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
-    /// becomes that document as the server has it; name:int=N and name:long=N give numbers,
+    /// or weldaVo.OriginalDocument becomes that document as the server has it; name:int=N and name:long=N give numbers,
     /// name:ptr=N a window handle, name:drive=ID the drive's document of that id, and
     /// weldaVo.SelectedPaths the files of its JSON array), runs Execute
     /// and prints its status, the context items that came back and the objects a listing command
     /// returned. --open LINK (--open-protected, --open-readonly) opens the document of the link
-    /// instead, as the host's connector does; WViewCmd, a viewer rather than a command, views the
+    /// instead, as the host's connector does, and --save-sync FILE saves and syncs the file
+    /// (SavenSyncFromFile); WViewCmd, a viewer rather than a command, views the
     /// selected document.
     /// </summary>
     public static class WorkToolsHost
@@ -42,7 +43,7 @@ namespace weldaVo.Work.Tools.Host
                 if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
                 else if (args[i] == "--user" && i + 1 < args.Length) user = args[++i];
                 else if (args[i] == "--password" && i + 1 < args.Length) password = args[++i];
-                else if (args[i].StartsWith("--open") && i + 1 < args.Length) { open = args[i]; link = args[++i]; }
+                else if ((args[i].StartsWith("--open") || args[i] == "--save-sync") && i + 1 < args.Length) { open = args[i]; link = args[++i]; }
                 else if (progId == null) progId = args[i];
                 else if (args[i].Contains("="))
                 {
@@ -98,7 +99,7 @@ namespace weldaVo.Work.Tools.Host
             }
             if (string.IsNullOrEmpty(server) || progId == null && link == null)
             {
-                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] {ProgId [name=value ...] | --open[-protected|-readonly] LINK}");
+                Console.Error.WriteLine("usage: WorkToolsHost --server URL [--user NAME --password PASSWORD] {ProgId [name=value ...] | --open[-protected|-readonly] LINK | --save-sync FILE}");
                 return 2;
             }
 
@@ -110,7 +111,8 @@ namespace weldaVo.Work.Tools.Host
                     Console.WriteLine(session.LastError);
                 if (link != null)
                 {
-                    if (open == "--open-protected") session.WorkConnector.OpenDocumentProtectedFromLink(link);
+                    if (open == "--save-sync") session.WorkConnector.SavenSyncFromFile(link);
+                    else if (open == "--open-protected") session.WorkConnector.OpenDocumentProtectedFromLink(link);
                     else if (open == "--open-readonly") session.WorkConnector.OpenDocumentReadonlyFromLink(link);
                     else session.WorkConnector.OpenDocumentFromLink(link);
                     return session.LastError == null ? 0 : 1;
@@ -176,7 +178,7 @@ namespace weldaVo.Work.Tools.Host
         }
 
         /// <summary>
-        /// The document id given as the selected object becomes the document the server has under
+        /// The document id given as the selected (or original) object becomes the document the server has under
         /// it, as when the user picks it; an id the server does not know stays as it was given.
         /// The ids given as the selected objects (a comma-separated list) become the list of those
         /// documents, each turned the same way.
@@ -185,6 +187,8 @@ namespace weldaVo.Work.Tools.Host
         {
             if (items.ObjectByName(SelectedWObject) is string id)
                 items.Add(SelectedWObject, Document(id, server));
+            if (items.ObjectByName("weldaVo.OriginalDocument") is string original)
+                items.Add("weldaVo.OriginalDocument", Document(original, server));
             if (items.ObjectByName(SelectedWObject + "s") is string ids)
             {
                 var documents = new WObjects();

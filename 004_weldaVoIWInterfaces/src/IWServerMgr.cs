@@ -12,6 +12,16 @@ namespace weldaVo.IWInterfaces
         IWWeldaVoServer GetBestMatchedServer(string database, string serverName, out bool isAlreadySignedIn);
 
         /// <summary>
+        /// The server commands use when none is named.
+        /// </summary>
+        IWWeldaVoServer PreferredServer { get; }
+
+        /// <summary>
+        /// The known server the object came from, or null.
+        /// </summary>
+        IWWeldaVoServer GetServer(IWObject wObject);
+
+        /// <summary>
         /// The document's server (the preferred one for none), logged in when it is not yet.
         /// </summary>
         IWWeldaVoServer Connect2DocServer(IWDocument wDoc, IWContextItems contextItems = null);

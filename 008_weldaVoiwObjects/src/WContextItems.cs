@@ -54,6 +54,13 @@ namespace weldaVo.iwObjects
                 Add(item.Name, item.Object);
         }
 
+        public void Replace(IWContextItems items)
+        {
+            var copy = items?.Cast<IWContextItem>().Select(i => new WContextItem(i.Name, i.Object)).ToList() ?? new List<WContextItem>();
+            _items.Clear();
+            _items.AddRange(copy);
+        }
+
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

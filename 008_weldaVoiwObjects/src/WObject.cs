@@ -100,7 +100,7 @@ namespace weldaVo.iwObjects
 
         public string ServerName { get; set; }
 
-        public IWWeldaVoServer Server => string.IsNullOrEmpty(ServerName) ? null : WServerMgr.Instance.GetServerByServerName(ServerName);
+        public IWWeldaVoServer Server => WServerMgr.Instance.GetServer(this);
 
         public string InternalID { get; set; }
 
@@ -132,6 +132,12 @@ namespace weldaVo.iwObjects
         }
 
         public bool IsAttributeValueChanged(WSProfileAttributeID attributeId) => _changed.Contains(Canonical(attributeId));
+
+        /// <summary>
+        /// The same id, ignoring case (a document also compares its number and version).
+        /// </summary>
+        public virtual bool HasSameID(IWObject other) =>
+            other != null && !string.IsNullOrEmpty(ID) && string.Equals(ID, other.ID, StringComparison.OrdinalIgnoreCase);
 
         public void ResetTrackChanges() => _changed.Clear();
 
@@ -333,13 +339,16 @@ namespace weldaVo.iwObjects
             return sub;
         }
 
+        /// <summary>
+        /// The objects of the type; iwFile, ImWSDOCUMENT and weldaVo_IsDocumentObject take the documents.
+        /// </summary>
         public IWObjects Filter(WSTypes type)
         {
-            var filtered = new WObjects();
-            bool documents = type == WSTypes.ImWSDOCUMENT || type == WSTypes.weldaVo_IsDocumentObject;
+            var kept = new WObjects();
+            bool documents = type == WSTypes.iwFile || type == WSTypes.ImWSDOCUMENT || type == WSTypes.weldaVo_IsDocumentObject;
             foreach (IWObject wObject in _items.Where(o => documents ? o is IWDocument : o.WSType == type))
-                filtered.AddItem(wObject);
-            return filtered;
+                kept.AddItem(wObject);
+            return kept;
         }
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();

@@ -203,7 +203,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// </summary>
         /// <param name="wDoc"></param>
         /// <param name="filePath"></param>
-        public static void WriteDocumentProfile(IWDocument wDoc, string filePath)
+        public static void WriteDocumentProfile(IWDocument wDoc, string filePath = null)
         {
             Log.TraceEnter();
             if (wDoc == null)
@@ -2561,7 +2561,7 @@ namespace Com.weldaVo.iwCommandUtilities
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="deleteBackup">delete backup</param>
-        public static void RestoreDocumentProfile(string filePath, bool deleteBackup)
+        public static void RestoreDocumentProfile(string filePath, bool deleteBackup = true)
         {
             try
             {

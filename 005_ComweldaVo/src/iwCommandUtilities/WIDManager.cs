@@ -1,4 +1,6 @@
+using System.Collections;
 using weldaVo.IWInterfaces;
+using weldaVo.iwObjects;
 
 namespace Com.weldaVo.iwCommandUtilities
 {
@@ -13,5 +15,24 @@ namespace Com.weldaVo.iwCommandUtilities
         /// no id.
         /// </summary>
         public static IWObject GetPartialObjectInfoFromID(string id) => WDocumentManager.GetPartialDocumentInfoFromID(id);
+
+        /// <summary>
+        /// The objects of the command's context item of that name: the objects it holds, or those
+        /// its ids name (one id, or a list of them); null when it holds none.
+        /// </summary>
+        public static IWObjects GetSelectedObjects(IWCommand wCmd, string contextName)
+        {
+            object selected = wCmd?.ContextItems?.ObjectByName(contextName);
+            if (selected is IWObjects objects)
+                return objects.Count > 0 ? objects : null;
+            var found = new WObjects();
+            foreach (object item in selected is string || selected is IWObject ? new[] { selected } : selected as IEnumerable ?? new object[0])
+            {
+                IWObject wObject = item as IWObject ?? GetPartialObjectInfoFromID(item as string);
+                if (wObject != null)
+                    found.AddItem(wObject);
+            }
+            return found.Count > 0 ? found : null;
+        }
     }
 }
