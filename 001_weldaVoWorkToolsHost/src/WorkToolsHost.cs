@@ -178,7 +178,8 @@ namespace weldaVo.Work.Tools.Host
         }
 
         /// <summary>
-        /// The document id given as the selected (or original) object becomes the document the server has under
+        /// The document id given as the selected (or original) object, or as the new version's
+        /// profile (a save form's JSON stays as it is), becomes the document the server has under
         /// it, as when the user picks it; an id the server does not know stays as it was given.
         /// The ids given as the selected objects (a comma-separated list) become the list of those
         /// documents, each turned the same way.
@@ -189,6 +190,8 @@ namespace weldaVo.Work.Tools.Host
                 items.Add(SelectedWObject, Document(id, server));
             if (items.ObjectByName("weldaVo.OriginalDocument") is string original)
                 items.Add("weldaVo.OriginalDocument", Document(original, server));
+            if (items.ObjectByName("weldaVo.Save.NewProfile") is string profile && !profile.TrimStart().StartsWith("{"))
+                items.Add("weldaVo.Save.NewProfile", Document(profile, server));
             if (items.ObjectByName(SelectedWObject + "s") is string ids)
             {
                 var documents = new WObjects();

@@ -103,8 +103,8 @@ namespace weldaVo.iwObjects
 
         /// <summary>
         /// The known server the object came from: by its server name, else by the server part of
-        /// its internal id ("server:id"), else the logged-in server that holds its library; null
-        /// when none does.
+        /// its internal id ("server:id"), else the logged-in server that holds its library (the
+        /// library its id names when it has none of its own); null when none does.
         /// </summary>
         public IWWeldaVoServer GetServer(IWObject wObject)
         {
@@ -117,7 +117,7 @@ namespace weldaVo.iwObjects
             {
                 server = GetServerByServerName(internalId.Substring(0, internalId.Length - wObject.ID.Length - 1));
             }
-            return server ?? GetBestMatchedServer(wObject.Database, null, out _);
+            return server ?? GetBestMatchedServer(!string.IsNullOrEmpty(wObject.Database) ? wObject.Database : WObject.FromID(wObject.ID)?.Database, null, out _);
         }
 
         /// <summary>

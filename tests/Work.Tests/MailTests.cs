@@ -134,6 +134,42 @@ namespace Work.Tests
         }
 
         [Fact]
+        public void SaveAttachmentAsVersionFindsTheDocumentByItsTagElseShowsTheBrowseForm()
+        {
+            Start("weldaVo.iwCommands.WSendCopyCmd", "weldaVo.SelectedWObject=ACTIVE!3.1");
+            string copy = Path.Combine(Path.GetTempPath(), "weldaVo", "Mail", "ACTIVE!3.1", "Plans (3.1).pdf");
+            string attachment = Path.Combine(Directory.CreateDirectory(_dataHome).FullName, "Plans.pdf");
+            File.Copy(copy, attachment);
+            File.Copy(copy + ":weldavo.mail", attachment + ":weldavo.mail");
+            File.AppendAllText(attachment, " signed");
+            string output = Start("weldaVo.iwCommands.WSaveAttAsVersionCmd", "weldaVo.Local.FileFullName=" + attachment,
+                "weldaVo.Save.NewProfile=ACTIVE!3.1", "weldaVo.UnitTest=1");
+            Assert.Contains("weldaVo.NewVersion.Document = ACTIVE!3.2", output);
+            Assert.EndsWith(" signed", File.ReadAllText(Path.Combine(Docs, "3.2.bin")));
+            Assert.False(File.Exists(attachment + ":weldavo.mail"));
+
+            // Without the tag the browse form asks for the document; closing it makes no version.
+            bool shown = false;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in System.Windows.Forms.Application.OpenForms.OfType<iwForms.baseWebForm>().ToList())
+                    {
+                        shown = true;
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                output = Start("weldaVo.iwCommands.WSaveAttAsVersionCmd", "weldaVo.Local.FileFullName=" + attachment,
+                    "weldaVo.Save.NewProfile=ACTIVE!3.1", "weldaVo.UnitTest=1");
+            }
+            Assert.True(shown);
+            Assert.Contains("Execute returned: -1", output);
+            Assert.False(File.Exists(Path.Combine(Docs, "3.3.json")));
+        }
+
+        [Fact]
         public void DragAndDropEndsInItsOwnHandlingWithoutTheAddinWindow()
         {
             string output = Start("weldaVo.iwCommands.WDragAndDropEmailAttachmentCmd", "weldaVo.SelectedWObjects=ACTIVE!12.2,ACTIVE!40.1");
