@@ -15,9 +15,6 @@ namespace Work.Tests
     /// </summary>
     public class CoAuthorTests
     {
-        // WCoauthoringBaseCmd and the commands on it are left out of the build until IWEnumSaveDisposition is there.
-        private const string BaseLeftOut = "WCoauthoringBaseCmd needs IWEnumSaveDisposition";
-
         private static Dictionary<string, string> Run(string notify, params string[] items)
         {
             Environment.SetEnvironmentVariable("COAUTHOR_STANDIN_NOTIFY", notify);
@@ -27,7 +24,8 @@ namespace Work.Tests
                 {
                     File.WriteAllText(Path.Combine(standIn.Data, "libraries", "ACTIVE", "documents", "40.1.json"),
                         "{\"name\":\"Shared memo\",\"is_checked_out\":true,\"in_use_by\":\"ann\",\"checkout_path\":\"https://share.test/ann/memo.docx\"}");
-                    return CommandTests.Run(standIn, "weldaVo.iwCommands." + items[0], items.Skip(1).Concat(new[] { "weldaVo.UnitTest=1" }).ToArray());
+                    // A save form that the check-in's upload shows is closed, as a user closes it.
+                    return DialogTests.RunAndClose(standIn, out _, "weldaVo.iwCommands." + items[0], items.Skip(1).Concat(new[] { "weldaVo.UnitTest=1" }).ToArray());
                 }
             }
             finally
@@ -39,19 +37,19 @@ namespace Work.Tests
         private static IWCommandExecuteStatus Status(Dictionary<string, string> output) =>
             (IWCommandExecuteStatus)Enum.Parse(typeof(IWCommandExecuteStatus), output["CommandExecuteStatus"]);
 
-        [Fact(Skip = BaseLeftOut)]
+        [Fact]
         public void WorklistRunsTheExtensionWithoutASelectionAndItsActionsRunTheProjectsCommands()
         {
             var output = Run("CoauthorStop:ACTIVE!40.1,RevisionCompare:ACTIVE!40.1", "WCoAuthorWorklistCmd");
             Assert.Equal("0", output["Execute returned"]);
             Assert.Contains("SelectedIManSession = (session)", output["CoAuthorWorklistCmd.Execute"]);
-            // Stopping runs the extension's check-in, which asks for the upload (the save is not in the build).
+            // Stopping runs the extension's check-in, which asks where to upload; the form is closed.
             Assert.Equal("ACTIVE!40.1 from " + Path.Combine(Path.GetTempPath(), "imanextcoauthor", "ACTIVE_40.1.txt") + " gave no new document",
                 output["CoAuthorCheckinCmd.CheckinAsNewDocument"]);
             Assert.EndsWith("is not part of this build", output["CoAuthorWorklistCmd.RevisionCompare"]);
         }
 
-        [Fact(Skip = BaseLeftOut)]
+        [Fact]
         public void HistoryGivesTheDocumentAndSharingWritesItsLinkFileForNrl()
         {
             string links = Path.Combine(Path.GetTempPath(), "weldaVo", "Work");
@@ -66,7 +64,7 @@ namespace Work.Tests
             Assert.StartsWith("failed: weldaVo.iwCommands.WCoAuthorShareCmd failed on ACTIVE!40.1", output["CoAuthorHistoryCmd.CoauthorShare"]);
         }
 
-        [Fact(Skip = BaseLeftOut)]
+        [Fact]
         public void CheckinIsCancelledWhileTheServerStillHasTheDocumentCoauthored()
         {
             var output = Run(null, "WCoAuthorCheckinCmd", "weldaVo.SelectedWObject=ACTIVE!40.1");
@@ -77,7 +75,7 @@ namespace Work.Tests
             Assert.Equal("0", output["Execute returned"]);
         }
 
-        [Fact(Skip = BaseLeftOut)]
+        [Fact]
         public void ConnectingCommandsNeedASelectedDocument()
         {
             Assert.Equal("0", Run(null, "WCoAuthorShareCmd", "weldaVo.SelectedWObject=ACTIVE!40.1")["Execute returned"]);
@@ -112,7 +110,7 @@ namespace Work.Tests
             Assert.False(output.ContainsKey("weldaVo.GraphAuthToken"));
         });
 
-        [Fact(Skip = BaseLeftOut)]
+        [Fact]
         public void AnExtensionThatCannotBeLoadedFailsTheWorklistAndHistory() => WithoutExtension(() =>
         {
             var output = Run(null, "WCoAuthorWorklistCmd");

@@ -18,7 +18,7 @@ namespace Work.Tests
         /// Runs the start; the first web dialog that shows is closed once its browser has reached a
         /// page. The printed lines, and the address the dialog's browser was at (null: none showed).
         /// </summary>
-        private static Dictionary<string, string> RunAndClose(StandIn standIn, out string address, string progId, params string[] items)
+        internal static Dictionary<string, string> RunAndClose(StandIn standIn, out string address, string progId, params string[] items)
         {
             string seen = null;
             using (var timer = new Timer { Interval = 200 })
