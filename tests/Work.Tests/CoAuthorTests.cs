@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using weldaVo.IWInterfaces;
@@ -50,18 +51,25 @@ namespace Work.Tests
         }
 
         [Fact]
-        public void HistoryGivesTheDocumentAndSharingWritesItsLinkFileForNrl()
+        public void HistorysShareActionReachesNrlWithTheDocumentsLinkFile()
         {
-            string links = Path.Combine(Path.GetTempPath(), "weldaVo", "Work");
-            var before = Directory.Exists(links) ? Directory.GetFiles(links, "*.nrl") : new string[0];
-            var output = Run("CoauthorShare", "WCoAuthorHistoryCmd", "weldaVo.SelectedWObject=ACTIVE!40.1");
-            Assert.Equal("0", output["Execute returned"]);
-            Assert.EndsWith("CoAuthoringDocument = ACTIVE!40.1", output["CoAuthorHistoryCmd.Execute"]);
-            // The link file is written; Mono cannot make the Windows call that comes before nrl.exe starts.
-            string link = Assert.Single(Directory.GetFiles(links, "*.nrl").Except(before));
-            Assert.EndsWith(":!database:ACTIVE:!document:40,1:", File.ReadAllLines(link)[1]);
-            File.Delete(link);
-            Assert.StartsWith("failed: weldaVo.iwCommands.WCoAuthorShareCmd failed on ACTIVE!40.1", output["CoAuthorHistoryCmd.CoauthorShare"]);
+            // The start as its own program, so that nrl.exe, which the action starts, prints into its output.
+            using (var standIn = new StandIn())
+            {
+                File.WriteAllText(Path.Combine(standIn.Data, "libraries", "ACTIVE", "documents", "40.1.json"),
+                    "{\"name\":\"Shared memo\",\"is_checked_out\":true,\"in_use_by\":\"ann\",\"checkout_path\":\"https://share.test/ann/memo.docx\"}");
+                var start = new ProcessStartInfo("mono", $"\"{new Uri(typeof(WorkToolsHost).Assembly.CodeBase).LocalPath}\" --server {standIn.Url} --user ann --password secret " +
+                    "weldaVo.iwCommands.WCoAuthorHistoryCmd weldaVo.SelectedWObject=ACTIVE!40.1 weldaVo.UnitTest=1")
+                { UseShellExecute = false, RedirectStandardOutput = true };
+                start.EnvironmentVariables["COAUTHOR_STANDIN_NOTIFY"] = "CoauthorShare";
+                string output;
+                using (var host = Process.Start(start))
+                    output = host.StandardOutput.ReadToEnd();
+                Assert.Contains("CoAuthorHistoryCmd.CoauthorShare: ACTIVE!40.1\n", output);
+                Assert.Contains("nrl: /imanextcoauthor.coauthorsharecmd /l ", output);
+                Assert.Contains("nrl: | " + new Uri(standIn.Url).Authority + "\n", output);
+                Assert.Contains(":!database:ACTIVE:!document:40,1:", output);
+            }
         }
 
         [Fact]
