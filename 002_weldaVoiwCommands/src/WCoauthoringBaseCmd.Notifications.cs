@@ -34,13 +34,25 @@ namespace weldaVo.iwCommands
         }
 
         /// <summary>
-        /// Comparing two revisions is the document compare's (WDocCompareCmd, through the Office
-        /// integration), which is not in this build yet.
+        /// Compares the two revisions the extension hands on as the document compare compares two
+        /// files: in the Office program of the original's type; a failure is thrown back to the
+        /// extension.
         /// </summary>
         protected void Cmd_RevisionCompare(object sender, IManExt.WFileCompareNotificationArgs e)
         {
-            Log.Warn($"{Name}: compare {e.OriginalFileName} with {e.RevisedFileName}: the document compare is not part of this build");
-            throw new NotSupportedException("the document compare (WDocCompareCmd) is not part of this build");
+            var compare = new WRevisionCompare();
+            compare.Initialize(ContextItems ?? new WContextItems());
+            if (!compare.CompareFiles(e.OriginalFileName, e.RevisedFileName))
+                throw new InvalidOperationException($"{Name}: {e.OriginalFileName} and {e.RevisedFileName} could not be compared");
+        }
+
+        /// <summary>
+        /// The document compare of two local files.
+        /// </summary>
+        private class WRevisionCompare : WDocCompareCmd
+        {
+            public bool CompareFiles(string original, string revised) =>
+                CompareDocuments(new WDocument { FilePath = original }, new WDocument { FilePath = revised });
         }
 
         /// <summary>

@@ -140,8 +140,8 @@ namespace weldaVo.iwCommands
                 Caption = ContextItems.ObjectByName("weldaVo.Browse.Caption") as string ?? LocalizableResources.S_WOPENCMD_LABEL,
                 Actions = actions,
                 SelectionType = SelectionType,
-                DocumentTypeFilters = ContextItems.ObjectByName("weldaVo.Browse.FilterTypes") as ArrayList,
-                SelectedFilterIndex = ContextItems.ObjectByName("weldaVo.Browse.TypesIndex") is int index ? index : 0,
+                DocumentTypeFilters = ListHelper.ConvertStringListToArrayList(ContextItems.ObjectByName("weldaVo.Browse.FilterTypes")),
+                SelectedFilterIndex = Convert.ToInt32(ContextItems.ObjectByName("weldaVo.Browse.TypesIndex") ?? 0),
             };
             object hWnd = ContextItems.ObjectByName("weldaVo.ParentWindow");
             IWFormReturnResults results = WOpenFormBuilder.ShowForm(docServer, properties, hWnd);

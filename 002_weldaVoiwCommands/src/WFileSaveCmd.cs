@@ -332,7 +332,8 @@ namespace weldaVo.iwCommands
             if (ToEnum(ContextItems.ObjectByName("weldaVo.SelectedCommand"), out IWEnumAttemptFileOperation op)
                 && op != IWEnumAttemptFileOperation.iwUnkown)
             {
-                return op;
+                // The save releases the file through its lock option: the close joined to it is no operation.
+                return op & ~IWEnumAttemptFileOperation.IW_FILEOP_CLOSE;
             }
             return disposition == IWEnumSaveDisposition.iwSaveAsNewVersion ? IWEnumAttemptFileOperation.kAttemptSaveAsNewVersion
                 : disposition == IWEnumSaveDisposition.iwSaveAsNewDocument ? IWEnumAttemptFileOperation.kAttemptSaveAsNewDoc

@@ -3,8 +3,10 @@ namespace weldaVo.IWInterfaces
     /// <summary>
     /// What a command attempts to do with a document's file. The names of one operation share its
     /// value. A few names only qualify the operation they are joined with (`|`) and add nothing to
-    /// it: they share the value of no operation (IW_FILEOP_CLOSE, iwFileOperationOpenNoCheckout,
-    /// WELDAVO_NOOP_OVERWRITE, WELDAVO_CHECKDESTINATION, iwSmartOpenOrView).
+    /// it: they share the value of no operation (iwFileOperationOpenNoCheckout,
+    /// WELDAVO_NOOP_OVERWRITE, WELDAVO_CHECKDESTINATION, iwSmartOpenOrView). IW_FILEOP_CLOSE is a
+    /// bit of its own: joined with an operation, the file is fetched or saved back and then
+    /// released, not left checked out.
     /// </summary>
     public enum IWEnumAttemptFileOperation
     {
@@ -13,7 +15,6 @@ namespace weldaVo.IWInterfaces
         IW_FOP_NULL = 0,
         opNotConfigured = 0,
         iwUnknownFileSaveOption = 0,
-        IW_FILEOP_CLOSE = 0,
         iwFileOperationOpenNoCheckout = 0,
         WELDAVO_NOOP_OVERWRITE = 0,
         WELDAVO_CHECKDESTINATION = 0,
@@ -130,6 +131,7 @@ namespace weldaVo.IWInterfaces
         AttEmail = 67,
         // set on purpose to no operation the open knows: the file is fetched as it is
         iwUnkown = 68,
+        IW_FILEOP_CLOSE = 0x100,
     }
 }
 

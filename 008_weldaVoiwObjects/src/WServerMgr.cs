@@ -208,7 +208,8 @@ namespace weldaVo.iwObjects
 
         /// <summary>
         /// Connects to the named server (the preferred one when no name is given) through
-        /// WSnapConnectCmd; 1 when connected, with the server in server.
+        /// WSnapConnectCmd: 0 when connected, with the server in server; 1 when the login form
+        /// was closed; -1 otherwise.
         /// </summary>
         public long SnapConnect(string serverName, ref IWWeldaVoServer server, IWContextItems contextItems)
         {
@@ -217,7 +218,9 @@ namespace weldaVo.iwObjects
                 cmd.ContextItems.Add("weldaVo.Selected.ServerName", serverName);
             cmd.Execute();
             server = cmd.weldaVoServer;
-            return server != null && server.IsConnected == IWEnumConnectionMode.iwConnectionModeActive ? 1 : 0;
+            if (server != null && server.IsConnected == IWEnumConnectionMode.iwConnectionModeActive)
+                return 0;
+            return server?.LoginCanceled == true ? 1 : -1;
         }
     }
 }

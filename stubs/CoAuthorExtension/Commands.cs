@@ -95,9 +95,11 @@ namespace WeldaVoWork.Extension.CoAuthor
                 case "CoauthorSync": CoauthorSync?.Invoke(this, e); break;
                 case "CoauthorUnlock": CoauthorUnlock?.Invoke(this, e); break;
                 case "RevisionCompare":
+                    // Two revisions of the document, of its own type.
+                    string type = "." + (doc.DocumentObject as weldaVo.IWInterfaces.IWDocument)?.DocExtension;
                     RevisionCompare?.Invoke(this, new WFileCompareNotificationArgs(
-                        WriteFile(Describe(doc) + " revision 1.txt", "revision 1 of " + Describe(doc)),
-                        WriteFile(Describe(doc) + " revision 2.txt", "revision 2 of " + Describe(doc))));
+                        WriteFile(Describe(doc) + " revision 1" + type, "revision 1 of " + Describe(doc)),
+                        WriteFile(Describe(doc) + " revision 2" + type, "revision 2 of " + Describe(doc))));
                     break;
                 default: throw new ArgumentException("unknown notification " + name);
             }

@@ -47,7 +47,8 @@ namespace Work.Tests
             // Stopping runs the extension's check-in, which asks where to upload; the form is closed.
             Assert.Equal("ACTIVE!40.1 from " + Path.Combine(Path.GetTempPath(), "imanextcoauthor", "ACTIVE_40.1.txt") + " gave no new document",
                 output["CoAuthorCheckinCmd.CheckinAsNewDocument"]);
-            Assert.EndsWith("is not part of this build", output["CoAuthorWorklistCmd.RevisionCompare"]);
+            // Revisions of a type no Office program compares are not compared.
+            Assert.EndsWith("could not be compared", output["CoAuthorWorklistCmd.RevisionCompare"]);
         }
 
         [Fact]
@@ -58,9 +59,7 @@ namespace Work.Tests
             {
                 File.WriteAllText(Path.Combine(standIn.Data, "libraries", "ACTIVE", "documents", "40.1.json"),
                     "{\"name\":\"Shared memo\",\"is_checked_out\":true,\"in_use_by\":\"ann\",\"checkout_path\":\"https://share.test/ann/memo.docx\"}");
-                var start = new ProcessStartInfo("mono", $"\"{new Uri(typeof(WorkToolsHost).Assembly.CodeBase).LocalPath}\" --server {standIn.Url} --user ann --password secret " +
-                    "weldaVo.iwCommands.WCoAuthorHistoryCmd weldaVo.SelectedWObject=ACTIVE!40.1 weldaVo.UnitTest=1")
-                { UseShellExecute = false, RedirectStandardOutput = true };
+                var start = standIn.HostProcess("weldaVo.iwCommands.WCoAuthorHistoryCmd", "weldaVo.SelectedWObject=ACTIVE!40.1", "weldaVo.UnitTest=1");
                 start.EnvironmentVariables["COAUTHOR_STANDIN_NOTIFY"] = "CoauthorShare";
                 string output;
                 using (var host = Process.Start(start))

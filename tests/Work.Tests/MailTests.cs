@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using weldaVo.iwObjects;
 using Xunit;
@@ -76,6 +78,8 @@ namespace Work.Tests
             Assert.Contains("-----Original Message-----", mail);
             Assert.Contains("Execute returned: 0", output);
             Assert.Contains("\"activity_code\": 4", History("40.1"));
+            // The e-mail is fetched, not left checked out.
+            Assert.DoesNotContain("is_checked_out", File.ReadAllText(Path.Combine(Docs, "40.1.json")));
         }
 
         [Fact]
@@ -120,6 +124,29 @@ namespace Work.Tests
             using (var key = Registry.CurrentUser.OpenSubKey(InsertDocCmdKey))
                 Assert.Equal(2, key.GetValue("InsertDocCmd"));
             Assert.Contains("Attached to an email as a link and a copy.", History("12.2"));
+        }
+
+        [Fact]
+        public void InsertDocumentHandsTheConfiguredTypeFiltersToItsPicker()
+        {
+            // The options are read once a process, so the start runs as its own program with its own
+            // configuration folder; the picker's address is in its log.
+            string config = Directory.CreateDirectory(Path.Combine(_dataHome, "config", "weldaVo", "Work", "Configs")).FullName;
+            File.WriteAllText(Path.Combine(config, "imWorkOptions.xml"), "<options><outlook><InsertAttachmentDocumentFilter>" +
+                "<WDocumentTypeFilter><Name>Word</Name><Types>*.docx;*.doc</Types></WDocumentTypeFilter><WDocumentTypeFilter><Name>PDF</Name><Types>*.pdf</Types></WDocumentTypeFilter>" +
+                "</InsertAttachmentDocumentFilter><InsertAttachmentDocumentFilterDefaultSelection>1</InsertAttachmentDocumentFilterDefaultSelection></outlook></options>");
+            var start = _standIn.HostProcess("weldaVo.iwCommands.WInsertDocumentCmd", "CurrentItem=mail");
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(_dataHome, "config");
+            string log = Path.Combine(_dataHome, "weldaVo", "Work", "Logs", "Work.log"), address = null;
+            using (var host = Process.Start(start))
+            {
+                for (int i = 0; i < 150 && address == null && !host.HasExited; i++, Thread.Sleep(200))
+                    address = File.Exists(log) ? File.ReadAllLines(log).FirstOrDefault(l => l.Contains("Navigating to url:")) : null;
+                host.Kill();
+            }
+            Assert.Contains("/api/work/dialogs/file-picker/?", address);
+            Assert.Contains("&typefilters=Word%7C*.docx%3B*.doc%24PDF%7C*.pdf&", address);
+            Assert.Contains("&dfindex=1&", address);
         }
 
         [Fact]

@@ -91,6 +91,21 @@ namespace Work.Tests
         }
 
         [Fact]
+        public void CoauthoringRevisionCompareComparesInTheProgramOfTheDocumentsType()
+        {
+            Environment.SetEnvironmentVariable("COAUTHOR_STANDIN_NOTIFY", "RevisionCompare");
+            try
+            {
+                var output = Run("WCoAuthorHistoryCmd", "weldaVo.SelectedWObject=ACTIVE!41.2", "weldaVo.UnitTest=1");
+                Assert.Matches(@"^compared "".*ACTIVE_41\.2 revision 1\.docx"" \(original\) with "".*ACTIVE_41\.2 revision 2\.docx"" \(revised\)", output["Word"]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COAUTHOR_STANDIN_NOTIFY", null);
+            }
+        }
+
+        [Fact]
         public void ShellFilePrintPrintsThroughOfficeAndLeavesProgramsAlone()
         {
             var output = Run("WShellFilePrintCmd", "weldaVo.SelectedWObjects=ACTIVE!41.2,ACTIVE!42.1,ACTIVE!44.1", "weldaVo.CalledFromIwlnrl=true", "weldaVo.UnitTest=1");

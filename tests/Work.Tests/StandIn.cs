@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -49,6 +50,13 @@ namespace Work.Tests
             session.Logon();
             return session;
         }
+
+        /// <summary>
+        /// The start as a program of its own, logged on as ann, its output read by the caller.
+        /// </summary>
+        public ProcessStartInfo HostProcess(params string[] args) =>
+            new ProcessStartInfo("mono", $"\"{new Uri(typeof(WorkToolsHost).Assembly.CodeBase).LocalPath}\" --server {Url} --user ann --password secret " + string.Join(" ", args))
+            { UseShellExecute = false, RedirectStandardOutput = true };
 
         public void Stop() => _server.Stop();
 
