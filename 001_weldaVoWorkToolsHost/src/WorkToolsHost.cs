@@ -17,7 +17,8 @@ namespace weldaVo.Work.Tools.Host
     /// item's profile attributes and values, and a document id given as weldaVo.SelectedWObject
     /// or weldaVo.OriginalDocument becomes that document as the server has it; name:int=N and name:long=N give numbers,
     /// name:ptr=N a window handle, name:drive=ID the drive's document of that id, and
-    /// weldaVo.SelectedPaths the files of its JSON array), runs Execute
+    /// weldaVo.SelectedPaths the files of its JSON array, weldaVo.MailedDcoumentProperties the
+    /// properties of the tagged file it names), runs Execute
     /// and prints its status, the context items that came back and the objects a listing command
     /// returned. --open LINK (--open-protected, --open-readonly) opens the document of the link
     /// instead, as the host's connector does, and --save-sync FILE saves and syncs the file
@@ -192,6 +193,9 @@ namespace weldaVo.Work.Tools.Host
                 items.Add("weldaVo.OriginalDocument", Document(original, server));
             if (items.ObjectByName("weldaVo.Save.NewProfile") is string profile && !profile.TrimStart().StartsWith("{"))
                 items.Add("weldaVo.Save.NewProfile", Document(profile, server));
+            // A mailed file's properties come from the file, as its sender (the logged-on user) tagged it.
+            if (items.ObjectByName("weldaVo.MailedDcoumentProperties") is string mailed)
+                items.Add("weldaVo.MailedDcoumentProperties", (object)WMailDocument.ReadMailFileWProperties(mailed, server.LoginUser?.email) ?? mailed);
             if (items.ObjectByName(SelectedWObject + "s") is string ids)
             {
                 var documents = new WObjects();

@@ -54,6 +54,46 @@ namespace weldaVo.iwCommands
         }
 
         /// <summary>
+        /// Finds the document of the mailed file's properties (weldaVo.MailedDcoumentProperties),
+        /// its latest version with weldaVo.AlwaysLatestVersion, and opens it for editing through
+        /// the open command as weldaVo.SelectedWObject. No properties: InvalidContextItem.
+        /// </summary>
+        public override long Execute()
+        {
+            Log.TraceEnter();
+            base.Execute();
+            IWMailFileProperties wProps = ContextItems?.ObjectByName("weldaVo.MailedDcoumentProperties") as IWMailFileProperties;
+            if (wProps == null)
+            {
+                CommandExecuteStatus = IWCommandExecuteStatus.InvalidContextItem;
+                Log.TraceExit("no mailed document properties");
+                return -1;
+            }
+            if (Utilities.HandleSnapConnect(this, ref _server) != 0)
+            {
+                CommandExecuteStatus = IWCommandExecuteStatus.iwCESNoConnection;
+                Log.TraceExit("not connected");
+                return -1;
+            }
+
+            IWDocument wLatestDoc = GetLatestVersion(wProps, out IWDocument wDoc);
+            IWDocument wSelectedDoc = Utilities.GetCtx(ContextItems, "weldaVo.AlwaysLatestVersion") ? wLatestDoc : wDoc;
+            if (wSelectedDoc == null)
+            {
+                CommandExecuteStatus = IWCommandExecuteStatus.iwCommandExecuteFailed;
+                Log.TraceExit($"no document {wProps.DocumentId} on the server");
+                return -1;
+            }
+            ContextItems.Add("weldaVo.SelectedWObject", wSelectedDoc);
+            WFileOpenCmd openCmd = new WFileOpenCmd();
+            openCmd.Initialize(ContextItems);
+            long ret = openCmd.Execute();
+            CommandExecuteStatus = openCmd.CommandExecuteStatus;
+            Log.TraceExit(ret.ToString());
+            return ret;
+        }
+
+        /// <summary>
         /// Resolves the newest version of the document named in the mailed-file properties. The out
         /// parameter receives the document matched by id. Both are null when no properties are
         /// given.

@@ -161,6 +161,21 @@ namespace Work.Tests
         }
 
         [Fact]
+        public void MailedFileOpensTheLatestVersionOfTheTaggedDocumentForEditing()
+        {
+            Start("weldaVo.iwCommands.WSendCopyCmd", "weldaVo.SelectedWObject=ACTIVE!3.1");
+            string copy = Path.Combine(Path.GetTempPath(), "weldaVo", "Mail", "ACTIVE!3.1", "Plans (3.1).pdf");
+            File.WriteAllText(Path.Combine(Docs, "3.2.json"), "{\"name\":\"Plans\",\"extension\":\"pdf\"}");
+            File.WriteAllText(Path.Combine(Docs, "3.2.bin"), "plans, signed");
+            string output = Start("weldaVo.iwCommands.WMailedFileCmd", "weldaVo.MailedDcoumentProperties=" + copy, "weldaVo.AlwaysLatestVersion=true", "weldaVo.UnitTest=1");
+            Assert.Contains("Execute returned: 0", output);
+            Assert.Contains("weldaVo.SelectedWObjects = [ACTIVE!3.2]", output);
+            Assert.Contains("\"in_use_by\": \"ann\"", File.ReadAllText(Path.Combine(Docs, "3.2.json")));
+
+            Assert.Contains("CommandExecuteStatus: InvalidContextItem", Start("weldaVo.iwCommands.WMailedFileCmd", "weldaVo.UnitTest=1"));
+        }
+
+        [Fact]
         public void SaveAttachmentAsVersionFindsTheDocumentByItsTagElseShowsTheBrowseForm()
         {
             Start("weldaVo.iwCommands.WSendCopyCmd", "weldaVo.SelectedWObject=ACTIVE!3.1");
