@@ -106,14 +106,19 @@ namespace Screens
             view.ColumnClick += (s, e) => sortColumn = e.Column;
             view.Comparer = Comparer<object>.Create((x, y) => string.Compare(
                 ((ListViewItem)x).SubItems[sortColumn].Text, ((ListViewItem)y).SubItems[sortColumn].Text, StringComparison.CurrentCulture));
+            // One answer a run: the view asks to hide again as it closes.
+            bool answered = false;
             view.ItemSelected += (s, e) =>
             {
+                answered = true;
                 Console.WriteLine($"picked: {view.SelectedItem.Value} ({view.SelectedItem.Context})");
                 view.CloseForm();
             };
             view.HideRequest += (s, e) =>
             {
-                Console.WriteLine("nothing picked");
+                if (!answered)
+                    Console.WriteLine("nothing picked");
+                answered = true;
                 view.CloseForm();
             };
             view.Expand += (s, e) =>
