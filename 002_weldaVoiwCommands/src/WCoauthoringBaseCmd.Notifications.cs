@@ -41,7 +41,7 @@ namespace weldaVo.iwCommands
         protected void Cmd_RevisionCompare(object sender, IManExt.WFileCompareNotificationArgs e)
         {
             var compare = new WRevisionCompare();
-            compare.Initialize(ContextItems ?? new WContextItems());
+            compare.Initialize(ContextItems);
             if (!compare.CompareFiles(e.OriginalFileName, e.RevisedFileName))
                 throw new InvalidOperationException($"{Name}: {e.OriginalFileName} and {e.RevisedFileName} could not be compared");
         }
