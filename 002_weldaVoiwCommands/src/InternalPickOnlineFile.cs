@@ -201,10 +201,10 @@ namespace weldaVo.iwCommands
         {
             Log.TraceEnter();
             var inCoAuthoringSave = NgCoAuthoringContext.Context?.InCoAuthoringSave ?? false;
-            // The checkout handler runs before inCoAuthoringSave is tested, so its side effects,
-            // including dialogs and changes to _selDoc and FileOperation, happen even during a
+            // inCoAuthoringSave is tested first, so the checkout handler and its side effects,
+            // including dialogs and changes to _selDoc and FileOperation, are skipped during a
             // co-authoring save.
-            if (HandleFileOpen4CheckedoutByMeAtThisDevice() && !inCoAuthoringSave)
+            if (!inCoAuthoringSave && HandleFileOpen4CheckedoutByMeAtThisDevice())
             {
                 Log.TraceExit($"file has been checked out at this device: {_selDoc?.ID}, openType: {FileOperation}");
                 return _selDoc;
@@ -440,10 +440,9 @@ namespace weldaVo.iwCommands
 
             DialogResult dr = DialogResult.OK;
             bool asDownload = FileOperation == IWEnumAttemptFileOperation.IW_FOP_DOWNLOAD;
-            // The native-app question is shown only when NoUITest is true, while other prompts
-            // here are suppressed under NoUITest. The support check itself runs only in that case,
-            // so asDownload can change only then.
-            if (NoUITest && !FileUtil.IsFileTypeSupported(ApplicationName, _selDoc.DocExtension, ref asDownload, true))
+            // The native-app question, like other prompts here, is suppressed under NoUITest.
+            // The support check runs in either case, so asDownload may change either way.
+            if (!FileUtil.IsFileTypeSupported(ApplicationName, _selDoc.DocExtension, ref asDownload, true) && !NoUITest)
             {
                 dr = iwMessageBox.Show(string.Format(LocalizableResources.Q_OPEN_CMD_IN_NATIVE_APP, WDocumentManager.GetFormattedFileName(_selDoc, _wOptions), _selDoc.DocExtension), LocalizableResources._WELDAVO_NORMAL, MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
             }
@@ -883,10 +882,10 @@ namespace weldaVo.iwCommands
                                 wLatestDoc.GetAttributeValueByID(WSProfileAttributeID.wsaCheckoutLocLongDesc)?.ToString()
                                 );
 
-                            // Despite the name, this branch is for operations that are not yet
-                            // downloads. The else branch handles an existing download, where the
-                            // previous-version text is also read-only.
-                            if (FileOperation != IWEnumAttemptFileOperation.IW_FOP_DOWNLOAD)
+                            // This branch is for operations that are not yet downloads while
+                            // auto-versioning is off. The else branch handles an existing download
+                            // or auto-versioning, where the previous-version text is also read-only.
+                            if (!_autoVersionEnabled && FileOperation != IWEnumAttemptFileOperation.IW_FOP_DOWNLOAD)
                             {
                                 dr = iwMessageBox.Show(string.Format("{0}\r\n\r\n\r\n{1}\r\n\r\n{2}", msg, LocalizableResources.Q_CHOOSE_OPEN_LATEST_RO,
                                     string.Format(LocalizableResources.Q_CHOOSE_OPEN_PREVIOUS, _selDoc.VersionNumber)), true, LocalizableResources.C_LATEST_FILE, true, LocalizableResources.C_SELECTED
