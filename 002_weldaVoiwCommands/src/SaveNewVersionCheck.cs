@@ -85,11 +85,11 @@ namespace weldaVo.iwCommands
         /// </remarks>
         public bool CanSaveAsNewVersion(IWContextItems contextItems = null)
         {
-            // A save-as-new-version operation needs a server document, so the caller must supply
-            // one before the check runs.
+            // A save-as-new-version operation needs a server document; without one the disposition
+            // is set to a new version so the lookup below resolves the original document.
             if (ServerDocument == null && FileOperation == IWEnumAttemptFileOperation.iwAttemptFileSaveAsNewVersion)
             {
-                throw new System.MissingMemberException("ServerDocument");
+                SaveDisposition = IWEnumSaveDisposition.iwSaveAsNewVersion;
             }
 
             // Runs first so an offline virtual file with an unknown disposition is treated as a

@@ -209,8 +209,7 @@ namespace weldaVo.iwCommands
                 return Cancel();
             }
 
-            // Without a server document the version check lets the user pick the document (a
-            // new-version attempt would need one given).
+            // Without a server document the version check lets the user pick the document.
             var op = ServerDocument == null ? IWEnumAttemptFileOperation.kSaveAttempt : SaveAttempt(replaceCheck.SaveDisposition);
             var versionCheck = new SaveNewVersionCheck(replaceCheck.ServerDocument ?? ServerDocument, LocalDocument, op, ui)
             {
