@@ -223,9 +223,9 @@ namespace weldaVo.iwCommands
                 // changes the type, while a file with no extension keeps the original type.
                 if (String.Compare(extension, originalWDoc.DocExtension, StringComparison.OrdinalIgnoreCase) != 0 && !String.IsNullOrEmpty(extension))
                 {
-                    // This line assumes wIManServer is not null. On the local path without a
-                    // server it would throw whenever the extension differs.
-                    IWAppType wAppType = wIManServer.TypesMapping?.ItemByApp_Extension(extension);
+                    // On the local path without a server no type mapping is available, so the
+                    // type is cleared whenever the extension differs.
+                    IWAppType wAppType = wIManServer?.TypesMapping?.ItemByApp_Extension(extension);
                     originalWDoc.DocExtension = extension;
                     originalWDoc.Type = wAppType?.ID;
                 }
@@ -268,7 +268,7 @@ namespace weldaVo.iwCommands
                 if (newVersionForm.FormSelectedAction == 1)
                 {
                     bool isCancel = false;
-                    if (wIManServer.IsConnected == IWEnumConnectionMode.iwLocalMode)
+                    if (wIManServer == null || wIManServer.IsConnected == IWEnumConnectionMode.iwLocalMode)
                     {
                         isCancel = true;
                     }
