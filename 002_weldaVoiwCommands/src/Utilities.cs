@@ -286,7 +286,7 @@ namespace weldaVo.iwCommands
 						}
 					}
 					//ensure wDoc.DocExtension is consistent with wDoc.Type
-					var appType = WServerMgr.Instance.PreferredServer.TypesMapping?.ItemByApp_Extension(dotExt);
+					var appType = WServerMgr.Instance.PreferredServer.TypesMapping?.ItemByApp_Extension(wDoc.DocExtension);
 					wDoc.Type = appType?.ID;
 					virtualDoc = WDocumentManager.GetVirtualWDocumentFromID(docId, wDoc, wCmd.Options);
 				}
