@@ -232,7 +232,8 @@ namespace weldaVo.iwCommands
                 // server for the document
 
                 IWObject oObject = GetSelectedWObject();
-                oDocInfo = DocumentServer.RestAgency.DocumentAgent.GetDocument(oObject);
+                var oServer = WServerMgr.Instance.GetServerByID(oObject.ID);
+                oDocInfo = oServer?.RestAgency.DocumentAgent.GetDocument(oObject);
                 DocumentServer = oDocInfo?.Server;
             }
 
