@@ -790,7 +790,7 @@ namespace weldaVo.iwCommands
 			}
 			// The context item may hold a boxed enum or its underlying number; it is converted to
 			// the enum type.
-			return (IWEnumAttemptFileOperation)Convert.ChangeType(o, typeof(IWEnumAttemptFileOperation));
+			return o is IWEnumAttemptFileOperation ? (IWEnumAttemptFileOperation)o : (IWEnumAttemptFileOperation)Convert.ToInt32(o);
 		}
 
 		/// <summary>

@@ -120,6 +120,9 @@ namespace Work.Tests
             output = SaveFile(lease);
             Assert.Equal("1", output["Execute returned"]);
             Assert.Contains("another user", output["weldaVo.ConflictReason"]);
+            // The conflict check on its own, the save given by its number.
+            output = Run(_standIn, "weldaVo.iwCommands.WConflictResolutionCmd", "weldaVo.SelectedWObject=ACTIVE!3.1", "weldaVo.SelectedCommand:int=19", UnitTest);
+            Assert.Contains("another user", output["weldaVo.ConflictReason"]);
             // Without the conflict check the file goes to a new document, where it is told to go.
             Assert.Equal("-1", SaveFile(lease, "weldaVo.IgnoreDocumentConflict=true")["Execute returned"]);
             Assert.Equal("ACTIVE!13.1", SaveFile(lease, "weldaVo.IgnoreDocumentConflict=true", "DestinationObject=ACTIVE!30")["weldaVo.NewDocument"]);
