@@ -164,6 +164,15 @@ namespace weldaVo.iwCommands
                     ContextItems.Add("weldaVo.ExtendedData", jsonresult);
                 };
 
+                if (CommandExecuteStatus != IWCommandExecuteStatus.iwCommandExecuteStatus_Running)
+                {
+                    var outputStatus = CommandExecuteStatus;
+                    HandleError(new Exception("Output of files failed"));
+                    CommandExecuteStatus = outputStatus;
+                    Log.TraceExit(LogLevel.LL_EXPLICIT);
+                    return -1;
+                }
+
                 CommandExecuteStatus = IWCommandExecuteStatus.iwCommandExecuteStatus_ExecSucceeded;
                 IWEnumCallbackStatusType status = IWEnumCallbackStatusType.iwCallbackCallSucceeded;
                 object retValue = null;
@@ -305,6 +314,7 @@ namespace weldaVo.iwCommands
         {
             CommandExecuteStatus = IWCommandExecuteStatus.iwCommandExecuteStatus_NotRunning;
             _conversionResult.Clear();
+            _compressionFullFileName = null;
         }
 
         /// <summary>
@@ -381,7 +391,11 @@ namespace weldaVo.iwCommands
                 .GroupBy(item => new
                 {
                     FolderNameInZip = string.IsNullOrEmpty(item.FolderNameInZip) ? string.Empty : item.FolderNameInZip,
-                    Name = string.IsNullOrWhiteSpace(item.Name) ? Path.GetFileNameWithoutExtension(item.FilePath) : item.Name
+                    Name = _convertToPdf
+                        ? Path.ChangeExtension(string.IsNullOrWhiteSpace(item.Name) ? Path.GetFileNameWithoutExtension(item.FilePath) : item.Name, ".pdf")?.ToLowerInvariant()
+                        : _compress
+                            ? Path.GetFileName(item.FilePath)
+                            : (string.IsNullOrWhiteSpace(item.Name) ? Path.GetFileNameWithoutExtension(item.FilePath) : item.Name)
                 })
                 .Where(group => group.Count() > 1);
 

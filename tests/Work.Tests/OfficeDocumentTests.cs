@@ -144,6 +144,12 @@ namespace Work.Tests
             Assert.Equal(new bool?[] { true, false }, results.Select(r => (bool?)r["success"]));
             Assert.Equal("File extension .txt is not supported", (string)results[1]["error"]);
             Directory.Delete(Path.GetDirectoryName((string)results[0]["output_path"]), true);
+
+            // The e-mail output needs Outlook, which is not running: the command fails.
+            var mailed = Run("WConvertToPDFAndZIPCmd", "weldaVo.Command.CustomProperties.convert_to_pdf=true",
+                "weldaVo.Command.CustomProperties.output_type=email_attachment", Paths("Brief.docx"));
+            Assert.Equal("-1", mailed["Execute returned"]);
+            Directory.Delete(Path.GetDirectoryName((string)JArray.Parse(mailed["weldaVo.ExtendedData"])[0]["output_path"]), true);
         }
 
         [Fact]
