@@ -306,7 +306,7 @@ namespace weldaVo.iwCommands
                         object SaveAsOption = ContextItems.ObjectByName("weldaVo.Save.SaveAsOption");
                         // SaveAsOption may arrive as any convertible value, such as an int or a
                         // boxed enum. When it is missing, the document is not locked.
-                        IWEnumFileLockOption lockDoc = (SaveAsOption != null) ? (IWEnumFileLockOption)Convert.ChangeType(SaveAsOption, typeof(IWEnumFileLockOption)) : IWEnumFileLockOption.IWFileNotLocked;
+                        IWEnumFileLockOption lockDoc = (SaveAsOption != null) ? (IWEnumFileLockOption)Enum.ToObject(typeof(IWEnumFileLockOption), Convert.ChangeType(SaveAsOption, Enum.GetUnderlyingType(typeof(IWEnumFileLockOption)))) : IWEnumFileLockOption.IWFileNotLocked;
 
                         string auditComments = Utilities.GetAuditCommentsFromWDocument(csvdoc, IWEnumSaveDisposition.IWSaveDisposition);
                         string apppcrocessName = IWorkProcess.GetCurrentProcess.Invoke().TryGetProcessFileName();
@@ -324,6 +324,7 @@ namespace weldaVo.iwCommands
                         {
                             if (newDoc != null && string.IsNullOrEmpty(newDoc.ID) == false)
                             {
+                                uploadStarted = true;
                                 newDoc.InheritiMangeLink(csvdoc);
 
                                 //update file properties and footer

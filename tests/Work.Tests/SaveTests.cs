@@ -181,6 +181,9 @@ namespace Work.Tests
             output = Run(_standIn, "weldaVo.iwCommands.WDocImportCmd", "weldaVo.Local.FileFullName=" + file, UnitTest);
             Assert.Equal("-1", output["Execute returned"]);
             Assert.Null(Stored("14.1"));
+            // The lock option given as a number: the new document stays checked out.
+            Run(_standIn, "weldaVo.iwCommands.WDocImportCmd", "weldaVo.Local.FileFullName=" + file, "DestinationObject=ACTIVE!30", "weldaVo.Save.SaveAsOption=1", UnitTest);
+            Assert.Equal("ann", (string)Profile("14.1")["in_use_by"]);
         }
 
         [Fact]
