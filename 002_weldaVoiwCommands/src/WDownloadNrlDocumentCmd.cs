@@ -54,8 +54,8 @@ namespace weldaVo.iwCommands
 
         /// <summary>
         /// Resolves the server for the NRL file and returns a web link with the server token in the
-        /// context items. All exceptions are swallowed, so this method always reports success
-        /// unless no server is found.
+        /// context items. An error is reported when no server is found or when an exception
+        /// occurs while resolving the link.
         /// </summary>
         public override long Execute()
         {
@@ -143,8 +143,11 @@ namespace weldaVo.iwCommands
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Info("Unable to resolve NRL document: " + ex.Message);
+                Log.TraceExit();
+                return (long)iwResult.iwError;
             }
 
             Log.TraceExit();

@@ -129,8 +129,10 @@ namespace Work.Tests
             Assert.False(string.IsNullOrEmpty(output["weldaVo.Server.Token"]));
             Assert.Equal("https://127.0.0.1/work/link/f/ACTIVE!77",
                 Run(standIn, cmd, "weldaVo.Nrl.FileName=" + Nrl("!nrtdms:0:!database:ACTIVE:!folder:ordinary,77:", true))["weldaVo.Return.FileName"]);
-            // A malformed moniker gives no link; a library no server has fails.
-            Assert.False(Run(standIn, cmd, "weldaVo.Nrl.FileName=" + Nrl("!nrtdms:0:!database:ACTIVE:!document:12:")).ContainsKey("weldaVo.Return.FileName"));
+            // A malformed moniker gives no link and fails; so does a library no server has.
+            var malformed = Run(standIn, cmd, "weldaVo.Nrl.FileName=" + Nrl("!nrtdms:0:!database:ACTIVE:!document:12:"));
+            Assert.False(malformed.ContainsKey("weldaVo.Return.FileName"));
+            Assert.Equal("-1", malformed["Execute returned"]);
             Assert.Equal("-1", Run(standIn, cmd, "weldaVo.Nrl.FileName=" + Nrl("!nrtdms:0:!database:NOLIB:!document:1,1:"))["Execute returned"]);
         }
 
