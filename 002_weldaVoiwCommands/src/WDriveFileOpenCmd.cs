@@ -285,9 +285,9 @@ namespace weldaVo.iwCommands
             if (DownloadDriveFile(wServerDoc, usingLocalFilePath))
             {
                 HandlePostDownloadedFile(wServerDoc.Server, wServerDoc, usingLocalFilePath);
-                // The ideal path is returned even if the download went to a redirected
+                // The path the download went to is returned, which may be a redirected
                 // usingLocalFilePath.
-                return idealFilePath;
+                return string.IsNullOrEmpty(usingLocalFilePath) ? idealFilePath : usingLocalFilePath;
             }
 
             return string.Empty;
