@@ -68,12 +68,12 @@ namespace weldaVo.iwCommands
             // non-retry failure sets retVal and leaves the loop.
             while (retVal == long.MinValue)
             {
+                bool isCalledFromIwlnrl = false;
                 try
                 {
                     if (ContextItems == null)
                         throw new InvalidDataException("null ContextItems object");
 
-                    bool isCalledFromIwlnrl = false;
                     // The flag is read before OnExecute so the agent is notified whichever way the
                     // run ends; if the item is absent, no agent messages are sent.
                     if (ContextItems.ObjectByName("weldaVo.CalledFromIwlnrl") != null)
@@ -108,7 +108,14 @@ namespace weldaVo.iwCommands
                     // Leaving retVal at long.MinValue repeats the whole Execute body, including
                     // OnExecute, which resets its fields before starting again.
                     if (statusType != IWEnumCallbackStatusType.iwCALLBACK_RETRY)
+                    {
                         retVal = -1L;
+                        if (isCalledFromIwlnrl)
+                        {
+                            NotifyUnlockFailure(_wCheckedoutDoc, ex.Message);
+                            WAgentCommunicator.SendOfflineListingRequest();
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -133,6 +140,11 @@ namespace weldaVo.iwCommands
                         }
 
                         retVal = -1L;
+                        if (isCalledFromIwlnrl)
+                        {
+                            NotifyUnlockFailure(_wCheckedoutDoc, ex.Message);
+                            WAgentCommunicator.SendOfflineListingRequest();
+                        }
                     }
                 }
             }
