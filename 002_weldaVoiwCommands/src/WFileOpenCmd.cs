@@ -805,6 +805,17 @@ namespace weldaVo.iwCommands
 				return string.Empty;
 			}
 
+            // The path chosen while resolving the conflict replaces the computed one. A modified
+            // local file that the user kept is opened as it is, not overwritten.
+            if (!String.IsNullOrEmpty(updatedLocalFilePath))
+            {
+                if (wLocalDoc != null && FileUtil.FileExists(updatedLocalFilePath) == 1 && WDocumentManager.IsWorkSiteFileModified(wLocalDoc, Options, false))
+                {
+                    downloadAllowed = false;
+                }
+                filePath = wSelectedDoc.FilePath = updatedLocalFilePath;
+            }
+
 			WriteWorkspaceProfile(wSelectedDoc);
             string returnFilePath = filePath;
 
