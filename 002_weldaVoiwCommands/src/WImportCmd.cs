@@ -465,9 +465,13 @@ namespace weldaVo.iwCommands
                 ImportedDocument.FilePath = localFilePath;
                 ImportedDocument.FileModifyDate = fi.LastWriteTimeUtc;
                 ImportedDocument.Size = fi.Length;
-                // ImportedDocument is replaced by whatever the check-in returns, and that result
-                // can be null.
-                ImportedDocument = weldaVoServer.RestAgency.DocumentAgent.CheckinDocument(ImportedDocument, localFilePath, LockOption == IWEnumFileLockOption.iwEnumFileLockCheckout);
+                // ImportedDocument is replaced by what the check-in returns, unless that result
+                // is null.
+                var checkedInDocument = weldaVoServer.RestAgency.DocumentAgent.CheckinDocument(ImportedDocument, localFilePath, LockOption == IWEnumFileLockOption.iwEnumFileLockCheckout);
+                if (checkedInDocument != null)
+                {
+                    ImportedDocument = checkedInDocument;
+                }
             }
         }
 
