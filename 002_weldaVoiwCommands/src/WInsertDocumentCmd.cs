@@ -174,7 +174,7 @@ namespace weldaVo.iwCommands
                             // and "xlsx" give "Budget.xlsx". A missing description or extension
                             // gives null, and Word then shows the address itself.
                             String htmlLinkDesc = ((doc.Description != null && doc.Description.Length > 0) && (doc.DocExtension != null)) ? doc.Description + "." + doc.DocExtension : null;
-                            var insertHyperlinkAsTextOnlySetting = ContextItems.ObjectByName(WBaseCommon.Lib_Emm_Config+".InsertHyperlinkAsTextOnly ");
+                            var insertHyperlinkAsTextOnlySetting = ContextItems.ObjectByName(WBaseCommon.Lib_Emm_Config+".InsertHyperlinkAsTextOnly");
                             bool insertHyperlinkAsTextOnly = (insertHyperlinkAsTextOnlySetting is bool && (bool)insertHyperlinkAsTextOnlySetting);
                             String tableLink;
                             // The link address is built from the document's table link on the work
