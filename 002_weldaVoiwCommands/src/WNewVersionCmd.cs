@@ -270,7 +270,10 @@ namespace weldaVo.iwCommands
                         // A .tmp staging file is given the server's extension. For example,
                         // "a.tmp" with DocExtension "docx" becomes "a.docx". Replace changes every
                         // ".tmp" in the full path, not only the suffix.
-                        sNewLocalFile = sNewLocalFile.Replace(".tmp", "." + newVersion.DocExtension);
+                        string sRenamedLocalFile = sNewLocalFile.Replace(".tmp", "." + newVersion.DocExtension);
+                        if (sRenamedLocalFile != sNewLocalFile)
+                            File.Move(sNewLocalFile, sRenamedLocalFile);
+                        sNewLocalFile = sRenamedLocalFile;
                     }
                     uploadedVersion.FilePath = sNewLocalFile;
                 }
