@@ -112,12 +112,15 @@ namespace weldaVo.iwCommands
                         errorDescription = LocalizableResources.IDS_ACTIVITY_ERROR_SERVEROFFLINE;
 
                     IWObjects selectedObjects = ContextItems.ObjectByName(IWContextItemName.iwSelectedWObjects) as IWObjects;
-                    // Only the first item's type is checked, so a mixed selection with a document
-                    // first would still reach the IWDocument casts in the loop.
+                    // Only the first item's type is checked, so items of a mixed selection that are
+                    // not documents are skipped in the loop.
                     if (selectedObjects != null && selectedObjects.Item(0) is IWDocument)
                     {
-                        foreach (IWDocument wdoc in selectedObjects)
+                        foreach (object selectedItem in selectedObjects)
                         {
+                            IWDocument wdoc = selectedItem as IWDocument;
+                            if (wdoc == null)
+                                continue;
                             // Documents of disallowed types are left out of both lists here;
                             // ShellAction has already sent its own notice for them.
                             if (IsAllowedOpenFileType(wdoc.FilePath))
@@ -155,16 +158,19 @@ namespace weldaVo.iwCommands
                     {
                         IWDocument wdoc = wobject as IWDocument;
                         // Objects that are not documents but carry a Database are looked up by ID;
-                        // an object with neither leaves wdoc null for the comparison below.
+                        // an object with neither is skipped.
                         if (wdoc == null && !string.IsNullOrEmpty(wobject.Database))
                             wdoc = WDocumentManager.GetPartialDocumentInfoFromID(wobject.ID);
+                        if (wdoc == null)
+                            continue;
 
                         bool foundMatch = false;
                         if (selectedObjects != null && selectedObjects.Item(0) is IWDocument)
                         {
-                            foreach (IWDocument dwdoc in selectedObjects)
+                            foreach (object selectedItem in selectedObjects)
                             {
-                                if(dwdoc.DocNum == wdoc.DocNum && string.Compare(dwdoc.Database, wdoc.Database, StringComparison.OrdinalIgnoreCase) == 0)
+                                IWDocument dwdoc = selectedItem as IWDocument;
+                                if(dwdoc != null && dwdoc.DocNum == wdoc.DocNum && string.Compare(dwdoc.Database, wdoc.Database, StringComparison.OrdinalIgnoreCase) == 0)
                                 {
                                     foundMatch = true;
                                     break;
@@ -314,14 +320,20 @@ namespace weldaVo.iwCommands
 
             if (isWWWFile)
             {
-                // A URI with a non-integrated or unknown app leaves startInfo null, which is then
-                // passed to StartWithStartInfo as is.
+                // A URI with a non-integrated or unknown app is opened through the shell.
                 if (useIntegratedApps)
                 {
                     startInfo = IWorkProcessStartInfo.CreateInstance();
                     startInfo.Arguments = $"\"{fileToPrint}\"";
                     startInfo.UseShellExecute = true;
                     startInfo.FileName = appName;
+                    startInfo.Verb = "open";
+                }
+                else
+                {
+                    startInfo = IWorkProcessStartInfo.CreateInstance();
+                    startInfo.UseShellExecute = true;
+                    startInfo.FileName = fileToPrint;
                     startInfo.Verb = "open";
                 }
             }
