@@ -237,9 +237,9 @@ namespace weldaVo.iwCommands
             }
 
             IWDocument updatedSvrDoc = null;
-            // True when the upload file differs from the local file, ignoring case, so only a
+            // True when the upload file differs from the file it was made from, ignoring case, so only a
             // generated temporary copy is deleted.
-            var needDeleteInvalidFile = 0 != String.Compare(tempUploadPath, LocalDoc.FilePath, StringComparison.OrdinalIgnoreCase);
+            var needDeleteInvalidFile = 0 != String.Compare(tempUploadPath, sFileCheckedoutPath, StringComparison.OrdinalIgnoreCase);
 
             try
             {

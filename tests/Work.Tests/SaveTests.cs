@@ -91,6 +91,15 @@ namespace Work.Tests
             Assert.Equal("memo, third", Stored("12.3"));
             Assert.Equal("ACTIVE!12.3", WDocProfileManager.GetWDocumentFromPath(memo).ID);
 
+            // A copy elsewhere of the file checked out here is saved from the checked-out file,
+            // which stays.
+            string copy = Path.Combine(Path.GetDirectoryName(memo), "Memo elsewhere");
+            File.WriteAllText(memo, "memo, fourth");
+            File.WriteAllText(copy, "memo, fourth");
+            WDocProfileManager.WriteDocumentProfile(WDocProfileManager.GetWDocumentFromPath(memo), copy);
+            Assert.Equal("0", SaveFile(copy)["Execute returned"]);
+            Assert.Equal("memo, fourth", File.ReadAllText(memo));
+
             string note = Path.Combine(Path.GetDirectoryName(memo), "Note.txt");
             File.WriteAllText(note, "a note");
             output = SaveFile(note, "DestinationObject=ACTIVE!30");
