@@ -781,10 +781,11 @@ namespace weldaVo.iwCommands
             {
                 foreach (IWDocument doc in _downloadedWDocs)
                 {
-                    CreateArchiveEntry(zipArchive, doc);
-                    // Each staged file is deleted right after its entry is written, even when
-                    // CreateArchiveEntry swallowed an error and returned null. That file's content
-                    // is then lost.
+                    // A null entry means the staged file could not be added. The file is kept and
+                    // the whole command fails, so its content is not lost.
+                    if (CreateArchiveEntry(zipArchive, doc) == null)
+                        throw new InvalidOperationException("document " + doc.ID + " could not be added to " + ZipFileName);
+                    // Each staged file is deleted right after its entry is written.
                     FileUtil.DeleteFile(doc.FilePath);
                 }
             }
