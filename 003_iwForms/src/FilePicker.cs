@@ -40,6 +40,11 @@ namespace iwForms
         {
             var data = FilePickerUrlParser.ParseUrl(sUrl);
             var properties = GetFormPropertiesObject(data.Mode);
+            if (properties == null)
+            {
+                sMode = data.Mode;
+                return null;
+            }
 
             properties.Actions = data.Actions;
             properties.Caption = data.Caption;

@@ -75,14 +75,15 @@ namespace Work.Tests
         }
 
         [Fact]
-        public void FilePickerOfAnUnknownModeFailsBeforeAFormShows()
+        public void FilePickerOfAnUnknownModeReturnsNoResultBeforeAFormShows()
         {
             using (var standIn = new StandIn())
             {
                 var output = RunAndClose(standIn, out string address, "weldaVo.iwCommands.WShowFilePickerFromUrlCmd",
                     "weldaVo.FilePicker.InputUrl=https://picker/?mode=print", "weldaVo.ParentWindow:ptr=0");
                 Assert.Null(address);
-                Assert.StartsWith("NullReferenceException", output["Execute failed"]);
+                Assert.Equal("1", output["Execute returned"]);
+                Assert.Equal("(null)", output["weldaVo.FilePicker.FormReturnResults"]);
             }
         }
 
