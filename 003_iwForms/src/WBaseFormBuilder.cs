@@ -103,7 +103,11 @@ namespace iwForms
                 }
             }
 
-            (IWForm as IfbaseWebForm).FormText = orgFormTitle;
+            var webForm = IWForm as IfbaseWebForm;
+            if (webForm != null)
+            {
+                webForm.FormText = orgFormTitle;
+            }
         }
 
         /// <summary>
