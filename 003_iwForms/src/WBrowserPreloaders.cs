@@ -282,7 +282,7 @@ namespace iwForms
                             // see if it has a match in the cache
                             var cachedMatch = GetOrCreateCachedBrowser(navigatedUrl, updatedToken, noCreate: true);
 
-                            if (cachedMatch != null)
+                            if (cachedMatch != null && cachedMatch.Checkedout == false)
                             {
                                 BrowserCache.Remove(cachedMatch);
                                 cachedMatch.Object.Dispose();
