@@ -361,9 +361,7 @@ namespace iwForms
 
 		private bool IsMouseClick(MouseButtons button)
 		{
-			return SystemInformation.MouseButtonsSwapped ?
-				   (button & MouseButtons.Right) == MouseButtons.Right :
-				   (button & MouseButtons.Left) == MouseButtons.Left;
+			return (button & MouseButtons.Left) == MouseButtons.Left;
 		}
 
 		private void PictureBoxButton_MouseMove(object sender, MouseEventArgs e)
