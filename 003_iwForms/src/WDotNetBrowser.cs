@@ -560,6 +560,10 @@ namespace iwForms
 
         private void Browser_StartLoadingFrameEvent(object sender, StartLoadingArgs e)
         {
+            if (e.IsMainFrame)
+            {
+                bDocumentLoaded = false;
+            }
             // transfer to subscriber
             Navigating?.Invoke(sender, e);
         }
@@ -607,7 +611,7 @@ namespace iwForms
             {
                 bool bres = false;
 
-                Control oThreadTest = Browser as Control;
+                Control oThreadTest = this;
                 // Browser.Loading is queried only on the thread that owns the control. From any
                 // other thread DocumentLoading reports false, and DocumentLoaded then reflects
                 // only the flag.
