@@ -186,6 +186,9 @@ namespace iwForms
                     _stopHandle.Reset();
                     _exitHandle.Reset();
 
+                    // restore the default threshold; the registry value, if any, is read by the monitor thread.
+                    DisposeThreshold = DEFAULT_DISPOSE_THRESHOLD;
+
                     // track the power mode changes to postpone disposing the browsers.
                     Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 
