@@ -195,6 +195,7 @@ namespace iwForms
             try
             {
                 Log.Info( "Browser_DropEvent - " );
+                m_sAttachments.Clear();
                 HandleDragAndDrop( sender, e );
             }
             catch ( Exception exc )
