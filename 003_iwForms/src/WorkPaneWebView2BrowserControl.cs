@@ -1,5 +1,6 @@
 using weldaVo.IWInterfaces;
 using weldaVo.Utilities;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -41,7 +42,20 @@ namespace iwForms
 
         private bool ProcessInternalMessage(string message)
         {
-            var obj = JToken.Parse(message);
+            if (string.IsNullOrEmpty(message))
+            {
+                return false;
+            }
+
+            JToken obj;
+            try
+            {
+                obj = JToken.Parse(message);
+            }
+            catch (JsonReaderException)
+            {
+                return false;
+            }
             if (obj == null)
             {
                 return false;
