@@ -96,7 +96,7 @@ namespace iwForms
             var i=0;
             for (; (i < 60) && (!DomReader.DocumentCompleted); ++i)
             {
-                IWorkThread.Sleep(500);
+                await System.Threading.Tasks.Task.Delay(500);
             }
 
             if (!DomReader.DocumentCompleted)
@@ -114,7 +114,7 @@ namespace iwForms
                 ( IWorkDateTime.Now() - DomReader.LastDocumentCompletedTime ).TotalSeconds < 3 
             )
             {
-                IWorkThread.Sleep(3000);
+                await System.Threading.Tasks.Task.Delay(3000);
                 ++i;
             }
 
