@@ -192,11 +192,24 @@ namespace iwForms
 
             private async Task ReadAsync(IWorkWebView2 browser)
             {
-                var html = await browser.GetDocumentHtmlAsync();
-                lock (_lock)
+                try
                 {
-                    _reading = false;
-                    _outerHtml = html;
+                    var html = await browser.GetDocumentHtmlAsync();
+                    lock (_lock)
+                    {
+                        _outerHtml = html;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    weldaVo.Utilities.Log.Debug("Reading document HTML failed: " + ex.Message);
+                }
+                finally
+                {
+                    lock (_lock)
+                    {
+                        _reading = false;
+                    }
                 }
             }
         }
