@@ -166,12 +166,12 @@ namespace iwForms
 
 		private void WatchSignal(AutoResetEvent handle, string signalName, int interval, string reason)
 		{
+			Counter++;
+
 			_ = Task.Run(() =>
 			{
 				try
 				{
-					Counter++;
-
 					WaitHandle[] handles = { handle, _stopHandle };
 
 					Log.Debug($"wait for {signalName} or stop signal");
@@ -297,6 +297,8 @@ namespace iwForms
 
 					Thread.Sleep(100);
 				}
+
+				_stopHandle.Reset();
 			}
 		}
 
