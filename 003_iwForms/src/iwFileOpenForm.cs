@@ -121,7 +121,8 @@ namespace iwForms
             {
                 // A change is applied only for StartingLocation with the matching value type;
                 // other keys and mismatched types are ignored.
-                if (pair.Key == WPropertyName.OpenForm.StartingLocation &&
+                if ((pair.Key == WPropertyName.OpenForm.StartingLocation ||
+                     pair.Key == WPropertyName.InsertAttachmentForm.StartingLocation) &&
                     pair.Key.ValueType == pair.Value.GetType())
                 {
                     BrowseStartingLocation = ((WStringProperty)pair.Value).Value;
