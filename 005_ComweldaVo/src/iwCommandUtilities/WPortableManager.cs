@@ -49,14 +49,14 @@ namespace Com.weldaVo.iwCommandUtilities
         }
 
         /// <summary>
-        /// A null filters array becomes an empty list, which the recursive scan treats as a filter
-        /// that matches nothing. excludedFiles must not be null.
+        /// A null filters array is passed on as null, which the recursive scan treats as accepting
+        /// every extension. excludedFiles must not be null.
         /// </summary>
         public static bool HasUnloadedDocument(IWOptions wOptions, string[] filters, string[] excludedFiles)
         {
             IMAU.Log.TraceEnter();
             string documentRoot = SysWorkFolder.DocumentRoot;
-            List<string> iWfilters = new List<string>();
+            List<string> iWfilters = filters != null ? new List<string>() : null;
             if (filters != null)
             {
                 iWfilters.AddRange(filters);
