@@ -40,7 +40,7 @@ namespace weldaVo.iwObjects
             if (wdoc1 == null)
                 return -1;
             if (wdoc2 == null)
-                return 0;
+                return 1;
 
             // Checkout dates decide only when both documents are checked out. Otherwise the edit
             // date decides.
