@@ -100,7 +100,7 @@ namespace MsGraphAuthenticator
             {
                 // When prompting is forbidden, a sign-in with another account is rejected and the
                 // whole flow repeats until the requested address is used.
-                if (!canChangeMail && result.Account.Username != identity)
+                if (!canChangeMail && !string.Equals(result.Account.Username, identity, StringComparison.OrdinalIgnoreCase))
                 {
                     string message = string.Format(Properties.MSGraphAuthenticator.ConfimWithRequestedUser, identity);
                     string title = Properties.MSGraphAuthenticator.AlertDialogTitle;
