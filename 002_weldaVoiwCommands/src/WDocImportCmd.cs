@@ -476,7 +476,7 @@ namespace weldaVo.iwCommands
         /// Runs the footer command on the uploaded document and its local file. Only when that
         /// command returns 0 with status Completed does it refresh the document's file path, modify
         /// date and size from disk, check the file in again, and replace wDoc with the document the
-        /// server returns.
+        /// server returns, if it returns one.
         /// </summary>
         private void UpdateFooter(ref IWDocument wDoc, string localFilePath, IWEnumFileLockOption lockOption)
         {
@@ -500,7 +500,7 @@ namespace weldaVo.iwCommands
                 wDoc.FilePath = localFilePath;
                 wDoc.FileModifyDate = fileinfo.LastWriteTimeUtc;
                 wDoc.Size = fileinfo.Length;
-                wDoc = _server.RestAgency.DocumentAgent.CheckinDocument(wDoc, localFilePath, lockOption == IWEnumFileLockOption.IWFileLockIt);
+                wDoc = _server.RestAgency.DocumentAgent.CheckinDocument(wDoc, localFilePath, lockOption == IWEnumFileLockOption.IWFileLockIt) ?? wDoc;
             }
         }
         #endregion
