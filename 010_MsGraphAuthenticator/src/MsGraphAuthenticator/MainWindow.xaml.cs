@@ -46,14 +46,14 @@ namespace MsGraphAuthenticator
             AuthenticationResult result = null;
             var scopes = new List<string>();
             scopes.Add(scope);
-            // The username match is exact and case-sensitive. With no match, account stays null
+            // The username match ignores case. With no match, account stays null
             // and the silent call throws MsalUiRequiredException, which leads to the interactive
             // sign-in.
             var accounts = await App.Client.GetAccountsAsync();
             IAccount account = null;
             foreach (var acc in accounts)
             {
-                if (acc.Username == identity)
+                if (string.Equals(acc.Username, identity, StringComparison.OrdinalIgnoreCase))
                 {
                     account = acc;
                     break;
@@ -125,7 +125,7 @@ namespace MsGraphAuthenticator
             IAccount accountFound = null;
             foreach (var acc in accounts)
             {
-                if (acc.Username == identity)
+                if (string.Equals(acc.Username, identity, StringComparison.OrdinalIgnoreCase))
                 {
                     accountFound = acc;
                 }
