@@ -230,7 +230,7 @@ namespace weldaVo.iwCommands
                     originalWDoc.Type = wAppType?.ID;
                 }
 
-                // since 9.8: directly pass new doc name for server to generate new version name - (C5D-14626 has fixed it)
+                // since 9.8: directly pass new doc name for server to generate new version name
                 SetDescriptionByAttachmentName(wCommand, originalWDoc);
 
                 // pass the selected or default profile fields and filter email-typed fields - del 9.8 P2
@@ -326,7 +326,7 @@ namespace weldaVo.iwCommands
                 {
                     return null;
                 }
-                // Since 9.8: customisable versioning support (C5D-8953)
+                // Since 9.8: customisable versioning support
                 // use Original Workspace ID as Workspace ID if create new version
                 if (String.IsNullOrEmpty(virtualDocument.workspace_id))
                 {
@@ -375,7 +375,7 @@ namespace weldaVo.iwCommands
                     virtualDocument.Description = FileUtil.GetFileNameWithoutExtension(virtualDocument.Description, ext, false);
                 }
 
-                //C5D-5601 - Version dialog -check in and cancel, if change the type to unknow, then open the version dialog the version type is reset to unknow
+                //Version dialog -check in and cancel, if change the type to unknow, then open the version dialog the version type is reset to unknow
                 if (virtualDocument.IsCheckedOut)
                 {
                     // For a checked-out document, the checkout details are copied from the

@@ -77,7 +77,7 @@ namespace weldaVo.iwCommands
 
                 // A "weldaVo.UnitTest" context item suppresses the modal error box so automated
                 // runs do not block on a dialog.
-                if (ContextItems?.ObjectByName("weldaVo.UnitTest") == null) //[Angular-10.9.2.2-Bug#2629-weldaVo error pop up comes when selecting Save Email to weldaVo from pop up menu]
+                if (ContextItems?.ObjectByName("weldaVo.UnitTest") == null)
                 {
                     // The error box is shown inside a theming scope so it picks up the visual
                     // styles; the scope is disposed once the box closes.
@@ -124,7 +124,7 @@ namespace weldaVo.iwCommands
                     }
                 }
             }
-            catch (System.Exception exp) //[Angular-10.4-Bug#700-Server status is not persistent after when weldaVo Work 10 applications are restarted]
+            catch (System.Exception exp)
             {
                 WProdCloudLog.PublishException(ExceptionType.UnhandledException, exp, "LogoutCmd");
             }

@@ -60,7 +60,6 @@ namespace weldaVo.iwCommands
                 CMailCommon mailCommon = new CMailCommon(ref contextItems, MailAction.Mail_ReplyAll, this);
                 mailCommon.DoAction();
 
-                # region [Angular-Bug#2653-weldaVo menu option "Reply all with link" as well as "Forward with link" opens Create New Email - M 33 window opens]
                 #region [To add history entry for Reply all - EmailLink]
                 object obj = null;
                 obj = contextItems.ObjectByName("weldaVo.SelectedWObjects");
@@ -82,7 +81,6 @@ namespace weldaVo.iwCommands
                                 this._server = WServerMgr.Instance.Connect2DocServer(document, ContextItems);
 
                                 #region "History Log"
-                                //CL-WRK-339
                                 WDocumentHistory oDocHistory = new WDocumentHistory();
                                 oDocHistory.activity_code = IWDocumentHistoryType.iDocumentHistoryType_ATTACHED_LINKED;
                                 // The history entry names the host application process in upper
@@ -101,12 +99,10 @@ namespace weldaVo.iwCommands
                     }
                 }
                 #endregion [To add history entry for Reply all - EmailLink]
-                # endregion [Angular-Bug#2653-weldaVo menu option "Reply all with link" as well as "Forward with link" opens Create New Email - M 33 window opens]
             }
             catch (Exception exp)
             {
                 WProdCloudLog.PublishException(ExceptionType.UnhandledException, exp, this.ToString());
-                //[AndroidNewUXBug#410-ReplyAll: error msg is displayed after successfully making ReplyAll in Outlook]
                 CommandExecuteStatus = IWCommandExecuteStatus.iCES_FAILED;
                 IWEnumCallbackStatusType status = IWEnumCallbackStatusType.iCS_NoAction;
                 object obj = null;
@@ -114,14 +110,13 @@ namespace weldaVo.iwCommands
 
                 // Same unit-test guard as the other commands: the error dialog is skipped when
                 // "weldaVo.UnitTest" is present in the context.
-                if (ContextItems.ObjectByName("weldaVo.UnitTest") == null)//[Angular-10.9.2.2-Bug#2629-weldaVo error pop up comes when selecting Save Email to weldaVo from pop up menu]
+                if (ContextItems.ObjectByName("weldaVo.UnitTest") == null)
                 {
                     using (EnableThemingInScope enableThemingScope = new EnableThemingInScope(true))
                     {
                         iwErrorBox.Show(exp, this.ToString());
                     }
                 }
-                //[AndroidNewUXBug#410-ReplyAll: error msg is displayed after successfully making ReplyAll in Outlook]
                 return -1;
             }
 
