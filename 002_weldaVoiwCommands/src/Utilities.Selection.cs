@@ -7,8 +7,7 @@ using Com.weldaVo.iwCommandUtilities;
 namespace weldaVo.iwCommands
 {
     /// <summary>
-    /// Selection and connection helpers. GetWObjectByMatchingType and GetWObjectFromString were
-    /// moved here from Utilities.2.cs, while that file waited for the 003 forms.
+    /// Selection and connection helpers.
     /// </summary>
     public partial class Utilities
     {

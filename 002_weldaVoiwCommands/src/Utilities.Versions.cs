@@ -12,7 +12,7 @@ using iwForms;
 namespace weldaVo.iwCommands
 {
     /// <summary>
-    /// The steps of the new-version dialog (Utilities.2.cs) that it leaves to helpers: the name a
+    /// The steps of the new-version dialog (Utilities.NewVersionForm.cs) that it leaves to helpers: the name a
     /// saved attachment gives its version, picking another document to version, and the text of
     /// the selected documents.
     /// </summary>
