@@ -1,5 +1,5 @@
 // The example that does the Office add-in's part (the host, not in this slice) for the screens and
-// panes of 003 made for it: "Screens <name>" creates one through its own entry point, with sample
+// panes of iwForms made for it: "Screens <name>" creates one through its own entry point, with sample
 // data built here, shows it in or over a plain window that stands for the Office program, and
 // prints what it returns. Run it under xvfb-run (see the README).
 using System;

@@ -1,4 +1,4 @@
-// A stand-in for the DotNetBrowser renderer, written for this project: the browser object 003 drives.
+// A stand-in for the DotNetBrowser renderer, written for this project: the browser object iwForms drives.
 // Nothing is rendered; loading records the address and raises the load events the callers use.
 using System;
 using System.Collections.Generic;

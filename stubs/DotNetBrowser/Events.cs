@@ -1,4 +1,4 @@
-// A stand-in for the DotNetBrowser renderer, written for this project: the browser events 003
+// A stand-in for the DotNetBrowser renderer, written for this project: the browser events iwForms
 // subscribes to and their arguments.
 using System;
 

@@ -1,5 +1,5 @@
 // A stand-in for the DotNetBrowser renderer, written for this project: the custom-scheme handler
-// contract 003 implements.
+// contract iwForms implements.
 using System.Net;
 
 namespace DotNetBrowser.Protocols

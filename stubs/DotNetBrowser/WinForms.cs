@@ -1,5 +1,5 @@
 // A stand-in for the DotNetBrowser renderer, written for this project: the Windows Forms view (an
-// empty control over a Browser), the default network delegate, and the namespaces 003 imports.
+// empty control over a Browser), the default network delegate, and the namespaces iwForms imports.
 using System.Windows.Forms;
 
 namespace DotNetBrowser.WinForms
@@ -58,7 +58,7 @@ namespace DotNetBrowser.WinForms
     }
 }
 
-// Namespaces 003 imports without using a type from them.
+// Namespaces iwForms imports without using a type from them.
 namespace DotNetBrowser.WinFormsNoXWalk { internal static class NamespaceMarker { } }
 namespace DotNetBrowser.Controls { internal static class NamespaceMarker { } }
 namespace DotNetBrowser.Logging { internal static class NamespaceMarker { } }

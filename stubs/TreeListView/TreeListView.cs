@@ -1,6 +1,6 @@
 // Stands for the TreeListView control library (a ListView whose items hold items of their own),
-// which the workspace search popup of 003 is built on and which no package serves: a stand-in
-// written for this project. The library puts its types in System.Windows.Forms, where 003 looks
+// which the workspace search popup of iwForms is built on and which no package serves: a stand-in
+// written for this project. The library puts its types in System.Windows.Forms, where iwForms looks
 // for them.
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // A stand-in for the WebView2 package's Core namespace, written for this project: the environment,
-// the browser core 003 drives, its settings, cookies, requests and headers. Nothing is rendered and
+// the browser core iwForms drives, its settings, cookies, requests and headers. Nothing is rendered and
 // no page runs: navigating records the address and raises the navigation and content events.
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 // A stand-in for the WebView2 package's Core namespace, written for this project: the event
-// arguments and enums 003 reads.
+// arguments and enums iwForms reads.
 using System;
 
 namespace Microsoft.Web.WebView2.Core

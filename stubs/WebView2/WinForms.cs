@@ -17,7 +17,7 @@ namespace Microsoft.Web.WebView2.WinForms
     /// <summary>The browser control: an empty white area; its core exists once initialised.</summary>
     public class WebView2 : Control
     {
-        // Read by name by 003 (WorkWebView2.Hook) to reach the controller's accelerator keys.
+        // Read by name by iwForms (WorkWebView2.Hook) to reach the controller's accelerator keys.
         private CoreWebView2Controller _coreWebView2Controller;
         private double _zoomFactor = 1.0;
 
