@@ -196,9 +196,10 @@ namespace weldaVo.iwCommands
                                     objSelection.Text = "";
                                 }
                                 objWordDoc.Hyperlinks.Add(objSelection.Range, tableLink, System.Type.Missing, System.Type.Missing, htmlLink, System.Type.Missing);
-                                // When a later document has no selected text, a line break is
-                                // added after its link so each link sits on its own line.
-                                if (!bIsFirstItem && string.IsNullOrEmpty(currentSelection))
+                                // When more than one document is inserted and there is no selected
+                                // text, a line break is added after each link so each link sits on
+                                // its own line.
+                                if ((!bIsFirstItem || !bIsLastItem) && string.IsNullOrEmpty(currentSelection))
                                 {
                                     objSelection.InsertAfter("\n");
                                 }

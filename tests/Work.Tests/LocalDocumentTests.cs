@@ -151,6 +151,9 @@ namespace Work.Tests
             // With the backup gone, a later profile is the one read.
             WDocProfileManager.WriteDocumentProfile(Doc("ACTIVE!12.3"), memo);
             Assert.Equal("ACTIVE!12.3", WDocProfileManager.GetWDocumentFromPath(memo).ID);
+            // A profile given as an array of one profile object is read from that object.
+            File.WriteAllText(WADSManager.GetAlternateStreamName(memo, "weldavo.prf"), "{\"data\":[{\"id\":\"ACTIVE!12.4\",\"name\":\"Memo\"}]}");
+            Assert.Equal("ACTIVE!12.4", WDocProfileManager.GetWDocumentFromPath(memo).ID);
             // No profile, or a file outside the document root: no document.
             Assert.Null(WDocProfileManager.GetWDocumentFromPath(LocalFile("Lease.pdf")));
             string outside = Path.Combine(_dataHome, "Memo copy.docx");

@@ -124,6 +124,11 @@ namespace Work.Tests
             using (var key = Registry.CurrentUser.OpenSubKey(InsertDocCmdKey))
                 Assert.Equal(2, key.GetValue("InsertDocCmd"));
             Assert.Contains("Attached to an email as a link and a copy.", History("12.2"));
+            // Links to two documents, one of an unlisted extension, each on its own line.
+            File.WriteAllText(Path.Combine(Docs, "44.1.json"), "{\"name\":\"Data\",\"extension\":\"XYZ\"}");
+            File.WriteAllText(Path.Combine(Docs, "44.1.bin"), "data");
+            output = Start("weldaVo.iwCommands.WInsertDocumentCmd", "CurrentItem=mail", "weldaVo.SelectedWObjects=ACTIVE!12.2,ACTIVE!44.1", "weldaVo.SelectedCommand=1");
+            Assert.Contains("body \"Memo.docx\\nData.XYZ\\n\"", output);
         }
 
         [Fact]

@@ -751,10 +751,11 @@ namespace Com.weldaVo.iwCommandUtilities
                 {
                     httplink = string.Format(HTTP_LINK_FORMAT, server.Url.TrimEnd('/'), wDoc.ID);
 
-                    // The extension is used as the dictionary key exactly as stored on the
-                    // document. The map's keys are all lower case.
-                    string tmpStr = ImageMaps[wDoc.DocExtension].ToString();
-                    imagelink = string.Format(FILETYE_IMAGE_LINK, server.Url.TrimEnd('/'), tmpStr);
+                    // The map's keys are all lower case, so the extension is looked up in lower
+                    // case. A missing or unlisted extension gives no image link.
+                    string tmpStr;
+                    if (ImageMaps.TryGetValue((wDoc.DocExtension ?? string.Empty).ToLowerInvariant(), out tmpStr))
+                        imagelink = string.Format(FILETYE_IMAGE_LINK, server.Url.TrimEnd('/'), tmpStr);
                 }
             }
             Log.TraceExit(string.Format("return : {0} for wDoc : {1}", httplink, (wDoc != null) ? wDoc.ID : ""));
@@ -1780,8 +1781,8 @@ namespace Com.weldaVo.iwCommandUtilities
         {
             if (profileObject == null || !profileObject.HasValues) return null;
 
-            // When the input is an array, the first element is used if it is an object. The fields
-            // below are still read through jdocobj, which remains the original token.
+            // When the input is an array, the first element is used if it is an object, and the
+            // fields below are read from it.
             JToken jdocobj = profileObject; // "data" : "object" 
             if (jdocobj.Type != JTokenType.Object)
             {
@@ -1790,7 +1791,7 @@ namespace Com.weldaVo.iwCommandUtilities
                     //[{ "profile" : { "database" : "AMER.D", "document_number" : 619419}, "access" : "none"}]
                     if (token.Type == JTokenType.Object) // trim off array
                     {
-                        profileObject = token;
+                        jdocobj = profileObject = token;
                     }
                     break;
                 }
